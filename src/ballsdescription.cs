@@ -1,0 +1,378 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using BepInEx;
+using HarmonyLib;
+using ToyBox;
+using UnityEngine;
+
+namespace explodingtoysarefun
+{
+    enum howtogoboomm { rngbitzz, bymatbitz }
+
+    sealed class manitliveaea : MonoBehaviour
+    {
+        static bool menuuppp, menuhiddennn;
+        static bool bigstuffopenn, needsavee;
+        static Action doitnextframee;
+        bool typinggg;
+        static Rect menuboxxx = new Rect(12f, 90f, 260f, 10f);
+        static readonly Dictionary<string, string> typedzz = new Dictionary<string, string>();
+        static readonly CultureInfo cultt = CultureInfo.InvariantCulture;
+
+        public static bool mouseonmenuuu()
+        {
+            if (!menuuppp)
+            {
+                return false;
+            }
+            Vector3 idkk = Input.mousePosition;
+            // Input.mousePosition has its origin at the bottom left, while GUI rects use the top
+            // left, so y is flipped.
+            return menuboxxx.Contains(new Vector2(idkk.x, Screen.height - idkk.y));
+        }
+
+        void Update()
+        {
+            GameObject wiii = ToyWindowHandler.Window;
+            menuuppp = !menuhiddennn && wiii != null && wiii.activeSelf;
+            if (!typinggg && Input.GetKeyDown(changesomestuffifulike.menukeyyyy.Value))
+            {
+                menuhiddennn = !menuhiddennn;
+            }
+            // Only one action is kept per frame, so a second click before Update runs replaces the
+            // first. The slot is cleared before invoking, so an action that throws is logged and
+            // not retried.
+            if (doitnextframee != null)
+            {
+                Action dooo = doitnextframee;
+                doitnextframee = null;
+                try { dooo(); }
+                catch (Exception ohno)
+                {
+                    if (justinserthereandhere.loggyyy != null) justinserthereandhere.loggyyy.LogError("menu button did nto do the thing :( " + ohno);
+                }
+            }
+            // OnGUI stops running once the menu closes, so a focused box could never release the
+            // input block. It is released here instead.
+            if (!menuuppp && typinggg)
+            {
+                typinggg = false;
+                UIScreenInputBlocker.DoBlockInput(false);
+            }
+            if (needsavee && !typinggg)
+            {
+                needsavee = false;
+                if (changesomestuffifulike.thecfgfilee != null) changesomestuffifulike.thecfgfilee.Save();
+            }
+        }
+
+        void OnApplicationQuit()
+        {
+            // A change made while a box still had focus has not been saved by Update yet, so the
+            // config is written on quit.
+            if (changesomestuffifulike.thecfgfilee != null) changesomestuffifulike.thecfgfilee.Save();
+        }
+
+        void OnGUI()
+        {
+            if (!menuuppp)
+            {
+                return;
+            }
+            Event fggh = Event.current;
+            // A click outside the window clears focus, which ends typing and unblocks game input.
+            if (fggh.type == EventType.MouseDown && !menuboxxx.Contains(fggh.mousePosition))
+            {
+                GUI.FocusControl("");
+            }
+            menuboxxx = GUILayout.Window(31501, menuboxxx, makalilmen, "Nimbo's toybox prop destroy", GUILayout.Width(260f));
+            // The clamp keeps at least 60 by 30 pixels of the window on screen so it can still be
+            // dragged back.
+            menuboxxx.x = Mathf.Clamp(menuboxxx.x, 0f, Screen.width - 60f);
+            menuboxxx.y = Mathf.Clamp(menuboxxx.y, 0f, Screen.height - 30f);
+            string qwer = GUI.GetNameOfFocusedControl();
+            bool atyou = !string.IsNullOrEmpty(qwer) && qwer.StartsWith("tbd_");
+            if (atyou != typinggg)
+            {
+                typinggg = atyou;
+                UIScreenInputBlocker.DoBlockInput(atyou);
+            }
+        }
+
+        static string typeboxxx(string idd, string currr)
+        {
+            // The "tbd_" prefix is how OnGUI detects that a text box has focus, which blocks game
+            // input and the menu hotkey.
+            string cname = "tbd_" + idd;
+            GUI.SetNextControlName(cname);
+            string txt;
+            // While this box has focus, the user's own text is kept, so partial input such as "1."
+            // is not replaced by the reformatted value on every repaint. Once focus leaves, the
+            // box shows the current value again.
+            if (!typedzz.TryGetValue(idd, out txt) || GUI.GetNameOfFocusedControl() != cname)
+            {
+                txt = currr;
+            }
+            txt = GUILayout.TextField(txt, GUILayout.Width(70f));
+            typedzz[idd] = txt;
+            return txt;
+        }
+
+        static bool isfloattt(string txtt, out float vvv)
+        {
+            // The comma becomes a period, so "1,5" parses as 1.5 under the invariant culture.
+            return float.TryParse(txtt.Replace(',', '.'), NumberStyles.Float, cultt, out vvv);
+        }
+
+        static void arowfloatttttttt(string labelll, string idd, ref float valll, float minnn)
+        {
+            GUILayout.BeginHorizontal();
+            GUILayout.Label(labelll, GUILayout.Width(110f));
+            // A negative value shows as an empty box. Clearing the box stores -1, and unparsable
+            // text leaves the value unchanged. Input below the minimum is raised to it: typing 0.5
+            // for Strength gives 1.
+            string shown = valll >= 0f ? valll.ToString("0.##", cultt) : "";
+            string newtxt = typeboxxx(idd, shown);
+            if (newtxt != shown)
+            {
+                if (newtxt.Trim().Length == 0)
+                {
+                    valll = -1f;
+                }
+                else
+                {
+                    float gotit;
+                    if (isfloattt(newtxt, out gotit))
+                    {
+                        valll = Mathf.Max(gotit, minnn);
+                    }
+                }
+            }
+            GUILayout.EndHorizontal();
+        }
+
+        static void iareaeraroworaea(string labelll, string idd, ref int valll, int minnn)
+        {
+            GUILayout.BeginHorizontal();
+            GUILayout.Label(labelll, GUILayout.Width(110f));
+            // Values below the minimum, including the -1 stored by clearing, show as an empty box.
+            string shown = valll >= minnn ? valll.ToString(cultt) : "";
+            string newtxt = typeboxxx(idd, shown);
+            if (newtxt != shown)
+            {
+                if (newtxt.Trim().Length == 0)
+                {
+                    valll = -1;
+                }
+                else
+                {
+                    int gotit;
+                    if (int.TryParse(newtxt, NumberStyles.Integer, cultt, out gotit))
+                    {
+                        valll = Mathf.Max(gotit, minnn);
+                    }
+                }
+            }
+            GUILayout.EndHorizontal();
+        }
+
+        static void whatisthisgain(string labelll, string idd, BepInEx.Configuration.ConfigEntry<float> eee, float minnn)
+        {
+            GUILayout.BeginHorizontal();
+            GUILayout.Label(labelll, GUILayout.Width(150f));
+            string shown = eee.Value.ToString("0.##", cultt);
+            string newtxt = typeboxxx(idd, shown);
+            float gotit;
+            // Global values have no empty state. Empty or unparsable text fails to parse and keeps
+            // the current value.
+            if (newtxt != shown && isfloattt(newtxt, out gotit))
+            {
+                eee.Value = Mathf.Max(gotit, minnn);
+                // The save is only flagged here. Update writes the file once typing ends, not on
+                // every keystroke.
+                needsavee = true;
+            }
+            GUILayout.EndHorizontal();
+        }
+
+        static void aglobinrarow(string labelll, string idd, BepInEx.Configuration.ConfigEntry<int> eee, int minnn)
+        {
+            GUILayout.BeginHorizontal();
+            GUILayout.Label(labelll, GUILayout.Width(150f));
+            string shown = eee.Value.ToString(cultt);
+            string newtxt = typeboxxx(idd, shown);
+            int gotit;
+            if (newtxt != shown && int.TryParse(newtxt, NumberStyles.Integer, cultt, out gotit))
+            {
+                eee.Value = Mathf.Max(gotit, minnn);
+                needsavee = true;
+            }
+            GUILayout.EndHorizontal();
+        }
+
+        static void globboolroww(string labelll, BepInEx.Configuration.ConfigEntry<bool> eee)
+        {
+            bool neww = GUILayout.Toggle(eee.Value, labelll);
+            if (neww != eee.Value)
+            {
+                eee.Value = neww;
+                needsavee = true;
+            }
+        }
+
+        void makalilmen(int winidd)
+        {
+            Transform who = ToyWindowHandler.Selected;
+            ToyBuilding spott = who != null ? who.GetComponent<ToyBuilding>() : null;
+            makeitgoaeaeaea kapow = who != null ? who.GetComponent<makeitgoaeaeaea>() : null;
+            if (spott == null)
+            {
+                GUILayout.Label("Select a prop... foollll");
+            }
+            else
+            {
+                bool was = kapow != null;
+                bool gonn = GUILayout.Toggle(was, "Enable prop destruct");
+                if (gonn != was)
+                {
+                    // The GameObject is captured rather than the selection because the selection
+                    // can change before the deferred action runs. The null check also covers an
+                    // object destroyed in the meantime.
+                    GameObject gobb = who.gameObject;
+                    if (gonn)
+                    {
+                        // Adding or removing components is deferred to Update because OnGUI runs
+                        // more than once per frame (layout, then repaint), and both passes must
+                        // see the same set of controls.
+                        doitnextframee = delegate
+                        {
+                            if (gobb != null && gobb.GetComponent<makeitgoaeaeaea>() == null) gobb.AddComponent<makeitgoaeaeaea>();
+                        };
+                    }
+                    else
+                    {
+                        doitnextframee = delegate
+                        {
+                            if (gobb != null)
+                            {
+                                makeitgoaeaeaea comm = gobb.GetComponent<makeitgoaeaeaea>();
+                                // DestroyImmediate makes the removal visible to GetComponent in
+                                // the same frame, so a repeated toggle or "All on" does not still
+                                // see the old component.
+                                if (comm != null) UnityEngine.Object.DestroyImmediate(comm);
+                            }
+                        };
+                    }
+                }
+                if (kapow != null)
+                {
+                    arowfloatttttttt("Strength", "pstr", ref kapow.myouchbudgett, 1f);
+                    GUILayout.BeginHorizontal();
+                    GUILayout.Label("Break style", GUILayout.Width(110f));
+                    // The stored index maps 0 to Global, 1 to Material and 2 to Random.
+                    int when = GUILayout.SelectionGrid(kapow.myboomstylee, new[] { "Global", "Material", "Random" }, 3);
+                    if (when != kapow.myboomstylee)
+                    {
+                        kapow.myboomstylee = when;
+                    }
+                    GUILayout.EndHorizontal();
+                    arowfloatttttttt("Debris time", "pbit", ref kapow.mybitstayyy, 0f);
+                    iareaeraroworaea("Pieces", "pcnt", ref kapow.mybitamountt, 1);
+                    if (GUILayout.Button("Copy to same"))
+                    {
+                        makeitgoaeaeaea srcc = kapow;
+                        string pathh = spott.path;
+                        doitnextframee = delegate { letcopyitae(srcc, pathh); };
+                    }
+                }
+            }
+
+            GUILayout.Space(6f);
+            globboolroww("New props start on", changesomestuffifulike.newguysstartbonkk);
+            GUILayout.BeginHorizontal();
+            if (GUILayout.Button("All on")) doitnextframee = turnemallonn;
+            if (GUILayout.Button("All off")) doitnextframee = turnemalloffff;
+            GUILayout.EndHorizontal();
+
+            bigstuffopenn = GUILayout.Toggle(bigstuffopenn, "Settings", GUI.skin.button);
+            if (bigstuffopenn)
+            {
+                GUILayout.BeginHorizontal();
+                GUILayout.Label("Break style", GUILayout.Width(150f));
+                // Any stored value other than "Random" is shown as Material. Picking Material then
+                // writes "Material" over it.
+                int qq = GUILayout.SelectionGrid(changesomestuffifulike.hwtobreakk.Value == "Random" ? 1 : 0, new[] { "Material", "Random" }, 2);
+                string newq = (qq == 1) ? "Random" : "Material";
+                if (newq != changesomestuffifulike.hwtobreakk.Value)
+                {
+                    changesomestuffifulike.hwtobreakk.Value = newq;
+                    needsavee = true;
+                }
+                GUILayout.EndHorizontal();
+                whatisthisgain("Prop strength", "gstr", changesomestuffifulike.ouchbudgett, 1f);
+                globboolroww("Size health", changesomestuffifulike.bigmeansbeefyy);
+                whatisthisgain("Damage mult", "gmul", changesomestuffifulike.hurtmultiii, 0.01f);
+                whatisthisgain("Weak hit ignore", "gweak", changesomestuffifulike.tooweakignoree, 0f);
+                aglobinrarow("Pieces", "gcnt", changesomestuffifulike.rngbitcountt, 1);
+                whatisthisgain("Debris time", "gbit", changesomestuffifulike.howlongbitssstay, 0f);
+                whatisthisgain("Debris fast", "gyeet", changesomestuffifulike.yeetforcee, 0f);
+                aglobinrarow("Debris limit", "gcap", changesomestuffifulike.bitcapppp, 1);
+                globboolroww("Pathfinding props break", changesomestuffifulike.mapguyscanbreakkk);
+                globboolroww("Units hit props", changesomestuffifulike.guysbonkwallsss);
+                whatisthisgain("Hit dist", "gbrch", changesomestuffifulike.howfarguyslookk, 0.1f);
+                globboolroww("Only when stuck", changesomestuffifulike.onlybonkifstuckk);
+                whatisthisgain("Stuck time", "gstk", changesomestuffifulike.howlongtillstuckk, 0f);
+            }
+            // Only the top 22 pixels, the title bar, act as the drag handle, so clicks on the
+            // controls below are not taken as drags.
+            GUI.DragWindow(new Rect(0f, 0f, 10000f, 22f));
+        }
+
+        static void turnemallonn()
+        {
+            for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
+            {
+                ToyBuilding bb = ToyBuilding.Buildings[iii];
+                if (bb != null && bb.GetComponent<makeitgoaeaeaea>() == null)
+                {
+                    bb.gameObject.AddComponent<makeitgoaeaeaea>();
+                }
+            }
+        }
+
+        static void turnemalloffff()
+        {
+            for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
+            {
+                ToyBuilding bb = ToyBuilding.Buildings[iii];
+                makeitgoaeaeaea comm = bb != null ? bb.GetComponent<makeitgoaeaeaea>() : null;
+                if (comm != null)
+                {
+                    UnityEngine.Object.DestroyImmediate(comm);
+                }
+            }
+        }
+
+        static void letcopyitae(makeitgoaeaeaea srcc, string pathh)
+        {
+            if (srcc == null)
+            {
+                return;
+            }
+            for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
+            {
+                ToyBuilding bb = ToyBuilding.Buildings[iii];
+                // Props are matched by path. A matching prop without the component gets one, and
+                // the source itself is skipped.
+                if (bb == null || bb.path != pathh) continue;
+                makeitgoaeaeaea comm = bb.GetComponent<makeitgoaeaeaea>();
+                if (comm == null) comm = bb.gameObject.AddComponent<makeitgoaeaeaea>();
+                if (comm != srcc)
+                {
+                    comm.stealsettingsfromm(srcc);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,507 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using BepInEx;
+using BepInEx.Configuration;
+using HarmonyLib;
+using Landfall.TABS.GameState;
+using ToyBox;
+using UnityEngine;
+
+namespace explodingtoysarefun
+{
+
+    [BepInPlugin("lanretro.toyboxdestroy", "ToyBox Destruction", "1.1.0")]
+    [BepInDependency("me.fern.toyBox")]
+    public class Plugin : BaseUnityPlugin // just sets stuff up
+    {
+        /// <summary>
+        /// The logger is handed over before patching because patchemalll only reports a failed
+        /// patch class when loggyyy is already set.
+        /// </summary>
+        void Awake()
+        {
+            changesomestuffifulike.bindddd(Config);
+            // Setting a value from code no longer writes the file each time, so the file is only
+            // written when Save is called on it.
+            Config.SaveOnConfigSet = false;
+            justinserthereandhere.loggyyy = Logger;
+            justinserthereandhere.patchemalll(new Harmony("lanretro.toyboxdestroy"));
+
+            // One object that survives scene loads carries all three behaviours, so loading a map
+            // does not remove them.
+            GameObject whohasdamnee = new GameObject("aeauiiiiiiiiii");
+            UnityEngine.Object.DontDestroyOnLoad(whohasdamnee);
+            whohasdamnee.AddComponent<aeauiiiiiiiiii>();
+            whohasdamnee.AddComponent<makethemfightwallscuzdumb>();
+            whohasdamnee.AddComponent<manitliveaea>();
+        }
+    }
+
+    /// <summary>
+    /// Patches one class at a time, so a class that throws is logged and skipped and the rest still
+    /// get applied.
+    /// </summary>
+    static class justinserthereandhere
+    {
+        public static BepInEx.Logging.ManualLogSource loggyyy; //picks up every harmony patch in the dll so you cant forget one
+        public static void patchemalll(Harmony hrmmm) 
+        {
+            Type[] alllssz;
+            try
+            {
+                alllssz = typeof(justinserthereandhere).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ohhhwhy)
+            {
+                // When some types fail to load, this array still holds the ones that loaded and
+                // has null in the failed slots, which are skipped below.
+                alllssz = ohhhwhy.Types;
+            }
+            for (int tooonerr = 0; tooonerr < alllssz.Length; tooonerr++)
+            {
+                Type patchclass = alllssz[tooonerr];
+                // Only classes that carry HarmonyPatch, inherited ones included, are patched;
+                // every other type in the assembly is left alone.
+                if (patchclass == null || !patchclass.IsDefined(typeof(HarmonyPatch), true))
+                {
+                    continue;
+                }
+                try
+                {
+                    hrmmm.PatchAll(patchclass);
+                }
+                catch (Exception whathappened)
+                {
+                    // If this runs before the logger is set, the error is dropped quietly instead
+                    // of throwing.
+                    if (loggyyy != null)
+                    {
+                        loggyyy.LogError("Robin's very cool toybox prop destroy thing " + patchclass.Name + " did nto work :( and got skippedd: " + whathappened);
+                    }
+                }
+            }
+        }
+    }
+
+    static class changesomestuffifulike //holds all the config settings
+    {
+        public static ConfigEntry<string> hwtobreakk;
+        public static ConfigEntry<float> ouchbudgett;
+        public static ConfigEntry<bool> bigmeansbeefyy;
+        public static ConfigEntry<float> hurtmultiii;
+        public static ConfigEntry<float> tooweakignoree;
+        public static ConfigEntry<int> rngbitcountt;
+        public static ConfigEntry<float> howlongbitssstay;
+        public static ConfigEntry<float> yeetforcee;
+        public static ConfigEntry<int> bitcapppp;
+        public static ConfigEntry<bool> mapguyscanbreakkk;
+        public static ConfigEntry<bool> newguysstartbonkk;
+        public static ConfigEntry<bool> guysbonkwallsss;
+        public static ConfigEntry<float> howfarguyslookk;
+        public static ConfigEntry<bool> onlybonkifstuckk;
+        public static ConfigEntry<float> howlongtillstuckk;
+        public static ConfigEntry<KeyCode> menukeyyyy;
+        public static ConfigFile thecfgfilee;
+
+        /// <summary>
+        /// Must run before anything reads these entries, because they stay null until bound; Awake
+        /// calls it first.
+        /// </summary>
+        public static void bindddd(ConfigFile ccc)
+        {
+            thecfgfilee = ccc;
+            // Only "Material" or "Random" is accepted, and whichstylee treats anything but exactly
+            // "Random" as Material.
+            hwtobreakk = ccc.Bind("Destruction", "break style", "Material",
+                new ConfigDescription("material: it breaks all the pieces apart, random: it chops it up into random pieces (like a glass shatter)",
+                new AcceptableValueList<string>("Material", "Random")));
+            menukeyyyy = ccc.Bind("Menu", "Menu key", KeyCode.F5, "hides or shows the destruction menu that pops up next to toybox");
+            ouchbudgett = ccc.Bind("Destruction", "prop strength", 150f, "how much damage a prop takes before breaking apart like lego bricks");
+            bigmeansbeefyy = ccc.Bind("Destruction", "size health", true, "big props get more strength/health than smaller ones");
+            hurtmultiii = ccc.Bind("Destruction", "Damage mult", 1f, "higher means props break easier");
+            tooweakignoree = ccc.Bind("Destruction", "Weak hit ignore", 0f, "hits that do less than this do not do any damage to props");
+            rngbitcountt = ccc.Bind("Destruction", "Random break size amount", 12, "how many pieces a prop breaks into when break style is Random");
+            // Zero or less means debris never times out, because bitgoraeas skips its timer then.
+            howlongbitssstay = ccc.Bind("Destruction", "Debris timee", 20f, "how many seconds until the debris disappear. 0 is forever, forever is laggy.");
+            yeetforcee = ccc.Bind("Destruction", "Debris fast", 6f, "how fast the pieces get launched from origin");
+            // Values below 1 are treated as 1 when debris is trimmed.
+            bitcapppp = ccc.Bind("Destruction", "Debris limit", 250, "the maximum amount of debris at once");
+            mapguyscanbreakkk = ccc.Bind("Destruction", "Pathfinding props break", true, "props with affect pathfinding can also break");
+            newguysstartbonkk = ccc.Bind("Destruction", "New props start on", false, "the default is that props start with destruction");
+            guysbonkwallsss = ccc.Bind("Units", "Units hit props", true, "units hit props that are in the way of their target so they dont just stand there in a 4 wall prison. there quietfox");
+            howfarguyslookk = ccc.Bind("Units", "Hit dist", 2.5f, "how far in front of them a unit looks for a prop to hit because they have short-sighted vision");
+            onlybonkifstuckk = ccc.Bind("Units", "Only when stuck", true, "units only hit props after they stop moving. turn it off and they hit any prop in te way");
+            howlongtillstuckk = ccc.Bind("Units", "Stuck time", 0.8f, "how many seconds a unit stands still before its stuck");
+        }
+        public static howtogoboomm whichstylee()
+        {
+            return hwtobreakk.Value == "Random" ? howtogoboomm.rngbitzz : howtogoboomm.bymatbitz;
+        }
+    }
+
+
+    /// <summary>
+    /// One of these sits on each breakable prop. It keeps its own health, hides its renderers and
+    /// colliders when it breaks, and brings them back when placement starts or when it is
+    /// destroyed.
+    /// </summary>
+    sealed class makeitgoaeaeaea : GameStateListener
+    {
+        /// <summary>
+        /// Filled in Awake and emptied in OnDestroy, so it only holds live props.
+        /// </summary>
+        public static readonly List<makeitgoaeaeaea> everybonkk = new List<makeitgoaeaeaea>();
+        /// <summary>
+        /// One flag shared by every prop, set by the game state callbacks.
+        /// </summary>
+        public static bool fighttimee;
+
+        /// <summary>
+        /// A negative value here and in mybitstayyy means use the global setting; for mybitamountt
+        /// that applies to anything below 1.
+        /// </summary>
+        public float myouchbudgett = -1f;
+        public float mybitstayyy = -1f;
+        public int mybitamountt = -1;
+
+        float hpleffttt;
+        bool hpreddyyy;
+        bool itsdeddd;
+        ToyBuilding tbuildd;
+        Collider[] colsssz;
+        readonly List<GameObject> mybitssszz = new List<GameObject>();
+        readonly List<Renderer> hidrenddz = new List<Renderer>();
+        readonly List<Collider> hidcolllz = new List<Collider>();
+
+        /// <summary>
+        /// 0 uses the global break style, 1 is by material, 2 is random; any other value also falls
+        /// back to global.
+        /// </summary>
+        public int myboomstylee;
+
+        public bool areudeddd { get { return itsdeddd; } }
+
+
+        protected override void Awake()
+        {
+            base.Awake();
+            everybonkk.Add(this);
+        }
+        /// <summary>
+        /// Restores hidden parts and destroys this prop's debris, so nothing is left behind.
+        /// </summary>
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            everybonkk.Remove(this);
+            bringitbackaea();
+        }
+        public override void OnEnterPlacementState()
+        {
+            fighttimee = false;
+            bringitbackaea();
+        }
+        /// <summary>
+        /// Health is refilled at every battle start. A prop still broken from before is restored
+        /// first, so it fights again whole.
+        /// </summary>
+        public override void OnEnterBattleState()
+        {
+            fighttimee = true;
+            if (itsdeddd)
+            {
+                bringitbackaea();
+            }
+            colsssz = GetComponentsInChildren<Collider>();
+            seesahrastufaa();
+        }
+
+        /// <summary>
+        /// Searches upward from the hit collider, so a collider on any child finds the prop; null
+        /// in gives null out.
+        /// </summary>
+        public static makeitgoaeaeaea whosbonkabull(Collider ccc)
+        {
+            if (ccc == null)
+            {
+                return null;
+            }
+            return ccc.GetComponentInParent<makeitgoaeaeaea>();
+        }
+
+        /// <summary>
+        /// Size scaling, for example: strength 150 with a combined bounds diagonal of 6 gives 6/4 =
+        /// 1.5, so 225. The factor is clamped to 0.5–8, so a diagonal of 40 gives 1200. Health is
+        /// never below 1, and an override of 0 becomes 1.
+        /// </summary>
+        public float howbeefyamii()
+        {
+            if (myouchbudgett >= 0f)
+            {
+                return Mathf.Max(myouchbudgett, 1f);
+            }
+            float mathhh = changesomestuffifulike.ouchbudgett.Value;
+            if (changesomestuffifulike.bigmeansbeefyy.Value)
+            {
+                Renderer[] ridddd = GetComponentsInChildren<Renderer>();
+                // The first renderer's bounds seed the box, because a default Bounds sits at the
+                // origin and would stretch the box out to it.
+                Bounds bigbbb = new Bounds();
+                bool foundsss = false;
+                for (int iii = 0; iii < ridddd.Length; iii++)
+                {
+                    if (ridddd[iii] == null)
+                    {
+                        continue;
+                    }
+                    if (!foundsss)
+                    {
+                        bigbbb = ridddd[iii].bounds;
+                        foundsss = true;
+                    }
+                    else
+                    {
+                        bigbbb.Encapsulate(ridddd[iii].bounds);
+                    }
+                }
+                if (foundsss)
+                {
+                    mathhh *= Mathf.Clamp(bigbbb.size.magnitude / 4f, 0.5f, 8f);
+                }
+            }
+            return Mathf.Max(mathhh, 1f);
+        }
+        /// <summary>
+        /// Also called on the first hit if battle start has not set health yet.
+        /// </summary>
+        private void seesahrastufaa()
+        {
+            hpleffttt = howbeefyamii();
+            hpreddyyy = true;
+        }
+
+        public howtogoboomm whichstyleformee()
+        {
+            if (myboomstylee == 1)
+            {
+                return howtogoboomm.bymatbitz;
+            }
+            if (myboomstylee == 2)
+            {
+                return howtogoboomm.rngbitzz;
+            }
+            return changesomestuffifulike.whichstylee();
+        }
+        public int howmanybitsformee()
+        {
+            return mybitamountt >= 1 ? mybitamountt : changesomestuffifulike.rngbitcountt.Value;
+        }
+        public float howlongbitsformee()
+        {
+            return mybitstayyy >= 0f ? mybitstayyy : changesomestuffifulike.howlongbitssstay.Value;
+        }
+        /// <summary>
+        /// Copies only the per-prop overrides, not health or broken state.
+        /// </summary>
+        public void stealsettingsfromm(makeitgoaeaeaea otherr)
+        {
+            myouchbudgett = otherr.myouchbudgett;
+            myboomstylee = otherr.myboomstylee;
+            mybitstayyy = otherr.mybitstayyy;
+            mybitamountt = otherr.mybitamountt;
+        }
+
+        /// <summary>
+        /// Format: a "1" tag, then strength;style;debris time;debris count. An empty field means
+        /// use global. Invariant culture keeps a dot as the decimal mark on every locale. For
+        /// example, strength 200, style 2, no time and count 8 gives "1;200;2;;8".
+        /// </summary>
+        public string squishitdownn()
+        {
+            System.Globalization.CultureInfo cuuulturee = System.Globalization.CultureInfo.InvariantCulture;
+            return "1;"
+                + (myouchbudgett >= 0f ? myouchbudgett.ToString(cuuulturee) : "") + ";"
+                + myboomstylee.ToString(cuuulturee) + ";"
+                + (mybitstayyy >= 0f ? mybitstayyy.ToString(cuuulturee) : "") + ";"
+                + (mybitamountt >= 1 ? mybitamountt.ToString(cuuulturee) : "");
+        }
+        /// <summary>
+        /// Field 0 (the tag) is skipped. A missing or unparsable field resets to its "use global"
+        /// value, so empty fields round-trip. The count is not range checked here;
+        /// howmanybitsformee ignores anything below 1.
+        /// </summary>
+        public void unsquishitupp(string[] bitzz)
+        {
+            System.Globalization.CultureInfo cuuulturee = System.Globalization.CultureInfo.InvariantCulture;
+            float floatonee;
+            myouchbudgett = bitzz.Length > 1 && float.TryParse(bitzz[1], System.Globalization.NumberStyles.Float, cuuulturee, out floatonee) ? floatonee : -1f;
+            int intonee;
+            myboomstylee = bitzz.Length > 2 && int.TryParse(bitzz[2], System.Globalization.NumberStyles.Integer, cuuulturee, out intonee) ? Mathf.Clamp(intonee, 0, 2) : 0;
+            mybitstayyy = bitzz.Length > 3 && float.TryParse(bitzz[3], System.Globalization.NumberStyles.Float, cuuulturee, out floatonee) ? floatonee : -1f;
+            mybitamountt = bitzz.Length > 4 && int.TryParse(bitzz[4], System.Globalization.NumberStyles.Integer, cuuulturee, out intonee) ? intonee : -1;
+        }
+
+        /// <summary>
+        /// Damage is scaled first, then ignored if it is at or below the weak-hit setting or at or
+        /// below zero. For example, 10 × 1.5 = 15 against a threshold of 20 does nothing.
+        /// </summary>
+        public void ouchhh(float howmuchowwwie, Vector3 wheretttt, Vector3 whicwayy)
+        {
+            if (itsdeddd)
+            {
+                return;
+            }
+            // Map-layer props are only protected when this setting is off; the ToyBuilding lookup
+            // is cached after the first hit.
+            if (!changesomestuffifulike.mapguyscanbreakkk.Value)
+            {
+                if (tbuildd == null)
+                {
+                    tbuildd = GetComponent<ToyBuilding>();
+                }
+                if (tbuildd != null && tbuildd.IsMapLayer)
+                {
+                    return;
+                }
+            }
+            float dmgggg = howmuchowwwie * changesomestuffifulike.hurtmultiii.Value;
+            if (dmgggg <= changesomestuffifulike.tooweakignoree.Value || dmgggg <= 0f)
+            {
+                return;
+            }
+            if (!hpreddyyy)
+            {
+                seesahrastufaa();
+            }
+            hpleffttt -= dmgggg;
+            if (hpleffttt > 0f)
+            {
+                return;
+            }
+            // Set before debris spawns, so later hits return at the top even if spawning throws.
+            itsdeddd = true;
+            try
+            {
+                // A debris failure is only logged, and the prop is still hidden below, so it never
+                // stays visible and solid after breaking.
+                chunkyeeterrr.makeitintopieceasa(transform, wheretttt, whicwayy, mybitssszz, whichstyleformee(), howmanybitsformee(), howlongbitsformee());
+            }
+            catch (Exception whyyy)
+            {
+                if (justinserthereandhere.loggyyy != null)
+                {
+                    justinserthereandhere.loggyyy.LogError("thing broke but the debrissssss did nto spawn :( " + whyyy);
+                }
+            }
+            // Only parts enabled right now are recorded, so restoring does not switch on parts
+            // that were already off.
+            Renderer[] ridddd = GetComponentsInChildren<Renderer>();
+            for (int iii = 0; iii < ridddd.Length; iii++)
+            {
+                if (ridddd[iii] != null && ridddd[iii].enabled)
+                {
+                    hidrenddz.Add(ridddd[iii]);
+                    ridddd[iii].enabled = false;
+                }
+            }
+            Collider[] ccolllzz_ = GetComponentsInChildren<Collider>();
+            for (int iii = 0; iii < ccolllzz_.Length; iii++)
+            {
+                if (ccolllzz_[iii] != null && ccolllzz_[iii].enabled)
+                {
+                    hidcolllz.Add(ccolllzz_[iii]);
+                    ccolllzz_[iii].enabled = false;
+                }
+            }
+            Rigidbody bodddy = GetComponent<Rigidbody>();
+            if (bodddy != null)
+            {
+                bodddy.isKinematic = true;
+                bodddy.detectCollisions = false;
+            }
+        }
+
+        /// <summary>
+        /// Gives the shortest distance from the point to the bounding box of any enabled collider
+        /// on the mask layers. It returns false, with float.MaxValue, if the prop is broken or
+        /// nothing matched.
+        /// </summary>
+        public bool howfaraweeeboom(Vector3 centerrr, int layermaskkk, out float distzzz)
+        {
+            distzzz = float.MaxValue;
+            if (itsdeddd)
+            {
+                return false;
+            }
+            // Fetches colliders here if battle start has not cached them yet.
+            if (colsssz == null)
+            {
+                colsssz = GetComponentsInChildren<Collider>();
+            }
+            bool anyyy = false;
+            for (int iii = 0; iii < colsssz.Length; iii++)
+            {
+                Collider ccolllzz_ = colsssz[iii];
+                if (ccolllzz_ == null || !ccolllzz_.enabled)
+                {
+                    continue;
+                }
+                if ((layermaskkk & (1 << ccolllzz_.gameObject.layer)) == 0)
+                {
+                    continue;
+                }
+                float foundsss = Vector3.Distance(ccolllzz_.bounds.ClosestPoint(centerrr), centerrr);
+                if (foundsss < distzzz)
+                {
+                    distzzz = foundsss;
+                }
+                anyyy = true;
+            }
+            return anyyy;
+        }
+
+        /// <summary>
+        /// Lists are cleared after re-enabling, so a second call does nothing more. Health is
+        /// marked stale, so the next hit or battle start recomputes it.
+        /// </summary>
+        private void bringitbackaea()
+        {
+            for (int iii = 0; iii < hidrenddz.Count; iii++)
+            {
+                if (hidrenddz[iii] != null)
+                {
+                    hidrenddz[iii].enabled = true;
+                }
+            }
+            for (int iii = 0; iii < hidcolllz.Count; iii++)
+            {
+                if (hidcolllz[iii] != null)
+                {
+                    hidcolllz[iii].enabled = true;
+                }
+            }
+            hidrenddz.Clear();
+            hidcolllz.Clear();
+            for (int iii = 0; iii < mybitssszz.Count; iii++)
+            {
+                if (mybitssszz[iii] != null)
+                {
+                    UnityEngine.Object.Destroy(mybitssszz[iii]);
+                }
+            }
+            mybitssszz.Clear();
+            // The Rigidbody is only touched if the prop was actually broken.
+            if (itsdeddd)
+            {
+                Rigidbody bodddy = GetComponent<Rigidbody>();
+                if (bodddy != null)
+                {
+                    bodddy.detectCollisions = true;
+                }
+            }
+            itsdeddd = false;
+            hpreddyyy = false;
+        }
+    }
+}
