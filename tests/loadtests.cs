@@ -12,6 +12,8 @@ using Xunit;
 [Collection("game")]
 public sealed class loadtests
 {
+    public loadtests() { world.reset(); }
+
     [Fact]
     public void loadingbindsdefaultsappliespatchesandkeepsonebehaviourobject()
     {

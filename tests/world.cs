@@ -27,6 +27,8 @@ public sealed class world
     {
         GameStateListener.enterplacement();
         GUI.FocusControl("");
+        ToyBox.ToyWindowHandler.physics = false;
+        ToyBox.ToyWindowHandler.pathfinding = false;
         program.loadmap("Simulation");
         program.frames(1);
         ConfigFile fresh = new ConfigFile(Path.Combine(folder, "config", "run" + (++runs) + ".cfg"), true);
