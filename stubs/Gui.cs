@@ -94,8 +94,9 @@ namespace UnityEngine
             dragto = to;
         }
 
-        // Host: what OnGUI laid out in the last frame, one line a control.
+        // Host: what OnGUI laid out in the last frame, one line a control, and where its window was.
         public static List<string> lastdrawn { get { return drawn; } }
+        public static Rect lastwindow;
 
         internal static void record(string line) { drawing.Add(line); }
 
@@ -158,6 +159,7 @@ namespace UnityEngine
         {
             GUI.record("window " + text);
             GUI.window = screenRect;
+            GUI.lastwindow = screenRect;
             height = 22f;
             depth = 0;
             func(id);
