@@ -38,13 +38,13 @@ public static class program
         hit.point = crate.transform.position;
         arrow.Hit(hit, 1f);
         frames(1);
-        Console.WriteLine("crate hit for 400: renderer on " + crate.GetComponent<Renderer>().enabled + ", pieces " + pieces());
+        Console.WriteLine("crate hit for 400: renderer on " + crate.GetComponent<Renderer>().enabled + ", pieces " + pieces().Count);
 
         ToyWindowHandler.SaveLayout("demo");
         Console.WriteLine("saved: " + string.Join(", ", Directory.GetFiles(Path.Combine(ToyBox.Main.SavesDirPath, "Simulation"))));
         GameStateListener.enterplacement();
         frames(1);
-        Console.WriteLine("placement: renderer on " + crate.GetComponent<Renderer>().enabled + ", pieces " + pieces());
+        Console.WriteLine("placement: renderer on " + crate.GetComponent<Renderer>().enabled + ", pieces " + pieces().Count);
         enginehost.quit();
     }
 
@@ -121,13 +121,16 @@ public static class program
         for (int i = 0; i < count; i++) enginehost.frame(1f / 60f);
     }
 
-    public static int pieces()
+    /// <summary>
+    /// The debris pieces in the scene, oldest first.
+    /// </summary>
+    public static List<MeshFilter> pieces()
     {
-        int n = 0;
+        List<MeshFilter> found = new List<MeshFilter>();
         foreach (MeshFilter f in UnityEngine.Object.FindObjectsOfType<MeshFilter>())
         {
-            if (f.sharedMesh != null && f.sharedMesh.name == "bitttt") n++;
+            if (f.sharedMesh != null && f.sharedMesh.name == "bitttt") found.Add(f);
         }
-        return n;
+        return found;
     }
 }
