@@ -41,7 +41,8 @@ public static class program
         Console.WriteLine("crate hit for 400: renderer on " + crate.GetComponent<Renderer>().enabled + ", pieces " + pieces().Count);
 
         ToyWindowHandler.SaveLayout("demo");
-        Console.WriteLine("saved: " + string.Join(", ", Directory.GetFiles(Path.Combine(ToyBox.Main.SavesDirPath, "Simulation"))));
+        string saved = Path.Combine(ToyBox.Main.SavesDirPath, "Simulation", "demo.toyd");
+        Console.WriteLine("saved " + saved + ": " + File.ReadAllText(saved).Replace("\n", " / "));
         GameStateListener.enterplacement();
         frames(1);
         Console.WriteLine("placement: renderer on " + crate.GetComponent<Renderer>().enabled + ", pieces " + pieces().Count);
