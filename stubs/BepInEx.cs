@@ -22,9 +22,9 @@ namespace BepInEx
             this.Version = Version;
         }
 
-        public string GUID { get; private set; }
-        public string Name { get; private set; }
-        public string Version { get; private set; }
+        public readonly string GUID;
+        public readonly string Name;
+        public readonly string Version;
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
@@ -32,7 +32,7 @@ namespace BepInEx
     {
         public BepInDependency(string DependencyGUID) { this.DependencyGUID = DependencyGUID; }
 
-        public string DependencyGUID { get; private set; }
+        public readonly string DependencyGUID;
     }
 
     public static class Paths
@@ -50,8 +50,8 @@ namespace BepInEx
             Logger = new ManualLogSource(meta.Name);
         }
 
-        public ConfigFile Config { get; private set; }
-        protected ManualLogSource Logger { get; private set; }
+        public readonly ConfigFile Config;
+        protected readonly ManualLogSource Logger;
     }
 }
 
@@ -61,7 +61,7 @@ namespace BepInEx.Logging
     {
         public ManualLogSource(string sourceName) { SourceName = sourceName; }
 
-        public string SourceName { get; private set; }
+        public readonly string SourceName;
 
         public void LogError(object data) { Console.WriteLine("[Error  :" + SourceName + "] " + data); }
     }
@@ -78,7 +78,7 @@ namespace BepInEx.Configuration
     {
         public AcceptableValueList(params T[] acceptableValues) { AcceptableValues = acceptableValues; }
 
-        public T[] AcceptableValues { get; private set; }
+        public readonly T[] AcceptableValues;
 
         public override bool IsValid(object value) { return Array.IndexOf(AcceptableValues, (T)value) >= 0; }
     }
@@ -91,8 +91,8 @@ namespace BepInEx.Configuration
             AcceptableValues = acceptableValues;
         }
 
-        public string Description { get; private set; }
-        public AcceptableValueBase AcceptableValues { get; private set; }
+        public readonly string Description;
+        public readonly AcceptableValueBase AcceptableValues;
     }
 
     public abstract class ConfigEntryBase
