@@ -1,7 +1,7 @@
 // Stand-in for Unity's immediate-mode GUI (UnityEngine: GUI, GUILayout, Event). Nothing is drawn:
 // each frame OnGUI runs once, controls return what the user did to them, and what was laid out is
 // kept as text. Host-only members (lowercase) play the user: clickcontrol, typeinto, pressmouse,
-// dragmouse, and lastdrawn to read back the last frame.
+// dragmouse, and lastdrawn and lastwindow to read back the last frame.
 using System.Collections.Generic;
 
 namespace UnityEngine

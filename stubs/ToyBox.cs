@@ -174,8 +174,9 @@ namespace ToyBox
                 foreach (float f in n) sb.Append("\t" + f.ToString("R", c));
                 sb.Append("\t" + (b.IsMapLayer ? "1" : "0") + "\n");
             }
-            Directory.CreateDirectory(mapfolder());
-            File.WriteAllText(Path.Combine(mapfolder(), saveName + ".toyl"), sb.ToString());
+            string folder = mapfolder();
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, saveName + ".toyl"), sb.ToString());
         }
 
         /// <summary>
