@@ -134,8 +134,6 @@ namespace UnityEngine
     {
         static System.Random rng = new System.Random();
 
-        public static void InitState(int seed) { rng = new System.Random(seed); }
-
         // The upper bound is excluded for ints and included for floats, as in Unity.
         public static int Range(int min, int max) { return max > min ? rng.Next(min, max) : min; }
         public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
