@@ -168,6 +168,9 @@ namespace explodingtoysarefun
         float hpleffttt;
         bool hpreddyyy;
         bool itsdeddd;
+        // Whether the body was kinematic before breaking, so restoring gives a physics prop back
+        // its physics.
+        bool wasstilll;
         ToyBuilding tbuildd;
         Collider[] colsssz;
         readonly List<GameObject> mybitssszz = new List<GameObject>();
@@ -417,6 +420,7 @@ namespace explodingtoysarefun
             Rigidbody bodddy = GetComponent<Rigidbody>();
             if (bodddy != null)
             {
+                wasstilll = bodddy.isKinematic;
                 bodddy.isKinematic = true;
                 bodddy.detectCollisions = false;
             }
@@ -497,6 +501,7 @@ namespace explodingtoysarefun
                 Rigidbody bodddy = GetComponent<Rigidbody>();
                 if (bodddy != null)
                 {
+                    bodddy.isKinematic = wasstilll;
                     bodddy.detectCollisions = true;
                 }
             }

@@ -40,6 +40,7 @@ public sealed class breaktests
     [Fact]
     public void propbreaksbymaterialandcomesbackatplacement()
     {
+        ToyWindowHandler.physics = true;
         ToyBuilding a = program.spawn("crate", Vector3.zero);
         GameObject off = new GameObject("off");
         off.transform.SetParent(a.transform);
@@ -63,6 +64,7 @@ public sealed class breaktests
         program.frames(1);
         Assert.True(a.GetComponent<Renderer>().enabled);
         Assert.True(a.GetComponent<Collider>().enabled);
+        Assert.False(a.GetComponent<Rigidbody>().isKinematic);
         Assert.False(off.GetComponent<Collider>().enabled);
         Assert.Empty(program.pieces());
     }
