@@ -85,12 +85,12 @@ namespace explodingtoysarefun
                 if (rt != null && rtaff != null && newrt != null)
                 {
                     // example: shove row at (0,-40) and pathfinding row at (0,-70) give an offset
-                    // of (0,30), so the new row lands at (0,-10)
-                    Vector2 faffff = rt.anchoredPosition - rtaff.anchoredPosition; // no need to hardcode the move thing?
+                    // of (0,-30), so the new row lands at (0,-70) and the rows under it move down
+                    Vector2 faffff = rtaff.anchoredPosition - rt.anchoredPosition; // no need to hardcode the move thing?
                     newrt.anchoredPosition = rt.anchoredPosition + faffff;         // row thingy
                                                                                    // shift the one undddeerrr it as well should be ok :D
 
-                    foreach (Transform other in new[] { wnn.NodesVisibilityButton.transform, wnn.BakePathfindingButton.transform })
+                    foreach (Transform other in new[] { aff, wnn.NodesVisibilityButton.transform, wnn.BakePathfindingButton.transform })
                     {
                         RectTransform otherr = other as RectTransform;
                         if (otherr != null) otherr.anchoredPosition += new Vector2(0f, faffff.y);

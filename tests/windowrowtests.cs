@@ -27,6 +27,9 @@ public sealed class windowrowtests
         Assert.Equal(shove.GetSiblingIndex() + 1, ours.transform.parent.GetSiblingIndex());
         Assert.Equal("Enable prop destruct", ours.transform.parent.GetComponentInChildren<TMP_Text>(true).text);
         Assert.False(ours.isOn);
+        Assert.Equal(-70f, ((RectTransform)ours.transform.parent).anchoredPosition.y);
+        Assert.Equal(-100f, ((RectTransform)ToyWindow.Instance.AffectPathfindingToggle.transform.parent).anchoredPosition.y);
+        Assert.Equal(-160f, ((RectTransform)ToyWindow.Instance.BakePathfindingButton.transform).anchoredPosition.y);
 
         ToyWindowHandler.Selected = a.transform;
         ours.isOn = true;
