@@ -326,7 +326,9 @@ namespace explodingtoysarefun
             Vector3 funnnn = (outtwayyfrommee * 0.6f + whicwayy.normalized * 0.6f + Vector3.up * 0.3f).normalized;
             bodddy.velocity = funnnn * changesomestuffifulike.yeetforcee.Value * Random.Range(0.4f, 1.2f);
             bodddy.angularVelocity = Random.insideUnitSphere * 4f;
-            kidddd.AddComponent<bitgoraeas>().lyfeee = bittimeee;
+            bitgoraeas goneee = kidddd.AddComponent<bitgoraeas>();
+            goneee.lyfeee = bittimeee;
+            goneee.mymeshhh = tooonee;
             return kidddd;
         }
     }
@@ -338,6 +340,8 @@ namespace explodingtoysarefun
     sealed class bitgoraeas : MonoBehaviour
     {
         public float lyfeee;
+        // Made at runtime for this piece alone, so nothing else frees it.
+        public Mesh mymeshhh;
         float olddnesss;
         Vector3 ogsizeee;
         const float shrnkkkk = 1f;
@@ -373,6 +377,15 @@ namespace explodingtoysarefun
                 return;
             }
             transform.localScale = ogsizeee * (1f - shrnikeee);
+        }
+
+        /// <summary>
+        /// However the piece goes (lifetime, falling, the debris limit or its prop coming back),
+        /// its mesh goes with it.
+        /// </summary>
+        void OnDestroy()
+        {
+            Destroy(mymeshhh);
         }
     }
 

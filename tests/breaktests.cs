@@ -141,8 +141,10 @@ public sealed class breaktests
         pa.ouchhh(1000f, Vector3.zero, Vector3.forward);
         program.frames(90);
         Assert.InRange(program.pieces()[0].transform.localScale.x, 0.4f, 0.6f);
+        Mesh made = program.pieces()[0].sharedMesh;
         program.frames(40);
         Assert.Empty(program.pieces());
+        Assert.True(made == null);
 
         changesomestuffifulike.bitcapppp.Value = 3;
         mark(program.spawn("crate", Vector3.zero)).ouchhh(1000f, Vector3.zero, Vector3.forward);
