@@ -10,7 +10,7 @@ namespace explodingtoysarefun
     /// <summary>
     /// Mesh data copied out once per renderer, so slicing works on plain arrays.
     /// </summary>
-    sealed class meshbaggg
+    sealed class meshdata
     {
         public Transform trr;
         public Mesh mshh;
@@ -25,13 +25,13 @@ namespace explodingtoysarefun
     /// One debris piece: its source mesh and, for each submesh index, a flat index list with three
     /// entries per triangle.
     /// </summary>
-    sealed class bitjoobbb
+    sealed class piecejob
     {
-        public meshbaggg bagg;
+        public meshdata bagg;
         public Dictionary<int, List<int>> subtrizz = new Dictionary<int, List<int>>();
     }
 
-    static class chunkyeeterrr
+    static class debrisspawner
     {
         /// <summary>
         /// All debris from every prop, oldest first, used to enforce the debris limit.
@@ -42,9 +42,9 @@ namespace explodingtoysarefun
         /// Only enabled MeshRenderers with a readable shared mesh are used, since vertex data
         /// cannot be read otherwise. If none qualify, nothing spawns.
         /// </summary>
-        public static void makeitintopieceasa(Transform whoo, Vector3 wheretttt, Vector3 whicwayy, List<GameObject> ouutbitzz, howtogoboomm stylee, int bitcountt, float bittimeee)
+        public static void makeitintopieceasa(Transform whoo, Vector3 wheretttt, Vector3 whicwayy, List<GameObject> ouutbitzz, breakmode stylee, int bitcountt, float bittimeee)
         {
-            List<meshbaggg> shatteree = new List<meshbaggg>();
+            List<meshdata> shatteree = new List<meshdata>();
             MeshRenderer[] ridddd = whoo.GetComponentsInChildren<MeshRenderer>();
             for (int iii = 0; iii < ridddd.Length; iii++)
             {
@@ -58,7 +58,7 @@ namespace explodingtoysarefun
                     continue;
                 }
                 Mesh tooonee = meshyyy.sharedMesh;
-                meshbaggg thisoneee = new meshbaggg();
+                meshdata thisoneee = new meshdata();
                 thisoneee.trr = ridddd[iii].transform;
                 thisoneee.mshh = tooonee;
                 thisoneee.matzz = ridddd[iii].sharedMaterials;
@@ -76,10 +76,10 @@ namespace explodingtoysarefun
             {
                 return;
             }
-            List<bitjoobbb> joobzzz = new List<bitjoobbb>();
+            List<piecejob> joobzzz = new List<piecejob>();
             // By material, each submesh with at least one triangle becomes its own piece, across
             // all renderers.
-            if (stylee == howtogoboomm.bymatbitz)
+            if (stylee == breakmode.bymaterial)
             {
                 for (int iii = 0; iii < shatteree.Count; iii++)
                 {
@@ -89,7 +89,7 @@ namespace explodingtoysarefun
                         {
                             continue;
                         }
-                        bitjoobbb jobbb = new bitjoobbb();
+                        piecejob jobbb = new piecejob();
                         jobbb.bagg = shatteree[iii];
                         jobbb.subtrizz[jjj] = new List<int>(shatteree[iii].trizz[jjj]);
                         joobzzz.Add(jobbb);
@@ -125,7 +125,7 @@ namespace explodingtoysarefun
                 bitlnnee.Enqueue(toonerrr);
             }
             // The oldest debris is destroyed first until the queue is within the limit.
-            while (bitlnnee.Count > Mathf.Max(changesomestuffifulike.bitcapppp.Value, 1) )
+            while (bitlnnee.Count > Mathf.Max(settings.bitcapppp.Value, 1) )
             {
                 GameObject dumbbb = bitlnnee.Dequeue();
                 if (dumbbb != null)
@@ -141,7 +141,7 @@ namespace explodingtoysarefun
         /// clamped to 1 up to this mesh's triangle count. Seeds can repeat; on a tie the lower
         /// index wins, so a duplicate stays empty and is dropped.
         /// </summary>
-        private static void chopitupupup(meshbaggg bagg, int totalltri, List<bitjoobbb> joobzzz, int bitcountt)
+        private static void chopitupupup(meshdata bagg, int totalltri, List<piecejob> joobzzz, int bitcountt)
         {
             List<int> matidzz = new List<int>();
             List<int> asss = new List<int>();
@@ -173,7 +173,7 @@ namespace explodingtoysarefun
             {
                 centrrz[jjj] = centorrzz[Random.Range(0, miappp)];
             }
-            bitjoobbb[] bitsss = new bitjoobbb[bitamountt];
+            piecejob[] bitsss = new piecejob[bitamountt];
             for (int mmm = 0; mmm < miappp; mmm++)
             {
                 int coolboy = 0;
@@ -189,7 +189,7 @@ namespace explodingtoysarefun
                 }
                 if (bitsss[coolboy] == null)
                 {
-                    bitsss[coolboy] = new bitjoobbb();
+                    bitsss[coolboy] = new piecejob();
                     bitsss[coolboy].bagg = bagg;
                 }
                 List<int> trissziii;
@@ -215,9 +215,9 @@ namespace explodingtoysarefun
         /// Copies only the vertices this piece uses. The remap is shared across submeshes, so a
         /// vertex used by two materials is stored once.
         /// </summary>
-        private static GameObject bakeonearqrq(bitjoobbb jobbb, Vector3 wheretttt, Vector3 whicwayy, float bittimeee)
+        private static GameObject bakeonearqrq(piecejob jobbb, Vector3 wheretttt, Vector3 whicwayy, float bittimeee)
         {
-            meshbaggg bagg = jobbb.bagg;
+            meshdata bagg = jobbb.bagg;
             if (bagg.trr == null)
             {
                 return null;
@@ -324,9 +324,9 @@ namespace explodingtoysarefun
             // Blends away-from-hit, the hit direction and a little upward. Speed is 0.4–1.2 times
             // Debris fast, so 2.4–7.2 at the default 6.
             Vector3 funnnn = (outtwayyfrommee * 0.6f + whicwayy.normalized * 0.6f + Vector3.up * 0.3f).normalized;
-            bodddy.velocity = funnnn * changesomestuffifulike.yeetforcee.Value * Random.Range(0.4f, 1.2f);
+            bodddy.velocity = funnnn * settings.yeetforcee.Value * Random.Range(0.4f, 1.2f);
             bodddy.angularVelocity = Random.insideUnitSphere * 4f;
-            bitgoraeas goneee = kidddd.AddComponent<bitgoraeas>();
+            debrispiece goneee = kidddd.AddComponent<debrispiece>();
             goneee.lyfeee = bittimeee;
             goneee.mymeshhh = tooonee;
             return kidddd;
@@ -337,7 +337,7 @@ namespace explodingtoysarefun
     /// After lyfeee seconds the piece shrinks linearly over shrnkkkk seconds and is then destroyed.
     /// Falling below y = -300 destroys it at any time, even with no lifetime.
     /// </summary>
-    sealed class bitgoraeas : MonoBehaviour
+    sealed class debrispiece : MonoBehaviour
     {
         public float lyfeee;
         // Made at runtime for this piece alone, so nothing else frees it.

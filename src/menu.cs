@@ -8,9 +8,9 @@ using UnityEngine;
 
 namespace explodingtoysarefun
 {
-    enum howtogoboomm { rngbitzz, bymatbitz }
+    enum breakmode { random, bymaterial }
 
-    sealed class manitliveaea : MonoBehaviour
+    sealed class propmenu : MonoBehaviour
     {
         static bool menuuppp, menuhiddennn;
         static bool bigstuffopenn, needsavee;
@@ -36,7 +36,7 @@ namespace explodingtoysarefun
         {
             GameObject wiii = ToyWindowHandler.Window;
             menuuppp = !menuhiddennn && wiii != null && wiii.activeSelf;
-            if (!typinggg && Input.GetKeyDown(changesomestuffifulike.menukeyyyy.Value))
+            if (!typinggg && Input.GetKeyDown(settings.menukeyyyy.Value))
             {
                 menuhiddennn = !menuhiddennn;
             }
@@ -50,7 +50,7 @@ namespace explodingtoysarefun
                 try { dooo(); }
                 catch (Exception ohno)
                 {
-                    if (justinserthereandhere.loggyyy != null) justinserthereandhere.loggyyy.LogError("menu button did nto do the thing :( " + ohno);
+                    if (patcher.loggyyy != null) patcher.loggyyy.LogError("menu button did nto do the thing :( " + ohno);
                 }
             }
             // OnGUI stops running once the menu closes, so a focused box could never release the
@@ -63,7 +63,7 @@ namespace explodingtoysarefun
             if (needsavee && !typinggg)
             {
                 needsavee = false;
-                if (changesomestuffifulike.thecfgfilee != null) changesomestuffifulike.thecfgfilee.Save();
+                if (settings.thecfgfilee != null) settings.thecfgfilee.Save();
             }
         }
 
@@ -71,7 +71,7 @@ namespace explodingtoysarefun
         {
             // A change made while a box still had focus has not been saved by Update yet, so the
             // config is written on quit.
-            if (changesomestuffifulike.thecfgfilee != null) changesomestuffifulike.thecfgfilee.Save();
+            if (settings.thecfgfilee != null) settings.thecfgfilee.Save();
         }
 
         void OnGUI()
@@ -225,7 +225,7 @@ namespace explodingtoysarefun
         {
             Transform who = ToyWindowHandler.Selected;
             ToyBuilding spott = who != null ? who.GetComponent<ToyBuilding>() : null;
-            makeitgoaeaeaea kapow = who != null ? who.GetComponent<makeitgoaeaeaea>() : null;
+            breakableprop kapow = who != null ? who.GetComponent<breakableprop>() : null;
             if (spott == null)
             {
                 GUILayout.Label("Select a prop... foollll");
@@ -247,7 +247,7 @@ namespace explodingtoysarefun
                         // see the same set of controls.
                         doitnextframee = delegate
                         {
-                            if (gobb != null && gobb.GetComponent<makeitgoaeaeaea>() == null) gobb.AddComponent<makeitgoaeaeaea>();
+                            if (gobb != null && gobb.GetComponent<breakableprop>() == null) gobb.AddComponent<breakableprop>();
                         };
                     }
                     else
@@ -256,7 +256,7 @@ namespace explodingtoysarefun
                         {
                             if (gobb != null)
                             {
-                                makeitgoaeaeaea comm = gobb.GetComponent<makeitgoaeaeaea>();
+                                breakableprop comm = gobb.GetComponent<breakableprop>();
                                 // DestroyImmediate makes the removal visible to GetComponent in
                                 // the same frame, so a repeated toggle or "All on" does not still
                                 // see the old component.
@@ -281,7 +281,7 @@ namespace explodingtoysarefun
                     iareaeraroworaea("Pieces", "pcnt", ref kapow.mybitamountt, 1);
                     if (GUILayout.Button("Copy to same"))
                     {
-                        makeitgoaeaeaea srcc = kapow;
+                        breakableprop srcc = kapow;
                         string pathh = spott.path;
                         doitnextframee = delegate { letcopyitae(srcc, pathh); };
                     }
@@ -289,7 +289,7 @@ namespace explodingtoysarefun
             }
 
             GUILayout.Space(6f);
-            globboolroww("New props start on", changesomestuffifulike.newguysstartbonkk);
+            globboolroww("New props start on", settings.newguysstartbonkk);
             GUILayout.BeginHorizontal();
             if (GUILayout.Button("All on")) doitnextframee = turnemallonn;
             if (GUILayout.Button("All off")) doitnextframee = turnemalloffff;
@@ -302,27 +302,27 @@ namespace explodingtoysarefun
                 GUILayout.Label("Break style", GUILayout.Width(150f));
                 // Any stored value other than "Random" is shown as Material. Picking Material then
                 // writes "Material" over it.
-                int qq = GUILayout.SelectionGrid(changesomestuffifulike.hwtobreakk.Value == "Random" ? 1 : 0, new[] { "Material", "Random" }, 2);
+                int qq = GUILayout.SelectionGrid(settings.hwtobreakk.Value == "Random" ? 1 : 0, new[] { "Material", "Random" }, 2);
                 string newq = (qq == 1) ? "Random" : "Material";
-                if (newq != changesomestuffifulike.hwtobreakk.Value)
+                if (newq != settings.hwtobreakk.Value)
                 {
-                    changesomestuffifulike.hwtobreakk.Value = newq;
+                    settings.hwtobreakk.Value = newq;
                     needsavee = true;
                 }
                 GUILayout.EndHorizontal();
-                whatisthisgain("Prop strength", "gstr", changesomestuffifulike.ouchbudgett, 1f);
-                globboolroww("Size health", changesomestuffifulike.bigmeansbeefyy);
-                whatisthisgain("Damage mult", "gmul", changesomestuffifulike.hurtmultiii, 0.01f);
-                whatisthisgain("Weak hit ignore", "gweak", changesomestuffifulike.tooweakignoree, 0f);
-                aglobinrarow("Pieces", "gcnt", changesomestuffifulike.rngbitcountt, 1);
-                whatisthisgain("Debris time", "gbit", changesomestuffifulike.howlongbitssstay, 0f);
-                whatisthisgain("Debris fast", "gyeet", changesomestuffifulike.yeetforcee, 0f);
-                aglobinrarow("Debris limit", "gcap", changesomestuffifulike.bitcapppp, 1);
-                globboolroww("Pathfinding props break", changesomestuffifulike.mapguyscanbreakkk);
-                globboolroww("Units hit props", changesomestuffifulike.guysbonkwallsss);
-                whatisthisgain("Hit dist", "gbrch", changesomestuffifulike.howfarguyslookk, 0.1f);
-                globboolroww("Only when stuck", changesomestuffifulike.onlybonkifstuckk);
-                whatisthisgain("Stuck time", "gstk", changesomestuffifulike.howlongtillstuckk, 0f);
+                whatisthisgain("Prop strength", "gstr", settings.ouchbudgett, 1f);
+                globboolroww("Size health", settings.bigmeansbeefyy);
+                whatisthisgain("Damage mult", "gmul", settings.hurtmultiii, 0.01f);
+                whatisthisgain("Weak hit ignore", "gweak", settings.tooweakignoree, 0f);
+                aglobinrarow("Pieces", "gcnt", settings.rngbitcountt, 1);
+                whatisthisgain("Debris time", "gbit", settings.howlongbitssstay, 0f);
+                whatisthisgain("Debris fast", "gyeet", settings.yeetforcee, 0f);
+                aglobinrarow("Debris limit", "gcap", settings.bitcapppp, 1);
+                globboolroww("Pathfinding props break", settings.mapguyscanbreakkk);
+                globboolroww("Units hit props", settings.guysbonkwallsss);
+                whatisthisgain("Hit dist", "gbrch", settings.howfarguyslookk, 0.1f);
+                globboolroww("Only when stuck", settings.onlybonkifstuckk);
+                whatisthisgain("Stuck time", "gstk", settings.howlongtillstuckk, 0f);
             }
             // Only the top 22 pixels, the title bar, act as the drag handle, so clicks on the
             // controls below are not taken as drags.
@@ -334,9 +334,9 @@ namespace explodingtoysarefun
             for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
             {
                 ToyBuilding bb = ToyBuilding.Buildings[iii];
-                if (bb != null && bb.GetComponent<makeitgoaeaeaea>() == null)
+                if (bb != null && bb.GetComponent<breakableprop>() == null)
                 {
-                    bb.gameObject.AddComponent<makeitgoaeaeaea>();
+                    bb.gameObject.AddComponent<breakableprop>();
                 }
             }
         }
@@ -346,7 +346,7 @@ namespace explodingtoysarefun
             for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
             {
                 ToyBuilding bb = ToyBuilding.Buildings[iii];
-                makeitgoaeaeaea comm = bb != null ? bb.GetComponent<makeitgoaeaeaea>() : null;
+                breakableprop comm = bb != null ? bb.GetComponent<breakableprop>() : null;
                 if (comm != null)
                 {
                     UnityEngine.Object.DestroyImmediate(comm);
@@ -354,7 +354,7 @@ namespace explodingtoysarefun
             }
         }
 
-        static void letcopyitae(makeitgoaeaeaea srcc, string pathh)
+        static void letcopyitae(breakableprop srcc, string pathh)
         {
             if (srcc == null)
             {
@@ -366,8 +366,8 @@ namespace explodingtoysarefun
                 // Props are matched by path. A matching prop without the component gets one, and
                 // the source itself is skipped.
                 if (bb == null || bb.path != pathh) continue;
-                makeitgoaeaeaea comm = bb.GetComponent<makeitgoaeaeaea>();
-                if (comm == null) comm = bb.gameObject.AddComponent<makeitgoaeaeaea>();
+                breakableprop comm = bb.GetComponent<breakableprop>();
+                if (comm == null) comm = bb.gameObject.AddComponent<breakableprop>();
                 if (comm != srcc)
                 {
                     comm.stealsettingsfromm(srcc);

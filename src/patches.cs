@@ -20,7 +20,7 @@ namespace explodingtoysarefun
     /// adds the prop destruction row to the toy window once per window instance and wires it to the
     /// selected prop
     /// </summary>
-    internal sealed class aeauiiiiiiiiii : MonoBehaviour
+    internal sealed class windowrow : MonoBehaviour
     {
         int didthiswinnn;
         void Update()
@@ -36,7 +36,7 @@ namespace explodingtoysarefun
             didthiswinnn = f.GetInstanceID();                       // remembering thisss one
 
             try { slapitinthewinn(f); }        // slapppp the die if you bonkkk option
-            catch (Exception errrr) { if (justinserthereandhere.loggyyy != null) justinserthereandhere.loggyyy.LogError("could nto put the toggle thing in toyboxxxx window :( " + errrr); }
+            catch (Exception errrr) { if (patcher.loggyyy != null) patcher.loggyyy.LogError("could nto put the toggle thing in toyboxxxx window :( " + errrr); }
         }
         static Transform wheresrowwwhh(Toggle tgg)
         {
@@ -101,17 +101,17 @@ namespace explodingtoysarefun
             neecheckks.onValueChanged.AddListener(toglflipdd); // fliperoooo the thingg
 
             // keeps the checkbox matching whatever is selected, every frame
-            newwboxxhhh.AddComponent<toggleeyeballl>().togg = neecheckks; // synccccc the checkkkkk win in toyboxx window 
+            newwboxxhhh.AddComponent<togglesync>().togg = neecheckks; // synccccc the checkkkkk win in toyboxx window 
         }
         static void toglflipdd(bool onnn)
         {
             Transform seltd = ToyWindowHandler.Selected;           // the thinggggg thatttt i gotttt selectedddddd
             if (seltd == null) return;
-            makeitgoaeaeaea rnnngbrooo = seltd.GetComponent<makeitgoaeaeaea >();  // so do i already have my badsauce
+            breakableprop rnnngbrooo = seltd.GetComponent<breakableprop >();  // so do i already have my badsauce
 
             // add or remove only when the state differs, so toggling never stacks a second
             // component
-            if (onnn && rnnngbrooo == null) { seltd.gameObject.AddComponent<makeitgoaeaeaea>(); return; } // i wanna bonk but zero thingggg
+            if (onnn && rnnngbrooo == null) { seltd.gameObject.AddComponent<breakableprop>(); return; } // i wanna bonk but zero thingggg
             // DestroyImmediate makes the component gone right away, so a GetComponent later in
             // this frame already returns null
             if (!onnn && rnnngbrooo != null) UnityEngine.Object.DestroyImmediate(rnnngbrooo); // but youu got soameeee we removeeee
@@ -120,7 +120,7 @@ namespace explodingtoysarefun
     /// <summary>
     /// keeps the toggle's check state and interactable flag matching the current selection
     /// </summary>
-    internal sealed class toggleeyeballl : MonoBehaviour
+    internal sealed class togglesync : MonoBehaviour
     {
         public Toggle togg;
         void Update()
@@ -128,7 +128,7 @@ namespace explodingtoysarefun
             if (togg == null) return;
 
             Transform seltd = ToyWindowHandler.Selected;
-            bool shoulddcheckkk = seltd != null && seltd.GetComponent<makeitgoaeaeaea>() != null;  // thingggg i have soaaceee or not
+            bool shoulddcheckkk = seltd != null && seltd.GetComponent<breakableprop>() != null;  // thingggg i have soaaceee or not
 
             // SetIsOnWithoutNotify keeps this sync from calling toglflipdd and adding or removing
             // the component itself
@@ -140,15 +140,15 @@ namespace explodingtoysarefun
     /// adds projectile damage to marked props before the normal hit logic runs
     /// </summary>
     [HarmonyPatch(typeof(ProjectileHit), "Hit")]
-    internal static class arrowpokesthingg
+    internal static class projectilepatch
     {
         static void Prefix(ProjectileHit __instance, RaycastHit sentHit, float multiplier)
         {
             // skips projectiles already marked done; as a Prefix this sees the state before Hit
             // runs
-            if (makeitgoaeaeaea.everybonkk.Count == 0 || __instance.done) return;
+            if (breakableprop.everybonkk.Count == 0 || __instance.done) return;
 
-            makeitgoaeaeaea rrrr = makeitgoaeaeaea.whosbonkabull(sentHit.collider);   // seeeeedd on a thinggg?
+            breakableprop rrrr = breakableprop.whosbonkabull(sentHit.collider);   // seeeeedd on a thinggg?
             if (rrrr == null) return;
 
             // per-frame damage weapons get scaled by frame time: at 60 fps Time.deltaTime is about
@@ -161,14 +161,14 @@ namespace explodingtoysarefun
     /// applies melee damage to marked props using the same impulse scaling as the weapon
     /// </summary>
     [HarmonyPatch(typeof(CollisionWeapon), "OnCollisionEnter")]
-    internal static class swordwhackthinn
+    internal static class meleepatch
     {
         static void Postfix(CollisionWeapon __instance, Collision collision)
         {
-            if (makeitgoaeaeaea.everybonkk.Count == 0) return;  // quick skip
+            if (breakableprop.everybonkk.Count == 0) return;  // quick skip
             // weapons that only collide with rigs ignore hits on things without a rigidbody
             if (__instance.onlyCollideWithRigs && collision.rigidbody == null) return;  // wall whack
-            makeitgoaeaeaea rrrr = makeitgoaeaeaea.whosbonkabull(collision.collider); // someonee bonk
+            breakableprop rrrr = breakableprop.whosbonkabull(collision.collider); // someonee bonk
             if (rrrr == null) return;
 
             MeleeWeapon maybeeeeee = __instance.GetComponent<MeleeWeapon>();        // couldnt find anyyy class for swingg :(
@@ -203,11 +203,11 @@ namespace explodingtoysarefun
     /// applies falloff damage from each explosion to marked props inside its radius
     /// </summary>
     [HarmonyPatch(typeof(Explosion), "Explode")]
-    internal static class boomtouchthingg
+    internal static class explosionpatch
     {
         static void Postfix(Explosion __instance)
         {
-            if (makeitgoaeaeaea.everybonkk.Count == 0) return;
+            if (breakableprop.everybonkk.Count == 0) return;
             Vector3 bkbkbkbfhhh = __instance.transform.position;                // ggg? here shud be good tho maybeeeee fixx i sayyy outttddd click?
             // keeps radius above zero so the falloff never divides by zero
             float rad = Mathf.Max(__instance.radius, 0.01f);     // bonky ball seen
@@ -216,9 +216,9 @@ namespace explodingtoysarefun
             
             // going backwards keeps the remaining indexes valid if entries get removed during the
             // loop
-            for (int levelll = makeitgoaeaeaea.everybonkk.Count - 1; levelll >= 0; levelll--) // backword soooo i can remove booom soooo its not copiee issue
+            for (int levelll = breakableprop.everybonkk.Count - 1; levelll >= 0; levelll--) // backword soooo i can remove booom soooo its not copiee issue
             {
-                makeitgoaeaeaea rrrrr = makeitgoaeaeaea.everybonkk[levelll];
+                breakableprop rrrrr = breakableprop.everybonkk[levelll];
                 if (rrrrr == null) continue;                                       // damm badsauce auto removee gone bye broo/promblem
                 float howfarrr;
                 if (!rrrrr.howfaraweeeboom(bkbkbkbfhhh, (int)__instance.layerMask, out howfarrr)) continue; // out of blows mask??
@@ -236,7 +236,7 @@ namespace explodingtoysarefun
     /// <summary>
     /// writes and reads the .toyd file that sits next to a .toyl layout
     /// </summary>
-    internal static class sidekickfilee
+    internal static class sidefile
     {
         public static List<ToyBuilding> olddstuffff = new List<ToyBuilding> (); // this is beforeeeeeee
         /// <summary>
@@ -283,7 +283,7 @@ namespace explodingtoysarefun
                 for (int levellllllll = 0; levellllllll < ToyBuilding.Buildings.Count; levellllllll++)
                 {
                     ToyBuilding x = ToyBuilding.Buildings[levellllllll] ;
-                    makeitgoaeaeaea rrrr = x != null ? x.GetComponent<makeitgoaeaeaea>() : null; // is thiss anotherrr anyy bonkkkkk badsauceeee
+                    breakableprop rrrr = x != null ? x.GetComponent<breakableprop>() : null; // is thiss anotherrr anyy bonkkkkk badsauceeee
                     // entries are written in ToyBuilding.Buildings order and read back by index
                     // over the newly spawned buildings, so both lists have to come out in the same
                     // order
@@ -292,7 +292,7 @@ namespace explodingtoysarefun
                 }
                 File.WriteAllText(sidefilepthh(toylpathhh), line.ToString()); 
             }
-            catch (Exception errrr) { if (justinserthereandhere.loggyyy != null) justinserthereandhere.loggyyy.LogError("no save pro destruc flag4qea :( " + errrr); }
+            catch (Exception errrr) { if (patcher.loggyyy != null) patcher.loggyyy.LogError("no save pro destruc flag4qea :( " + errrr); }
         }
         public static void readitbakk(string toylpathhh)
         {
@@ -320,8 +320,8 @@ namespace explodingtoysarefun
                         // the component keeps it even if its entry is "0"
                         if (partsssss[0] != "1") continue; // this one got no badsauce col button hotey por ukkkk
 
-                        makeitgoaeaeaea rrrr = aftericeee[levell].GetComponent<makeitgoaeaeaea>();
-                        if (rrrr == null) rrrr = aftericeee[levell].gameObject.AddComponent<makeitgoaeaeaea>();       // make me egotheryyy uqggedd
+                        breakableprop rrrr = aftericeee[levell].GetComponent<breakableprop>();
+                        if (rrrr == null) rrrr = aftericeee[levell].gameObject.AddComponent<breakableprop>();       // make me egotheryyy uqggedd
                         rrrr.unsquishitupp(partsssss);                                       // fillitwithnumbers
                     }
                     return; 
@@ -331,53 +331,53 @@ namespace explodingtoysarefun
                 for (int levell= 0; levell< aftericeee.Count; levell++)
                 {
                     if (txttzzzzz[levell] != '1') continue;
-                    if (aftericeee[levell].GetComponent<makeitgoaeaeaea>() == null) aftericeee[levell].gameObject.AddComponent<makeitgoaeaeaea>(); // badgayyy see you bakkkkkkkkk
+                    if (aftericeee[levell].GetComponent<breakableprop>() == null) aftericeee[levell].gameObject.AddComponent<breakableprop>(); // badgayyy see you bakkkkkkkkk
                 }
             }
-            catch (Exception errrr) { if (justinserthereandhere.loggyyy != null) justinserthereandhere.loggyyy.LogError("no load the prop destruc info/flags/whatever :( " + errrr); }
+            catch (Exception errrr) { if (patcher.loggyyy != null) patcher.loggyyy.LogError("no load the prop destruc info/flags/whatever :( " + errrr); }
         }
     }
     /// <summary>
     /// writes the side file after the layout itself has been saved
     /// </summary>
     [HarmonyPatch(typeof(ToyWindowHandler), "SaveLayout")] //    THE saveeee button and badsauce savvvvveeee
-    internal static class savealsoo
+    internal static class savepatch
     {
-        static void Postfix(string saveName) { sidekickfilee.writeitdwnn(saveName); }
+        static void Postfix(string saveName) { sidefile.writeitdwnn(saveName); }
     }
     [HarmonyPatch(typeof(ToyWindowHandler), "LoadButtonClick")] //    THE load button
-    internal static class loadalsoooo
+    internal static class loadpatch
     {
         /// <summary>
         /// snapshot in Prefix, read in Postfix, so only the buildings this load spawned get matched
         /// to the saved lines
         /// </summary>
-        static void Prefix() { sidekickfilee.snappiccc(); }
-        static void Postfix(string path) { sidekickfilee.readitbakk(path); }
+        static void Prefix() { sidefile.snappiccc(); }
+        static void Postfix(string path) { sidefile.readitbakk(path); }
     }
     /// <summary>
     /// when new buildings start marked is enabled, marks only the buildings this click spawned
     /// </summary>
     [HarmonyPatch(typeof(ToyWindowHandler), "ButtonClick")] //    THE spawun place guy button
-    internal static class newprophiii
+    internal static class spawnpatch
     {
-        static void Prefix() { sidekickfilee.snappiccc(); }
+        static void Prefix() { sidefile.snappiccc(); }
         static void Postfix()
         {
             // nothing is marked automatically unless this setting is on
-            if (!changesomestuffifulike.newguysstartbonkk.Value) return;                 // if u wanttttt
-            List<ToyBuilding> fresh = sidekickfilee.wtfsnewwwz() ; // see if any windowww guy are new culllllll
+            if (!settings.newguysstartbonkk.Value) return;                 // if u wanttttt
+            List<ToyBuilding> fresh = sidefile.wtfsnewwwz() ; // see if any windowww guy are new culllllll
             for (int levell= 0; levell< fresh.Count; levell++)
             {
-                if (fresh[levell].GetComponent<makeitgoaeaeaea>() == null) // just in caseeeeee
-                    fresh[levell].gameObject.AddComponent<makeitgoaeaeaea>();
+                if (fresh[levell].GetComponent<breakableprop>() == null) // just in caseeeeee
+                    fresh[levell].gameObject.AddComponent<breakableprop>();
             }
         }
     }
     /// <summary>
     /// during a fight, makes units attack marked props that block their way to a target
     /// </summary>
-    internal sealed class makethemfightwallscuzdumb : MonoBehaviour // no bonkk guyssss stop on wallllssssssss>:(
+    internal sealed class blockedunits : MonoBehaviour // no bonkk guyssss stop on wallllssssssss>:(
     {
         /// <summary>
         /// also used as the sphere cast radius and as the stuck time added on each check
@@ -388,17 +388,17 @@ namespace explodingtoysarefun
         bool yelledalreadyy;                       // just one ladyyyy warning pleeeeee
         void Update()
         {
-            if (!makeitgoaeaeaea.fighttimee)                     // time notttttt donee gittt baggggbyeee
+            if (!breakableprop.fighttimee)                     // time notttttt donee gittt baggggbyeee
             {
                 // stuck timers reset between fights
                 if (stuckforrr.Count > 0) stuckforrr.Clear();
                 return;
             }
-            if (!changesomestuffifulike.guysbonkwallsss.Value || makeitgoaeaeaea.everybonkk.Count == 0) return;// i dont wannn aw laddy if noo badsauce byeeeee page
+            if (!settings.guysbonkwallsss.Value || breakableprop.everybonkk.Count == 0) return;// i dont wannn aw laddy if noo badsauce byeeeee page
             if (Time.time < nextlookkk) return;                 // ugh ycoll downnn>:( before checckkingggg saveee
             nextlookkk = Time.time + howoftenlookk;
             try { lookatemalll(); }
-            catch (Exception e) { if (!yelledalreadyy && justinserthereandhere.loggyyy != null) justinserthereandhere.loggyyy.LogError("units did nto bonk the walll :( " + e); yelledalreadyy = true; } // one lady
+            catch (Exception e) { if (!yelledalreadyy && patcher.loggyyy != null) patcher.loggyyy.LogError("units did nto bonk the walll :( " + e); yelledalreadyy = true; } // one lady
         }
         void lookatemalll()
         {
@@ -438,7 +438,7 @@ namespace explodingtoysarefun
                 }
                 goooo /= lennnn;                               // mormalloze
 
-                if (changesomestuffifulike.onlybonkifstuckk.Value)
+                if (settings.onlybonkifstuckk.Value)
                 {
                     Vector3 gofbrfff = rigg.velocity;
                     gofbrfff.y = 0f;                                // ignore lkifff slide downnnn
@@ -450,12 +450,12 @@ namespace explodingtoysarefun
                     if (gofbrfff.magnitude < 0.8f) timeee += howoftenlookk; // slow moogveee twill add
                     else timeee = 0f; // a lot forwardddd< still cmang
                     stuckforrr[iddddd] = timeee; // new monhey for him
-                    if (timeee < changesomestuffifulike.howlongtillstuckk.Value) continue;   // not stuckkkkk????????? faster to next guyyyyyyyyyyyy
+                    if (timeee < settings.howlongtillstuckk.Value) continue;   // not stuckkkkk????????? faster to next guyyyyyyyyyyyy
                 }
 
                 // look distance never goes below 0.1
-                RaycastHit[] cccoyyy = Physics.SphereCastAll(from, howoftenlookk, goooo, Mathf.Max(changesomestuffifulike.howfarguyslookk.Value, 0.1f), Physics.AllLayers, QueryTriggerInteraction.Ignore);
-                makeitgoaeaeaea blokkkkked = null;              
+                RaycastHit[] cccoyyy = Physics.SphereCastAll(from, howoftenlookk, goooo, Mathf.Max(settings.howfarguyslookk.Value, 0.1f), Physics.AllLayers, QueryTriggerInteraction.Ignore);
+                breakableprop blokkkkked = null;              
                 float howfarThingAhead = float.MaxValue;                      
                 Vector3 howclose= from;                     
 
@@ -464,7 +464,7 @@ namespace explodingtoysarefun
                     RaycastHit brrrrrr = cccoyyy[levelll];                 // TELL MEE about it
                     // keeps only the nearest marked, non-dead prop along the path
                     if (brrrrrr.collider == null || brrrrrr.distance >= howfarThingAhead) continue;       // some closeeee guy??? no?? next
-                    makeitgoaeaeaea rrrr = makeitgoaeaeaea.whosbonkabull(brrrrrr.collider);   //i gotthe badsause
+                    breakableprop rrrr = breakableprop.whosbonkabull(brrrrrr.collider);   //i gotthe badsause
                     if (rrrr == null || rrrr.areudeddd) continue;                 // ddeadlyyyyyynooo oaoapsddhjj
 
                     howfarThingAhead = brrrrrr.distance;                         // CLOSEE one iss this says we 
@@ -513,11 +513,11 @@ namespace explodingtoysarefun
         }
     }
     [HarmonyPatch(typeof(RuntimeGizmos.TransformGizmo), "GetTarget")] // no clickings vbehindddd the mennnnnu
-    internal static class noclickbehindmenuu
+    internal static class gizmopatch
     {
         /// <summary>
         /// returning false makes Harmony skip the original GetTarget while mouseonmenuuu is true
         /// </summary>
-        static bool Prefix() { return !manitliveaea.mouseonmenuuu(); } // false is like d oll diddtttnotttt bonnnknkk>:(
+        static bool Prefix() { return !propmenu.mouseonmenuuu(); } // false is like d oll diddtttnotttt bonnnknkk>:(
     }
 }

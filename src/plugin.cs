@@ -21,20 +21,20 @@ namespace explodingtoysarefun
         /// </summary>
         void Awake()
         {
-            changesomestuffifulike.bindddd(Config);
+            settings.bindddd(Config);
             // Setting a value from code no longer writes the file each time, so the file is only
             // written when Save is called on it.
             Config.SaveOnConfigSet = false;
-            justinserthereandhere.loggyyy = Logger;
-            justinserthereandhere.patchemalll(new Harmony("lanretro.toyboxdestroy"));
+            patcher.loggyyy = Logger;
+            patcher.patchemalll(new Harmony("lanretro.toyboxdestroy"));
 
             // One object that survives scene loads carries all three behaviours, so loading a map
             // does not remove them.
             GameObject whohasdamnee = new GameObject("aeauiiiiiiiiii");
             UnityEngine.Object.DontDestroyOnLoad(whohasdamnee);
-            whohasdamnee.AddComponent<aeauiiiiiiiiii>();
-            whohasdamnee.AddComponent<makethemfightwallscuzdumb>();
-            whohasdamnee.AddComponent<manitliveaea>();
+            whohasdamnee.AddComponent<windowrow>();
+            whohasdamnee.AddComponent<blockedunits>();
+            whohasdamnee.AddComponent<propmenu>();
         }
     }
 
@@ -42,7 +42,7 @@ namespace explodingtoysarefun
     /// Patches one class at a time, so a class that throws is logged and skipped and the rest still
     /// get applied.
     /// </summary>
-    static class justinserthereandhere
+    static class patcher
     {
         public static BepInEx.Logging.ManualLogSource loggyyy; //picks up every harmony patch in the dll so you cant forget one
         public static void patchemalll(Harmony hrmmm) 
@@ -50,7 +50,7 @@ namespace explodingtoysarefun
             Type[] alllssz;
             try
             {
-                alllssz = typeof(justinserthereandhere).Assembly.GetTypes();
+                alllssz = typeof(patcher).Assembly.GetTypes();
             }
             catch (ReflectionTypeLoadException ohhhwhy)
             {
@@ -84,7 +84,7 @@ namespace explodingtoysarefun
         }
     }
 
-    static class changesomestuffifulike //holds all the config settings
+    static class settings //holds all the config settings
     {
         public static ConfigEntry<string> hwtobreakk;
         public static ConfigEntry<float> ouchbudgett;
@@ -122,7 +122,7 @@ namespace explodingtoysarefun
             hurtmultiii = ccc.Bind("Destruction", "Damage mult", 1f, "higher means props break easier");
             tooweakignoree = ccc.Bind("Destruction", "Weak hit ignore", 0f, "hits that do less than this do not do any damage to props");
             rngbitcountt = ccc.Bind("Destruction", "Random break size amount", 12, "how many pieces a prop breaks into when break style is Random");
-            // Zero or less means debris never times out, because bitgoraeas skips its timer then.
+            // Zero or less means debris never times out, because debrispiece skips its timer then.
             howlongbitssstay = ccc.Bind("Destruction", "Debris timee", 20f, "how many seconds until the debris disappear. 0 is forever, forever is laggy.");
             yeetforcee = ccc.Bind("Destruction", "Debris fast", 6f, "how fast the pieces get launched from origin");
             // Values below 1 are treated as 1 when debris is trimmed.
@@ -134,9 +134,9 @@ namespace explodingtoysarefun
             onlybonkifstuckk = ccc.Bind("Units", "Only when stuck", true, "units only hit props after they stop moving. turn it off and they hit any prop in te way");
             howlongtillstuckk = ccc.Bind("Units", "Stuck time", 0.8f, "how many seconds a unit stands still before its stuck");
         }
-        public static howtogoboomm whichstylee()
+        public static breakmode whichstylee()
         {
-            return hwtobreakk.Value == "Random" ? howtogoboomm.rngbitzz : howtogoboomm.bymatbitz;
+            return hwtobreakk.Value == "Random" ? breakmode.random : breakmode.bymaterial;
         }
     }
 
@@ -146,12 +146,12 @@ namespace explodingtoysarefun
     /// colliders when it breaks, and brings them back when placement starts or when it is
     /// destroyed.
     /// </summary>
-    sealed class makeitgoaeaeaea : GameStateListener
+    sealed class breakableprop : GameStateListener
     {
         /// <summary>
         /// Filled in Awake and emptied in OnDestroy, so it only holds live props.
         /// </summary>
-        public static readonly List<makeitgoaeaeaea> everybonkk = new List<makeitgoaeaeaea>();
+        public static readonly List<breakableprop> everybonkk = new List<breakableprop>();
         /// <summary>
         /// One flag shared by every prop, set by the game state callbacks.
         /// </summary>
@@ -224,13 +224,13 @@ namespace explodingtoysarefun
         /// Searches upward from the hit collider, so a collider on any child finds the prop; null
         /// in gives null out.
         /// </summary>
-        public static makeitgoaeaeaea whosbonkabull(Collider ccc)
+        public static breakableprop whosbonkabull(Collider ccc)
         {
             if (ccc == null)
             {
                 return null;
             }
-            return ccc.GetComponentInParent<makeitgoaeaeaea>();
+            return ccc.GetComponentInParent<breakableprop>();
         }
 
         /// <summary>
@@ -244,8 +244,8 @@ namespace explodingtoysarefun
             {
                 return Mathf.Max(myouchbudgett, 1f);
             }
-            float mathhh = changesomestuffifulike.ouchbudgett.Value;
-            if (changesomestuffifulike.bigmeansbeefyy.Value)
+            float mathhh = settings.ouchbudgett.Value;
+            if (settings.bigmeansbeefyy.Value)
             {
                 Renderer[] ridddd = GetComponentsInChildren<Renderer>();
                 // The first renderer's bounds seed the box, because a default Bounds sits at the
@@ -284,30 +284,30 @@ namespace explodingtoysarefun
             hpreddyyy = true;
         }
 
-        public howtogoboomm whichstyleformee()
+        public breakmode whichstyleformee()
         {
             if (myboomstylee == 1)
             {
-                return howtogoboomm.bymatbitz;
+                return breakmode.bymaterial;
             }
             if (myboomstylee == 2)
             {
-                return howtogoboomm.rngbitzz;
+                return breakmode.random;
             }
-            return changesomestuffifulike.whichstylee();
+            return settings.whichstylee();
         }
         public int howmanybitsformee()
         {
-            return mybitamountt >= 1 ? mybitamountt : changesomestuffifulike.rngbitcountt.Value;
+            return mybitamountt >= 1 ? mybitamountt : settings.rngbitcountt.Value;
         }
         public float howlongbitsformee()
         {
-            return mybitstayyy >= 0f ? mybitstayyy : changesomestuffifulike.howlongbitssstay.Value;
+            return mybitstayyy >= 0f ? mybitstayyy : settings.howlongbitssstay.Value;
         }
         /// <summary>
         /// Copies only the per-prop overrides, not health or broken state.
         /// </summary>
-        public void stealsettingsfromm(makeitgoaeaeaea otherr)
+        public void stealsettingsfromm(breakableprop otherr)
         {
             myouchbudgett = otherr.myouchbudgett;
             myboomstylee = otherr.myboomstylee;
@@ -357,7 +357,7 @@ namespace explodingtoysarefun
             }
             // Map-layer props are only protected when this setting is off; the ToyBuilding lookup
             // is cached after the first hit.
-            if (!changesomestuffifulike.mapguyscanbreakkk.Value)
+            if (!settings.mapguyscanbreakkk.Value)
             {
                 if (tbuildd == null)
                 {
@@ -368,8 +368,8 @@ namespace explodingtoysarefun
                     return;
                 }
             }
-            float dmgggg = howmuchowwwie * changesomestuffifulike.hurtmultiii.Value;
-            if (dmgggg <= changesomestuffifulike.tooweakignoree.Value || dmgggg <= 0f)
+            float dmgggg = howmuchowwwie * settings.hurtmultiii.Value;
+            if (dmgggg <= settings.tooweakignoree.Value || dmgggg <= 0f)
             {
                 return;
             }
@@ -388,13 +388,13 @@ namespace explodingtoysarefun
             {
                 // A debris failure is only logged, and the prop is still hidden below, so it never
                 // stays visible and solid after breaking.
-                chunkyeeterrr.makeitintopieceasa(transform, wheretttt, whicwayy, mybitssszz, whichstyleformee(), howmanybitsformee(), howlongbitsformee());
+                debrisspawner.makeitintopieceasa(transform, wheretttt, whicwayy, mybitssszz, whichstyleformee(), howmanybitsformee(), howlongbitsformee());
             }
             catch (Exception whyyy)
             {
-                if (justinserthereandhere.loggyyy != null)
+                if (patcher.loggyyy != null)
                 {
-                    justinserthereandhere.loggyyy.LogError("thing broke but the debrissssss did nto spawn :( " + whyyy);
+                    patcher.loggyyy.LogError("thing broke but the debrissssss did nto spawn :( " + whyyy);
                 }
             }
             // Only parts enabled right now are recorded, so restoring does not switch on parts

@@ -32,9 +32,9 @@ public sealed class breaktests
         return found;
     }
 
-    static makeitgoaeaeaea mark(ToyBuilding b)
+    static breakableprop mark(ToyBuilding b)
     {
-        return b.gameObject.AddComponent<makeitgoaeaeaea>();
+        return b.gameObject.AddComponent<breakableprop>();
     }
 
     [Fact]
@@ -45,7 +45,7 @@ public sealed class breaktests
         GameObject off = new GameObject("off");
         off.transform.SetParent(a.transform);
         off.AddComponent<BoxCollider>().enabled = false;
-        makeitgoaeaeaea pa = mark(a);
+        breakableprop pa = mark(a);
         GameStateListener.enterbattle();
         pa.ouchhh(1000f, Vector3.zero, Vector3.forward);
 
@@ -72,13 +72,13 @@ public sealed class breaktests
     [Fact]
     public void healthanddamagerules()
     {
-        makeitgoaeaeaea wall = mark(program.spawn("wall", Vector3.zero));
+        breakableprop wall = mark(program.spawn("wall", Vector3.zero));
         Assert.Equal(225f, wall.howbeefyamii(), 3);
-        changesomestuffifulike.bigmeansbeefyy.Value = false;
+        settings.bigmeansbeefyy.Value = false;
         Assert.Equal(150f, wall.howbeefyamii());
 
         wall.myouchbudgett = 25f;
-        changesomestuffifulike.tooweakignoree.Value = 20f;
+        settings.tooweakignoree.Value = 20f;
         GameStateListener.enterbattle();
         wall.ouchhh(20f, Vector3.zero, Vector3.forward);
         wall.ouchhh(21f, Vector3.zero, Vector3.forward);
@@ -86,17 +86,17 @@ public sealed class breaktests
         wall.ouchhh(21f, Vector3.zero, Vector3.forward);
         Assert.True(wall.areudeddd);
 
-        makeitgoaeaeaea doubled = mark(program.spawn("wall", Vector3.one));
+        breakableprop doubled = mark(program.spawn("wall", Vector3.one));
         doubled.myouchbudgett = 25f;
-        changesomestuffifulike.hurtmultiii.Value = 2f;
+        settings.hurtmultiii.Value = 2f;
         doubled.ouchhh(13f, Vector3.zero, Vector3.forward);
         Assert.True(doubled.areudeddd);
 
-        changesomestuffifulike.mapguyscanbreakkk.Value = false;
+        settings.mapguyscanbreakkk.Value = false;
         ToyBuilding maplayer = program.spawn("wall", Vector3.up);
         maplayer.IsMapLayer = true;
         mark(maplayer).ouchhh(1000f, Vector3.zero, Vector3.forward);
-        Assert.False(maplayer.GetComponent<makeitgoaeaeaea>().areudeddd);
+        Assert.False(maplayer.GetComponent<breakableprop>().areudeddd);
 
         GameObject glass = program.box(Vector3.one, 2);
         glass.GetComponent<MeshFilter>().sharedMesh.UploadMeshData(true);
@@ -111,8 +111,8 @@ public sealed class breaktests
     [Fact]
     public void randomandsinglematerialpropsarecutintosharedpieces()
     {
-        changesomestuffifulike.hwtobreakk.Value = "Random";
-        changesomestuffifulike.rngbitcountt.Value = 6;
+        settings.hwtobreakk.Value = "Random";
+        settings.rngbitcountt.Value = 6;
         ToyBuilding crate = program.spawn("crate", Vector3.zero);
         GameStateListener.enterbattle();
         mark(crate).ouchhh(1000f, Vector3.zero, Vector3.forward);
@@ -123,7 +123,7 @@ public sealed class breaktests
         GameStateListener.enterplacement();
         program.frames(1);
         ToyBuilding wall = program.spawn("wall", Vector3.zero);
-        makeitgoaeaeaea pw = mark(wall);
+        breakableprop pw = mark(wall);
         pw.myboomstylee = 1;
         pw.mybitamountt = 4;
         GameStateListener.enterbattle();
@@ -135,7 +135,7 @@ public sealed class breaktests
     [Fact]
     public void debrisshrinksgoesandkeepstothelimit()
     {
-        makeitgoaeaeaea pa = mark(program.spawn("crate", Vector3.zero));
+        breakableprop pa = mark(program.spawn("crate", Vector3.zero));
         pa.mybitstayyy = 1f;
         GameStateListener.enterbattle();
         pa.ouchhh(1000f, Vector3.zero, Vector3.forward);
@@ -146,7 +146,7 @@ public sealed class breaktests
         Assert.Empty(program.pieces());
         Assert.True(made == null);
 
-        changesomestuffifulike.bitcapppp.Value = 3;
+        settings.bitcapppp.Value = 3;
         mark(program.spawn("crate", Vector3.zero)).ouchhh(1000f, Vector3.zero, Vector3.forward);
         mark(program.spawn("crate", new Vector3(10f, 0f, 0f))).ouchhh(1000f, Vector3.zero, Vector3.forward);
         program.frames(1);

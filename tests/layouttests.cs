@@ -25,7 +25,7 @@ public sealed class layouttests
         string[] marks = new string[ToyBuilding.Buildings.Count];
         for (int i = 0; i < marks.Length; i++)
         {
-            makeitgoaeaeaea m = ToyBuilding.Buildings[i].GetComponent<makeitgoaeaeaea>();
+            breakableprop m = ToyBuilding.Buildings[i].GetComponent<breakableprop>();
             marks[i] = m != null ? m.squishitdownn() : "-";
         }
         return marks;
@@ -38,11 +38,11 @@ public sealed class layouttests
         ToyBuilding a = program.spawn("crate", Vector3.zero);
         program.spawn("crate", Vector3.one);
         ToyBuilding c = program.spawn("wall", Vector3.up);
-        makeitgoaeaeaea pa = a.gameObject.AddComponent<makeitgoaeaeaea>();
+        breakableprop pa = a.gameObject.AddComponent<breakableprop>();
         pa.myouchbudgett = 200f;
         pa.myboomstylee = 2;
         pa.mybitamountt = 8;
-        c.gameObject.AddComponent<makeitgoaeaeaea>().mybitstayyy = 5f;
+        c.gameObject.AddComponent<breakableprop>().mybitstayyy = 5f;
         ToyWindowHandler.SaveLayout("mine");
         string folder = Path.Combine(ToyBox.Main.SavesDirPath, "DesertNorth");
         Assert.True(File.Exists(Path.Combine(folder, "mine.toyd")));
@@ -65,10 +65,10 @@ public sealed class layouttests
     public void newpropsstartmarkedonlywhenthesettingison()
     {
         ToyBuilding before = program.spawn("crate", Vector3.zero);
-        Assert.Null(before.GetComponent<makeitgoaeaeaea>());
-        changesomestuffifulike.newguysstartbonkk.Value = true;
+        Assert.Null(before.GetComponent<breakableprop>());
+        settings.newguysstartbonkk.Value = true;
         ToyBuilding after = program.spawn("crate", Vector3.one);
-        Assert.NotNull(after.GetComponent<makeitgoaeaeaea>());
-        Assert.Null(before.GetComponent<makeitgoaeaeaea>());
+        Assert.NotNull(after.GetComponent<breakableprop>());
+        Assert.Null(before.GetComponent<breakableprop>());
     }
 }

@@ -43,9 +43,9 @@ public sealed class loadtests
         }
 
         program.loadmap("Elsewhere");
-        aeauiiiiiiiiii[] rows = Object.FindObjectsOfType<aeauiiiiiiiiii>();
+        windowrow[] rows = Object.FindObjectsOfType<windowrow>();
         Assert.Single(rows);
-        Assert.NotNull(rows[0].GetComponent<makethemfightwallscuzdumb>());
-        Assert.NotNull(rows[0].GetComponent<manitliveaea>());
+        Assert.NotNull(rows[0].GetComponent<blockedunits>());
+        Assert.NotNull(rows[0].GetComponent<propmenu>());
     }
 }

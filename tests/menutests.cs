@@ -48,27 +48,27 @@ public sealed class menutests
         program.frames(2);
 
         click("Enable prop destruct");
-        makeitgoaeaeaea pa = a.GetComponent<makeitgoaeaeaea>();
+        breakableprop pa = a.GetComponent<breakableprop>();
         type("tbd_pstr", "200");
         click("Random");
         click("Copy to same");
         Assert.Equal(200f, pa.myouchbudgett);
         Assert.Equal(2, pa.myboomstylee);
-        Assert.Equal(200f, b.GetComponent<makeitgoaeaeaea>().myouchbudgett);
-        Assert.Equal(2, b.GetComponent<makeitgoaeaeaea>().myboomstylee);
-        Assert.Null(c.GetComponent<makeitgoaeaeaea>());
+        Assert.Equal(200f, b.GetComponent<breakableprop>().myouchbudgett);
+        Assert.Equal(2, b.GetComponent<breakableprop>().myboomstylee);
+        Assert.Null(c.GetComponent<breakableprop>());
 
         click("All on");
-        Assert.NotNull(c.GetComponent<makeitgoaeaeaea>());
+        Assert.NotNull(c.GetComponent<breakableprop>());
         click("All off");
-        Assert.Empty(makeitgoaeaeaea.everybonkk);
+        Assert.Empty(breakableprop.everybonkk);
     }
 
     [Fact]
     public void textboxesfollowtheirrulesandblockinputwhiletyping()
     {
         ToyBuilding a = program.spawn("crate", Vector3.zero);
-        makeitgoaeaeaea pa = a.gameObject.AddComponent<makeitgoaeaeaea>();
+        breakableprop pa = a.gameObject.AddComponent<breakableprop>();
         ToyWindowHandler.openwindow();
         ToyWindowHandler.Selected = a.transform;
         program.frames(1);
@@ -105,15 +105,15 @@ public sealed class menutests
         click("New props start on");
         type("tbd_gstr", "300");
         program.frames(1);
-        string path = changesomestuffifulike.thecfgfilee.ConfigFilePath;
+        string path = settings.thecfgfilee.ConfigFilePath;
         Assert.Contains("prop strength = 150", File.ReadAllText(path));
         clickoutside();
         click("Settings");
         Assert.Contains("prop strength = 300", File.ReadAllText(path));
 
-        changesomestuffifulike.bindddd(new ConfigFile(path, false));
-        Assert.True(changesomestuffifulike.newguysstartbonkk.Value);
-        Assert.Equal(300f, changesomestuffifulike.ouchbudgett.Value);
+        settings.bindddd(new ConfigFile(path, false));
+        Assert.True(settings.newguysstartbonkk.Value);
+        Assert.Equal(300f, settings.ouchbudgett.Value);
     }
 
     [Fact]

@@ -12,7 +12,7 @@ public sealed class unittests
     {
         world.reset();
         // A wall spanning z 1 to 3, x and y -2 to 2.
-        program.spawn("wall", new Vector3(0f, 0f, 2f)).gameObject.AddComponent<makeitgoaeaeaea>();
+        program.spawn("wall", new Vector3(0f, 0f, 2f)).gameObject.AddComponent<breakableprop>();
     }
 
     static Unit unit(Team team, Vector3 at, Unit target)
@@ -50,7 +50,7 @@ public sealed class unittests
     [Fact]
     public void stucktimertargetchoiceandsweepsstartinginside()
     {
-        changesomestuffifulike.onlybonkifstuckk.Value = false;
+        settings.onlybonkifstuckk.Value = false;
         Unit red = unit(Team.Red, new Vector3(0f, 0f, 1.5f), null);
         Unit blue = unit(Team.Blue, new Vector3(0f, 0f, 8f), null);
         unit(Team.Blue, new Vector3(0f, 0f, -6f), null);
@@ -61,7 +61,7 @@ public sealed class unittests
         Assert.Equal(new Vector3(0f, 0f, 1.5f), red.lastattackpoint);
         Assert.Equal(blue.data.mainRig, red.lastattacktarget);
 
-        changesomestuffifulike.onlybonkifstuckk.Value = true;
+        settings.onlybonkifstuckk.Value = true;
         red.data.mainRig.velocity = new Vector3(0f, 0f, 2f);
         program.frames(80);
         Assert.Equal(seen, red.attacks);

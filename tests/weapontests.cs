@@ -17,13 +17,13 @@ public sealed class weapontests
     static ToyBuilding prop(Vector3 at, float strength)
     {
         ToyBuilding b = program.spawn("crate", at);
-        b.gameObject.AddComponent<makeitgoaeaeaea>().myouchbudgett = strength;
+        b.gameObject.AddComponent<breakableprop>().myouchbudgett = strength;
         return b;
     }
 
     static bool broken(ToyBuilding b)
     {
-        return b.GetComponent<makeitgoaeaeaea>().areudeddd;
+        return b.GetComponent<breakableprop>().areudeddd;
     }
 
     static void shoot(Collider c, float damage, bool done, bool perframe)

@@ -33,14 +33,14 @@ public sealed class windowrowtests
 
         ToyWindowHandler.Selected = a.transform;
         ours.isOn = true;
-        Assert.NotNull(a.GetComponent<makeitgoaeaeaea>());
+        Assert.NotNull(a.GetComponent<breakableprop>());
         ToyWindowHandler.Selected = b.transform;
         program.frames(1);
         Assert.False(ours.isOn);
         ToyWindowHandler.Selected = a.transform;
         program.frames(1);
         ours.isOn = false;
-        Assert.Null(a.GetComponent<makeitgoaeaeaea>());
+        Assert.Null(a.GetComponent<breakableprop>());
     }
 
     [Fact]
@@ -55,7 +55,7 @@ public sealed class windowrowtests
         ToyWindowHandler.Selected = a.transform;
         ToyWindow.Instance.EnablePhysics.isOn = true;
         Assert.True(ToyWindowHandler.physics);
-        Assert.Null(a.GetComponent<makeitgoaeaeaea>());
+        Assert.Null(a.GetComponent<breakableprop>());
 
         ToyWindowHandler.closewindow();
         program.frames(1);
