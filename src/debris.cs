@@ -12,13 +12,13 @@ namespace explodingtoysarefun
     /// </summary>
     sealed class meshdata
     {
-        public Transform trr;
-        public Mesh mshh;
-        public Material[] matzz;
-        public Vector3[] vertzz;
-        public Vector3[] normzz;
-        public Vector2[] uvzz;
-        public int[][] trizz;
+        public Transform transform;
+        public Mesh mesh;
+        public Material[] materials;
+        public Vector3[] vertices;
+        public Vector3[] normals;
+        public Vector2[] uvs;
+        public int[][] triangles;
     }
 
     /// <summary>
@@ -27,8 +27,8 @@ namespace explodingtoysarefun
     /// </summary>
     sealed class piecejob
     {
-        public meshdata bagg;
-        public Dictionary<int, List<int>> subtrizz = new Dictionary<int, List<int>>();
+        public meshdata source;
+        public Dictionary<int, List<int>> triangles = new Dictionary<int, List<int>>();
     }
 
     static class debrisspawner
@@ -36,13 +36,13 @@ namespace explodingtoysarefun
         /// <summary>
         /// All debris from every prop, oldest first, used to enforce the debris limit.
         /// </summary>
-        private static readonly Queue<GameObject> bitlnnee = new Queue<GameObject>();
+        private static readonly Queue<GameObject> alldebris = new Queue<GameObject>();
 
         /// <summary>
         /// Only enabled MeshRenderers with a readable shared mesh are used, since vertex data
         /// cannot be read otherwise. If none qualify, nothing spawns.
         /// </summary>
-        public static void makeitintopieceasa(Transform whoo, Vector3 wheretttt, Vector3 whicwayy, List<GameObject> ouutbitzz, breakmode stylee, int bitcountt, float bittimeee)
+        public static void shatter(Transform whoo, Vector3 wheretttt, Vector3 whicwayy, List<GameObject> ouutbitzz, breakmode stylee, int bitcountt, float bittimeee)
         {
             List<meshdata> shatteree = new List<meshdata>();
             MeshRenderer[] ridddd = whoo.GetComponentsInChildren<MeshRenderer>();
@@ -59,16 +59,16 @@ namespace explodingtoysarefun
                 }
                 Mesh tooonee = meshyyy.sharedMesh;
                 meshdata thisoneee = new meshdata();
-                thisoneee.trr = ridddd[iii].transform;
-                thisoneee.mshh = tooonee;
-                thisoneee.matzz = ridddd[iii].sharedMaterials;
-                thisoneee.vertzz = tooonee.vertices;
-                thisoneee.normzz = tooonee.normals;
-                thisoneee.uvzz = tooonee.uv;
-                thisoneee.trizz = new int[tooonee.subMeshCount][];
+                thisoneee.transform = ridddd[iii].transform;
+                thisoneee.mesh = tooonee;
+                thisoneee.materials = ridddd[iii].sharedMaterials;
+                thisoneee.vertices = tooonee.vertices;
+                thisoneee.normals = tooonee.normals;
+                thisoneee.uvs = tooonee.uv;
+                thisoneee.triangles = new int[tooonee.subMeshCount][];
                 for (int jjj = 0; jjj < tooonee.subMeshCount; jjj++)
                 {
-                    thisoneee.trizz[jjj] = tooonee.GetTriangles(jjj);
+                    thisoneee.triangles[jjj] = tooonee.GetTriangles(jjj);
                 }
                 shatteree.Add(thisoneee);
             }
@@ -83,15 +83,15 @@ namespace explodingtoysarefun
             {
                 for (int iii = 0; iii < shatteree.Count; iii++)
                 {
-                    for (int jjj = 0; jjj < shatteree[iii].trizz.Length; jjj++)
+                    for (int jjj = 0; jjj < shatteree[iii].triangles.Length; jjj++)
                     {
-                        if (shatteree[iii].trizz[jjj].Length < 3)
+                        if (shatteree[iii].triangles[jjj].Length < 3)
                         {
                             continue;
                         }
                         piecejob jobbb = new piecejob();
-                        jobbb.bagg = shatteree[iii];
-                        jobbb.subtrizz[jjj] = new List<int>(shatteree[iii].trizz[jjj]);
+                        jobbb.source = shatteree[iii];
+                        jobbb.triangles[jjj] = new List<int>(shatteree[iii].triangles[jjj]);
                         joobzzz.Add(jobbb);
                     }
                 }
@@ -104,30 +104,30 @@ namespace explodingtoysarefun
                 int totalltri = 0;
                 for (int iii = 0; iii < shatteree.Count; iii++)
                 {
-                    for (int jjj = 0; jjj < shatteree[iii].trizz.Length; jjj++)
+                    for (int jjj = 0; jjj < shatteree[iii].triangles.Length; jjj++)
                     {
-                        totalltri += shatteree[iii].trizz[jjj].Length / 3;
+                        totalltri += shatteree[iii].triangles[jjj].Length / 3;
                     }
                 }
                 for (int iii = 0; iii < shatteree.Count; iii++)
                 {
-                    chopitupupup(shatteree[iii], totalltri, joobzzz, bitcountt);
+                    cutrandomly(shatteree[iii], totalltri, joobzzz, bitcountt);
                 }
             }
             for (int iii = 0; iii < joobzzz.Count; iii++)
             {
-                GameObject toonerrr = bakeonearqrq(joobzzz[iii], wheretttt, whicwayy, bittimeee);
+                GameObject toonerrr = buildpiece(joobzzz[iii], wheretttt, whicwayy, bittimeee);
                 if (toonerrr == null) 
                 {
                     continue; 
                 }
                 ouutbitzz.Add(toonerrr);
-                bitlnnee.Enqueue(toonerrr);
+                alldebris.Enqueue(toonerrr);
             }
             // The oldest debris is destroyed first until the queue is within the limit.
-            while (bitlnnee.Count > Mathf.Max(settings.bitcapppp.Value, 1) )
+            while (alldebris.Count > Mathf.Max(settings.debrislimit.Value, 1) )
             {
-                GameObject dumbbb = bitlnnee.Dequeue();
+                GameObject dumbbb = alldebris.Dequeue();
                 if (dumbbb != null)
                 {
                     UnityEngine.Object.Destroy(dumbbb);
@@ -141,16 +141,16 @@ namespace explodingtoysarefun
         /// clamped to 1 up to this mesh's triangle count. Seeds can repeat; on a tie the lower
         /// index wins, so a duplicate stays empty and is dropped.
         /// </summary>
-        private static void chopitupupup(meshdata bagg, int totalltri, List<piecejob> joobzzz, int bitcountt)
+        private static void cutrandomly(meshdata source, int totalltri, List<piecejob> joobzzz, int bitcountt)
         {
             List<int> matidzz = new List<int>();
             List<int> asss = new List<int>();
             List<int> bss = new List<int>();
             List<int> css = new List<int>();
             List<Vector3> centorrzz = new List<Vector3>();
-            for (int iii = 0; iii < bagg.trizz.Length; iii++)
+            for (int iii = 0; iii < source.triangles.Length; iii++)
             {
-                int[] tissz = bagg.trizz[iii];
+                int[] tissz = source.triangles[iii];
                 // The +2 check skips a trailing partial triangle.
                 for (int kkk = 0; kkk + 2 < tissz.Length; kkk += 3)
                 {
@@ -158,7 +158,7 @@ namespace explodingtoysarefun
                     asss.Add(tissz[kkk]);
                     bss.Add(tissz[kkk + 1]);
                     css.Add(tissz[kkk + 2]);
-                    centorrzz.Add((bagg.vertzz[tissz[kkk]] + bagg.vertzz[tissz[kkk + 1]] + bagg.vertzz[tissz[kkk + 2]]) / 3f);
+                    centorrzz.Add((source.vertices[tissz[kkk]] + source.vertices[tissz[kkk + 1]] + source.vertices[tissz[kkk + 2]]) / 3f);
                 }
             }
             int miappp = matidzz.Count;
@@ -190,13 +190,13 @@ namespace explodingtoysarefun
                 if (bitsss[coolboy] == null)
                 {
                     bitsss[coolboy] = new piecejob();
-                    bitsss[coolboy].bagg = bagg;
+                    bitsss[coolboy].source = source;
                 }
                 List<int> trissziii;
-                if (!bitsss[coolboy].subtrizz.TryGetValue(matidzz[mmm], out trissziii))
+                if (!bitsss[coolboy].triangles.TryGetValue(matidzz[mmm], out trissziii))
                 {
                     trissziii = new List<int>();
-                    bitsss[coolboy].subtrizz[matidzz[mmm]] = trissziii;
+                    bitsss[coolboy].triangles[matidzz[mmm]] = trissziii;
                 }
                 trissziii.Add(asss[mmm]);
                 trissziii.Add(bss[mmm]);
@@ -215,10 +215,10 @@ namespace explodingtoysarefun
         /// Copies only the vertices this piece uses. The remap is shared across submeshes, so a
         /// vertex used by two materials is stored once.
         /// </summary>
-        private static GameObject bakeonearqrq(piecejob jobbb, Vector3 wheretttt, Vector3 whicwayy, float bittimeee)
+        private static GameObject buildpiece(piecejob jobbb, Vector3 wheretttt, Vector3 whicwayy, float bittimeee)
         {
-            meshdata bagg = jobbb.bagg;
-            if (bagg.trr == null)
+            meshdata source = jobbb.source;
+            if (source.transform == null)
             {
                 return null;
             }
@@ -228,14 +228,14 @@ namespace explodingtoysarefun
             List<Vector2> newUvsssz = new List<Vector2>();
             // Normals and UVs are copied only when their count matches the vertices; otherwise
             // normals are recalculated and UVs stay unset.
-            bool normsss = bagg.normzz != null && bagg.normzz.Length == bagg.vertzz.Length;
-            bool uvvsss = bagg.uvzz != null && bagg.uvzz.Length == bagg.vertzz.Length;
-            List<int> matidssz = new List<int>(jobbb.subtrizz.Keys);
+            bool normsss = source.normals != null && source.normals.Length == source.vertices.Length;
+            bool uvvsss = source.uvs != null && source.uvs.Length == source.vertices.Length;
+            List<int> matidssz = new List<int>(jobbb.triangles.Keys);
             List<List<int>> newssubtri = new List<List<int>>();
             Material[] maaatzz = new Material[matidssz.Count];
             for (int iii = 0; iii < matidssz.Count; iii++)
             {
-                List<int> srctriii = jobbb.subtrizz[matidssz[iii]];
+                List<int> srctriii = jobbb.triangles[matidssz[iii]];
                 List<int> dstriii = new List<int>(srctriii.Count);
                 for (int jjj = 0; jjj < srctriii.Count; jjj++)
                 {
@@ -244,21 +244,21 @@ namespace explodingtoysarefun
                     {
                         tissueee = newvertttz.Count;
                         vtooo[srctriii[jjj]] = tissueee;
-                        newvertttz.Add(bagg.vertzz[srctriii[jjj]]);
+                        newvertttz.Add(source.vertices[srctriii[jjj]]);
                         if (normsss)
                         {
-                            newnormzz.Add(bagg.normzz[srctriii[jjj]]);
+                            newnormzz.Add(source.normals[srctriii[jjj]]);
                         }
                         if (uvvsss)
                         {
-                            newUvsssz.Add(bagg.uvzz[srctriii[jjj]]);
+                            newUvsssz.Add(source.uvs[srctriii[jjj]]);
                         }
                     }
                     dstriii.Add(tissueee);
                 }
                 newssubtri.Add(dstriii);
                 // A submesh index past the renderer's material list gets a null material.
-                maaatzz[iii] = matidssz[iii] < bagg.matzz.Length ? bagg.matzz[matidssz[iii]] : null;
+                maaatzz[iii] = matidssz[iii] < source.materials.Length ? source.materials[matidssz[iii]] : null;
             }
             // Fewer than three vertices cannot form a triangle, so no piece is made.
             if (newvertttz.Count < 3)
@@ -294,12 +294,12 @@ namespace explodingtoysarefun
             GameObject kidddd = new GameObject("bitttt");
             // The piece is left unparented at the source's world pose and scale, so it looks the
             // same after the prop is hidden.
-            kidddd.transform.SetPositionAndRotation(bagg.trr.position, bagg.trr.rotation);
-            kidddd.transform.localScale = bagg.trr.lossyScale;
+            kidddd.transform.SetPositionAndRotation(source.transform.position, source.transform.rotation);
+            kidddd.transform.localScale = source.transform.lossyScale;
             kidddd.AddComponent<MeshFilter>().sharedMesh = tooonee;
             kidddd.AddComponent<MeshRenderer>().sharedMaterials = maaatzz;
             BoxCollider bboooxx = kidddd.AddComponent<BoxCollider>();
-            Vector3 scaleee = bagg.trr.lossyScale;
+            Vector3 scaleee = source.transform.lossyScale;
             bboooxx.center = tooonee.bounds.center;
             // Each axis is at least 0.05 world units. Dividing by scale converts that to local
             // size, and the scale floor avoids dividing by zero. For example, a flat piece at
@@ -313,7 +313,7 @@ namespace explodingtoysarefun
             // gives 21.6, and 1 × 0.5 × 0.5 gives 0.2.
             float voooll = Mathf.Abs(bboooxx.size.x * scaleee.x * bboooxx.size.y * scaleee.y * bboooxx.size.z * scaleee.z);
             bodddy.mass = Mathf.Clamp(voooll * 0.8f, 0.2f, 30f);
-            Vector3 outtwayyfrommee = bagg.trr.TransformPoint(tooonee.bounds.center) - wheretttt;
+            Vector3 outtwayyfrommee = source.transform.TransformPoint(tooonee.bounds.center) - wheretttt;
             // If the piece centre sits on the hit point there is no direction to normalize, so a
             // random one is used.
             if (outtwayyfrommee.sqrMagnitude < 0.0001f)
@@ -324,33 +324,33 @@ namespace explodingtoysarefun
             // Blends away-from-hit, the hit direction and a little upward. Speed is 0.4–1.2 times
             // Debris fast, so 2.4–7.2 at the default 6.
             Vector3 funnnn = (outtwayyfrommee * 0.6f + whicwayy.normalized * 0.6f + Vector3.up * 0.3f).normalized;
-            bodddy.velocity = funnnn * settings.yeetforcee.Value * Random.Range(0.4f, 1.2f);
+            bodddy.velocity = funnnn * settings.debrisspeed.Value * Random.Range(0.4f, 1.2f);
             bodddy.angularVelocity = Random.insideUnitSphere * 4f;
             debrispiece goneee = kidddd.AddComponent<debrispiece>();
-            goneee.lyfeee = bittimeee;
-            goneee.mymeshhh = tooonee;
+            goneee.lifetime = bittimeee;
+            goneee.mesh = tooonee;
             return kidddd;
         }
     }
 
     /// <summary>
-    /// After lyfeee seconds the piece shrinks linearly over shrnkkkk seconds and is then destroyed.
+    /// After lifetime seconds the piece shrinks linearly over shrinktime seconds and is then destroyed.
     /// Falling below y = -300 destroys it at any time, even with no lifetime.
     /// </summary>
     sealed class debrispiece : MonoBehaviour
     {
-        public float lyfeee;
+        public float lifetime;
         // Made at runtime for this piece alone, so nothing else frees it.
-        public Mesh mymeshhh;
-        float olddnesss;
-        Vector3 ogsizeee;
-        const float shrnkkkk = 1f;
+        public Mesh mesh;
+        float age;
+        Vector3 startscale;
+        const float shrinktime = 1f;
 
         void Start()
         {
-            // lyfeee is set right after AddComponent, before Start runs, and the original scale is
+            // lifetime is set right after AddComponent, before Start runs, and the original scale is
             // taken here.
-            ogsizeee = transform.localScale;
+            startscale = transform.localScale;
         }
 
         void Update()
@@ -360,23 +360,23 @@ namespace explodingtoysarefun
                 Destroy(gameObject);
                 return;
             }
-            if (lyfeee <= 0f)
+            if (lifetime <= 0f)
             {
                 return;
             }
-            olddnesss += Time.deltaTime;
-            if (olddnesss < lyfeee)
+            age += Time.deltaTime;
+            if (age < lifetime)
             {
                 return;
             }
-            // For example, with lyfeee 20, at 20.25 s this is 0.25, so the scale is 75%.
-            float shrnikeee = (olddnesss - lyfeee) / shrnkkkk;
+            // For example, with lifetime 20, at 20.25 s this is 0.25, so the scale is 75%.
+            float shrnikeee = (age - lifetime) / shrinktime;
             if (shrnikeee >= 1f)
             {
                 Destroy(gameObject);
                 return;
             }
-            transform.localScale = ogsizeee * (1f - shrnikeee);
+            transform.localScale = startscale * (1f - shrnikeee);
         }
 
         /// <summary>
@@ -385,7 +385,7 @@ namespace explodingtoysarefun
         /// </summary>
         void OnDestroy()
         {
-            Destroy(mymeshhh);
+            Destroy(mesh);
         }
     }
 

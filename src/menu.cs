@@ -12,58 +12,58 @@ namespace explodingtoysarefun
 
     sealed class propmenu : MonoBehaviour
     {
-        static bool menuuppp, menuhiddennn;
-        static bool bigstuffopenn, needsavee;
-        static Action doitnextframee;
-        bool typinggg;
-        static Rect menuboxxx = new Rect(12f, 90f, 260f, 10f);
-        static readonly Dictionary<string, string> typedzz = new Dictionary<string, string>();
-        static readonly CultureInfo cultt = CultureInfo.InvariantCulture;
+        static bool menushown, menuhidden;
+        static bool settingsopen, needsave;
+        static Action pendingaction;
+        bool typing;
+        static Rect menurect = new Rect(12f, 90f, 260f, 10f);
+        static readonly Dictionary<string, string> typedtext = new Dictionary<string, string>();
+        static readonly CultureInfo culture = CultureInfo.InvariantCulture;
 
-        public static bool mouseonmenuuu()
+        public static bool mouseovermenu()
         {
-            if (!menuuppp)
+            if (!menushown)
             {
                 return false;
             }
             Vector3 idkk = Input.mousePosition;
             // Input.mousePosition has its origin at the bottom left, while GUI rects use the top
             // left, so y is flipped.
-            return menuboxxx.Contains(new Vector2(idkk.x, Screen.height - idkk.y));
+            return menurect.Contains(new Vector2(idkk.x, Screen.height - idkk.y));
         }
 
         void Update()
         {
             GameObject wiii = ToyWindowHandler.Window;
-            menuuppp = !menuhiddennn && wiii != null && wiii.activeSelf;
-            if (!typinggg && Input.GetKeyDown(settings.menukeyyyy.Value))
+            menushown = !menuhidden && wiii != null && wiii.activeSelf;
+            if (!typing && Input.GetKeyDown(settings.menukey.Value))
             {
-                menuhiddennn = !menuhiddennn;
+                menuhidden = !menuhidden;
             }
             // Only one action is kept per frame, so a second click before Update runs replaces the
             // first. The slot is cleared before invoking, so an action that throws is logged and
             // not retried.
-            if (doitnextframee != null)
+            if (pendingaction != null)
             {
-                Action dooo = doitnextframee;
-                doitnextframee = null;
+                Action dooo = pendingaction;
+                pendingaction = null;
                 try { dooo(); }
                 catch (Exception ohno)
                 {
-                    if (patcher.loggyyy != null) patcher.loggyyy.LogError("menu button did nto do the thing :( " + ohno);
+                    if (patcher.log != null) patcher.log.LogError("menu button did nto do the thing :( " + ohno);
                 }
             }
             // OnGUI stops running once the menu closes, so a focused box could never release the
             // input block. It is released here instead.
-            if (!menuuppp && typinggg)
+            if (!menushown && typing)
             {
-                typinggg = false;
+                typing = false;
                 UIScreenInputBlocker.DoBlockInput(false);
             }
-            if (needsavee && !typinggg)
+            if (needsave && !typing)
             {
-                needsavee = false;
-                if (settings.thecfgfilee != null) settings.thecfgfilee.Save();
+                needsave = false;
+                if (settings.configfile != null) settings.configfile.Save();
             }
         }
 
@@ -71,36 +71,36 @@ namespace explodingtoysarefun
         {
             // A change made while a box still had focus has not been saved by Update yet, so the
             // config is written on quit.
-            if (settings.thecfgfilee != null) settings.thecfgfilee.Save();
+            if (settings.configfile != null) settings.configfile.Save();
         }
 
         void OnGUI()
         {
-            if (!menuuppp)
+            if (!menushown)
             {
                 return;
             }
             Event fggh = Event.current;
             // A click outside the window clears focus, which ends typing and unblocks game input.
-            if (fggh.type == EventType.MouseDown && !menuboxxx.Contains(fggh.mousePosition))
+            if (fggh.type == EventType.MouseDown && !menurect.Contains(fggh.mousePosition))
             {
                 GUI.FocusControl("");
             }
-            menuboxxx = GUILayout.Window(31501, menuboxxx, makalilmen, "Nimbo's toybox prop destroy", GUILayout.Width(260f));
+            menurect = GUILayout.Window(31501, menurect, drawmenu, "Nimbo's toybox prop destroy", GUILayout.Width(260f));
             // The clamp keeps at least 60 by 30 pixels of the window on screen so it can still be
             // dragged back.
-            menuboxxx.x = Mathf.Clamp(menuboxxx.x, 0f, Screen.width - 60f);
-            menuboxxx.y = Mathf.Clamp(menuboxxx.y, 0f, Screen.height - 30f);
+            menurect.x = Mathf.Clamp(menurect.x, 0f, Screen.width - 60f);
+            menurect.y = Mathf.Clamp(menurect.y, 0f, Screen.height - 30f);
             string qwer = GUI.GetNameOfFocusedControl();
             bool atyou = !string.IsNullOrEmpty(qwer) && qwer.StartsWith("tbd_");
-            if (atyou != typinggg)
+            if (atyou != typing)
             {
-                typinggg = atyou;
+                typing = atyou;
                 UIScreenInputBlocker.DoBlockInput(atyou);
             }
         }
 
-        static string typeboxxx(string idd, string currr)
+        static string textbox(string idd, string currr)
         {
             // The "tbd_" prefix is how OnGUI detects that a text box has focus, which blocks game
             // input and the menu hotkey.
@@ -110,30 +110,30 @@ namespace explodingtoysarefun
             // While this box has focus, the user's own text is kept, so partial input such as "1."
             // is not replaced by the reformatted value on every repaint. Once focus leaves, the
             // box shows the current value again.
-            if (!typedzz.TryGetValue(idd, out txt) || GUI.GetNameOfFocusedControl() != cname)
+            if (!typedtext.TryGetValue(idd, out txt) || GUI.GetNameOfFocusedControl() != cname)
             {
                 txt = currr;
             }
             txt = GUILayout.TextField(txt, GUILayout.Width(70f));
-            typedzz[idd] = txt;
+            typedtext[idd] = txt;
             return txt;
         }
 
-        static bool isfloattt(string txtt, out float vvv)
+        static bool tryparsefloat(string txtt, out float vvv)
         {
             // The comma becomes a period, so "1,5" parses as 1.5 under the invariant culture.
-            return float.TryParse(txtt.Replace(',', '.'), NumberStyles.Float, cultt, out vvv);
+            return float.TryParse(txtt.Replace(',', '.'), NumberStyles.Float, culture, out vvv);
         }
 
-        static void arowfloatttttttt(string labelll, string idd, ref float valll, float minnn)
+        static void floatrow(string labelll, string idd, ref float valll, float minnn)
         {
             GUILayout.BeginHorizontal();
             GUILayout.Label(labelll, GUILayout.Width(110f));
             // A negative value shows as an empty box. Clearing the box stores -1, and unparsable
             // text leaves the value unchanged. Input below the minimum is raised to it: typing 0.5
             // for Strength gives 1.
-            string shown = valll >= 0f ? valll.ToString("0.##", cultt) : "";
-            string newtxt = typeboxxx(idd, shown);
+            string shown = valll >= 0f ? valll.ToString("0.##", culture) : "";
+            string newtxt = textbox(idd, shown);
             if (newtxt != shown)
             {
                 if (newtxt.Trim().Length == 0)
@@ -143,7 +143,7 @@ namespace explodingtoysarefun
                 else
                 {
                     float gotit;
-                    if (isfloattt(newtxt, out gotit))
+                    if (tryparsefloat(newtxt, out gotit))
                     {
                         valll = Mathf.Max(gotit, minnn);
                     }
@@ -152,13 +152,13 @@ namespace explodingtoysarefun
             GUILayout.EndHorizontal();
         }
 
-        static void iareaeraroworaea(string labelll, string idd, ref int valll, int minnn)
+        static void introw(string labelll, string idd, ref int valll, int minnn)
         {
             GUILayout.BeginHorizontal();
             GUILayout.Label(labelll, GUILayout.Width(110f));
             // Values below the minimum, including the -1 stored by clearing, show as an empty box.
-            string shown = valll >= minnn ? valll.ToString(cultt) : "";
-            string newtxt = typeboxxx(idd, shown);
+            string shown = valll >= minnn ? valll.ToString(culture) : "";
+            string newtxt = textbox(idd, shown);
             if (newtxt != shown)
             {
                 if (newtxt.Trim().Length == 0)
@@ -168,7 +168,7 @@ namespace explodingtoysarefun
                 else
                 {
                     int gotit;
-                    if (int.TryParse(newtxt, NumberStyles.Integer, cultt, out gotit))
+                    if (int.TryParse(newtxt, NumberStyles.Integer, culture, out gotit))
                     {
                         valll = Mathf.Max(gotit, minnn);
                     }
@@ -177,51 +177,51 @@ namespace explodingtoysarefun
             GUILayout.EndHorizontal();
         }
 
-        static void whatisthisgain(string labelll, string idd, BepInEx.Configuration.ConfigEntry<float> eee, float minnn)
+        static void globalfloatrow(string labelll, string idd, BepInEx.Configuration.ConfigEntry<float> eee, float minnn)
         {
             GUILayout.BeginHorizontal();
             GUILayout.Label(labelll, GUILayout.Width(150f));
-            string shown = eee.Value.ToString("0.##", cultt);
-            string newtxt = typeboxxx(idd, shown);
+            string shown = eee.Value.ToString("0.##", culture);
+            string newtxt = textbox(idd, shown);
             float gotit;
             // Global values have no empty state. Empty or unparsable text fails to parse and keeps
             // the current value.
-            if (newtxt != shown && isfloattt(newtxt, out gotit))
+            if (newtxt != shown && tryparsefloat(newtxt, out gotit))
             {
                 eee.Value = Mathf.Max(gotit, minnn);
                 // The save is only flagged here. Update writes the file once typing ends, not on
                 // every keystroke.
-                needsavee = true;
+                needsave = true;
             }
             GUILayout.EndHorizontal();
         }
 
-        static void aglobinrarow(string labelll, string idd, BepInEx.Configuration.ConfigEntry<int> eee, int minnn)
+        static void globalintrow(string labelll, string idd, BepInEx.Configuration.ConfigEntry<int> eee, int minnn)
         {
             GUILayout.BeginHorizontal();
             GUILayout.Label(labelll, GUILayout.Width(150f));
-            string shown = eee.Value.ToString(cultt);
-            string newtxt = typeboxxx(idd, shown);
+            string shown = eee.Value.ToString(culture);
+            string newtxt = textbox(idd, shown);
             int gotit;
-            if (newtxt != shown && int.TryParse(newtxt, NumberStyles.Integer, cultt, out gotit))
+            if (newtxt != shown && int.TryParse(newtxt, NumberStyles.Integer, culture, out gotit))
             {
                 eee.Value = Mathf.Max(gotit, minnn);
-                needsavee = true;
+                needsave = true;
             }
             GUILayout.EndHorizontal();
         }
 
-        static void globboolroww(string labelll, BepInEx.Configuration.ConfigEntry<bool> eee)
+        static void globalboolrow(string labelll, BepInEx.Configuration.ConfigEntry<bool> eee)
         {
             bool neww = GUILayout.Toggle(eee.Value, labelll);
             if (neww != eee.Value)
             {
                 eee.Value = neww;
-                needsavee = true;
+                needsave = true;
             }
         }
 
-        void makalilmen(int winidd)
+        void drawmenu(int winidd)
         {
             Transform who = ToyWindowHandler.Selected;
             ToyBuilding spott = who != null ? who.GetComponent<ToyBuilding>() : null;
@@ -245,14 +245,14 @@ namespace explodingtoysarefun
                         // Adding or removing components is deferred to Update because OnGUI runs
                         // more than once per frame (layout, then repaint), and both passes must
                         // see the same set of controls.
-                        doitnextframee = delegate
+                        pendingaction = delegate
                         {
                             if (gobb != null && gobb.GetComponent<breakableprop>() == null) gobb.AddComponent<breakableprop>();
                         };
                     }
                     else
                     {
-                        doitnextframee = delegate
+                        pendingaction = delegate
                         {
                             if (gobb != null)
                             {
@@ -267,69 +267,69 @@ namespace explodingtoysarefun
                 }
                 if (kapow != null)
                 {
-                    arowfloatttttttt("Strength", "pstr", ref kapow.myouchbudgett, 1f);
+                    floatrow("Strength", "pstr", ref kapow.strength, 1f);
                     GUILayout.BeginHorizontal();
                     GUILayout.Label("Break style", GUILayout.Width(110f));
                     // The stored index maps 0 to Global, 1 to Material and 2 to Random.
-                    int when = GUILayout.SelectionGrid(kapow.myboomstylee, new[] { "Global", "Material", "Random" }, 3);
-                    if (when != kapow.myboomstylee)
+                    int when = GUILayout.SelectionGrid(kapow.breakstyle, new[] { "Global", "Material", "Random" }, 3);
+                    if (when != kapow.breakstyle)
                     {
-                        kapow.myboomstylee = when;
+                        kapow.breakstyle = when;
                     }
                     GUILayout.EndHorizontal();
-                    arowfloatttttttt("Debris time", "pbit", ref kapow.mybitstayyy, 0f);
-                    iareaeraroworaea("Pieces", "pcnt", ref kapow.mybitamountt, 1);
+                    floatrow("Debris time", "pbit", ref kapow.debristime, 0f);
+                    introw("Pieces", "pcnt", ref kapow.piececount, 1);
                     if (GUILayout.Button("Copy to same"))
                     {
                         breakableprop srcc = kapow;
                         string pathh = spott.path;
-                        doitnextframee = delegate { letcopyitae(srcc, pathh); };
+                        pendingaction = delegate { copytosame(srcc, pathh); };
                     }
                 }
             }
 
             GUILayout.Space(6f);
-            globboolroww("New props start on", settings.newguysstartbonkk);
+            globalboolrow("New props start on", settings.newpropsstarton);
             GUILayout.BeginHorizontal();
-            if (GUILayout.Button("All on")) doitnextframee = turnemallonn;
-            if (GUILayout.Button("All off")) doitnextframee = turnemalloffff;
+            if (GUILayout.Button("All on")) pendingaction = allon;
+            if (GUILayout.Button("All off")) pendingaction = alloff;
             GUILayout.EndHorizontal();
 
-            bigstuffopenn = GUILayout.Toggle(bigstuffopenn, "Settings", GUI.skin.button);
-            if (bigstuffopenn)
+            settingsopen = GUILayout.Toggle(settingsopen, "Settings", GUI.skin.button);
+            if (settingsopen)
             {
                 GUILayout.BeginHorizontal();
                 GUILayout.Label("Break style", GUILayout.Width(150f));
                 // Any stored value other than "Random" is shown as Material. Picking Material then
                 // writes "Material" over it.
-                int qq = GUILayout.SelectionGrid(settings.hwtobreakk.Value == "Random" ? 1 : 0, new[] { "Material", "Random" }, 2);
+                int qq = GUILayout.SelectionGrid(settings.breakstyle.Value == "Random" ? 1 : 0, new[] { "Material", "Random" }, 2);
                 string newq = (qq == 1) ? "Random" : "Material";
-                if (newq != settings.hwtobreakk.Value)
+                if (newq != settings.breakstyle.Value)
                 {
-                    settings.hwtobreakk.Value = newq;
-                    needsavee = true;
+                    settings.breakstyle.Value = newq;
+                    needsave = true;
                 }
                 GUILayout.EndHorizontal();
-                whatisthisgain("Prop strength", "gstr", settings.ouchbudgett, 1f);
-                globboolroww("Size health", settings.bigmeansbeefyy);
-                whatisthisgain("Damage mult", "gmul", settings.hurtmultiii, 0.01f);
-                whatisthisgain("Weak hit ignore", "gweak", settings.tooweakignoree, 0f);
-                aglobinrarow("Pieces", "gcnt", settings.rngbitcountt, 1);
-                whatisthisgain("Debris time", "gbit", settings.howlongbitssstay, 0f);
-                whatisthisgain("Debris fast", "gyeet", settings.yeetforcee, 0f);
-                aglobinrarow("Debris limit", "gcap", settings.bitcapppp, 1);
-                globboolroww("Pathfinding props break", settings.mapguyscanbreakkk);
-                globboolroww("Units hit props", settings.guysbonkwallsss);
-                whatisthisgain("Hit dist", "gbrch", settings.howfarguyslookk, 0.1f);
-                globboolroww("Only when stuck", settings.onlybonkifstuckk);
-                whatisthisgain("Stuck time", "gstk", settings.howlongtillstuckk, 0f);
+                globalfloatrow("Prop strength", "gstr", settings.propstrength, 1f);
+                globalboolrow("Size health", settings.sizehealth);
+                globalfloatrow("Damage mult", "gmul", settings.damagemult, 0.01f);
+                globalfloatrow("Weak hit ignore", "gweak", settings.weakhitignore, 0f);
+                globalintrow("Pieces", "gcnt", settings.randompieces, 1);
+                globalfloatrow("Debris time", "gbit", settings.debristime, 0f);
+                globalfloatrow("Debris fast", "gyeet", settings.debrisspeed, 0f);
+                globalintrow("Debris limit", "gcap", settings.debrislimit, 1);
+                globalboolrow("Pathfinding props break", settings.pathfindingpropsbreak);
+                globalboolrow("Units hit props", settings.unitshitprops);
+                globalfloatrow("Hit dist", "gbrch", settings.hitdistance, 0.1f);
+                globalboolrow("Only when stuck", settings.onlywhenstuck);
+                globalfloatrow("Stuck time", "gstk", settings.stucktime, 0f);
             }
             // Only the top 22 pixels, the title bar, act as the drag handle, so clicks on the
             // controls below are not taken as drags.
             GUI.DragWindow(new Rect(0f, 0f, 10000f, 22f));
         }
 
-        static void turnemallonn()
+        static void allon()
         {
             for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
             {
@@ -341,7 +341,7 @@ namespace explodingtoysarefun
             }
         }
 
-        static void turnemalloffff()
+        static void alloff()
         {
             for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
             {
@@ -354,7 +354,7 @@ namespace explodingtoysarefun
             }
         }
 
-        static void letcopyitae(breakableprop srcc, string pathh)
+        static void copytosame(breakableprop srcc, string pathh)
         {
             if (srcc == null)
             {
@@ -370,7 +370,7 @@ namespace explodingtoysarefun
                 if (comm == null) comm = bb.gameObject.AddComponent<breakableprop>();
                 if (comm != srcc)
                 {
-                    comm.stealsettingsfromm(srcc);
+                    comm.copysettings(srcc);
                 }
             }
         }

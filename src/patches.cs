@@ -22,7 +22,7 @@ namespace explodingtoysarefun
     /// </summary>
     internal sealed class windowrow : MonoBehaviour
     {
-        int didthiswinnn;
+        int rowwindowid;
         void Update()
         {
             // only checks every 20th frame
@@ -31,14 +31,14 @@ namespace explodingtoysarefun
 
             if (f == null || f.EnablePhysics == null) return;              // wait forrrr shoveee checkk to showwww up in windowww
             // the same window is never given a second row, but a new window instance gets its own
-            if (f.GetInstanceID() == didthiswinnn) return;          // dont repaintt foreverrrrrrr :(
+            if (f.GetInstanceID() == rowwindowid) return;          // dont repaintt foreverrrrrrr :(
 
-            didthiswinnn = f.GetInstanceID();                       // remembering thisss one
+            rowwindowid = f.GetInstanceID();                       // remembering thisss one
 
-            try { slapitinthewinn(f); }        // slapppp the die if you bonkkk option
-            catch (Exception errrr) { if (patcher.loggyyy != null) patcher.loggyyy.LogError("could nto put the toggle thing in toyboxxxx window :( " + errrr); }
+            try { addrow(f); }        // slapppp the die if you bonkkk option
+            catch (Exception errrr) { if (patcher.log != null) patcher.log.LogError("could nto put the toggle thing in toyboxxxx window :( " + errrr); }
         }
-        static Transform wheresrowwwhh(Toggle tgg)
+        static Transform findrow(Toggle tgg)
         {
             Transform whatrowww = tgg.transform;                   // so i have the shoveeee toggle checkkkk box thing
 
@@ -55,10 +55,10 @@ namespace explodingtoysarefun
             }
             return whatrowww;                               // here you goooo
         }
-        static void slapitinthewinn(ToyWindow wnn)
+        static void addrow(ToyWindow wnn)
         {
-            Transform shovvv = wheresrowwwhh(wnn.EnablePhysics);          // shove row
-            Transform aff = wheresrowwwhh(wnn.AffectPathfindingToggle); // affect penfindingg row
+            Transform shovvv = findrow(wnn.EnablePhysics);          // shove row
+            Transform aff = findrow(wnn.AffectPathfindingToggle); // affect penfindingg row
 
             Transform ntttntn = shovvv.parent;                    // graggbing table with ALL roowss in itttt not new one
 
@@ -98,12 +98,12 @@ namespace explodingtoysarefun
                 }
             }
 
-            neecheckks.onValueChanged.AddListener(toglflipdd); // fliperoooo the thingg
+            neecheckks.onValueChanged.AddListener(ontoggle); // fliperoooo the thingg
 
             // keeps the checkbox matching whatever is selected, every frame
-            newwboxxhhh.AddComponent<togglesync>().togg = neecheckks; // synccccc the checkkkkk win in toyboxx window 
+            newwboxxhhh.AddComponent<togglesync>().toggle = neecheckks; // synccccc the checkkkkk win in toyboxx window 
         }
-        static void toglflipdd(bool onnn)
+        static void ontoggle(bool onnn)
         {
             Transform seltd = ToyWindowHandler.Selected;           // the thinggggg thatttt i gotttt selectedddddd
             if (seltd == null) return;
@@ -122,18 +122,18 @@ namespace explodingtoysarefun
     /// </summary>
     internal sealed class togglesync : MonoBehaviour
     {
-        public Toggle togg;
+        public Toggle toggle;
         void Update()
         {
-            if (togg == null) return;
+            if (toggle == null) return;
 
             Transform seltd = ToyWindowHandler.Selected;
             bool shoulddcheckkk = seltd != null && seltd.GetComponent<breakableprop>() != null;  // thingggg i have soaaceee or not
 
-            // SetIsOnWithoutNotify keeps this sync from calling toglflipdd and adding or removing
+            // SetIsOnWithoutNotify keeps this sync from calling ontoggle and adding or removing
             // the component itself
-            if (togg.isOn != shoulddcheckkk) togg.SetIsOnWithoutNotify(shoulddcheckkk); // sync makeupp just in case
-            togg.interactable = seltd != null;  // button greyyyy out when nothannn iss seelectedd
+            if (toggle.isOn != shoulddcheckkk) toggle.SetIsOnWithoutNotify(shoulddcheckkk); // sync makeupp just in case
+            toggle.interactable = seltd != null;  // button greyyyy out when nothannn iss seelectedd
         }
     }
     /// <summary>
@@ -146,15 +146,15 @@ namespace explodingtoysarefun
         {
             // skips projectiles already marked done; as a Prefix this sees the state before Hit
             // runs
-            if (breakableprop.everybonkk.Count == 0 || __instance.done) return;
+            if (breakableprop.all.Count == 0 || __instance.done) return;
 
-            breakableprop rrrr = breakableprop.whosbonkabull(sentHit.collider);   // seeeeedd on a thinggg?
+            breakableprop rrrr = breakableprop.find(sentHit.collider);   // seeeeedd on a thinggg?
             if (rrrr == null) return;
 
             // per-frame damage weapons get scaled by frame time: at 60 fps Time.deltaTime is about
             // 0.0167, so damage is multiplied by about 1.67
             float deltaMult = __instance.deltaTime ? Time.deltaTime * 100f : 1f; // still care to scale maybee?
-            rrrr.ouchhh(__instance.damage * multiplier * deltaMult, sentHit.point, __instance.transform.forward); // here is ouch
+            rrrr.takedamage(__instance.damage * multiplier * deltaMult, sentHit.point, __instance.transform.forward); // here is ouch
         }
     }
     /// <summary>
@@ -165,10 +165,10 @@ namespace explodingtoysarefun
     {
         static void Postfix(CollisionWeapon __instance, Collision collision)
         {
-            if (breakableprop.everybonkk.Count == 0) return;  // quick skip
+            if (breakableprop.all.Count == 0) return;  // quick skip
             // weapons that only collide with rigs ignore hits on things without a rigidbody
             if (__instance.onlyCollideWithRigs && collision.rigidbody == null) return;  // wall whack
-            breakableprop rrrr = breakableprop.whosbonkabull(collision.collider); // someonee bonk
+            breakableprop rrrr = breakableprop.find(collision.collider); // someonee bonk
             if (rrrr == null) return;
 
             MeleeWeapon maybeeeeee = __instance.GetComponent<MeleeWeapon>();        // couldnt find anyyy class for swingg :(
@@ -196,7 +196,7 @@ namespace explodingtoysarefun
             Vector3 wherrr = collision.contactCount > 0 ? collision.GetContact(0).point : collision.transform.position; // where boom spark
 
             Vector3 swingDir = maybeeeeee != null ? maybeeeeee.swingDirection : __instance.transform.forward;
-            rrrr.ouchhh(__instance.damage * scale, wherrr, swingDir); // fire ouch
+            rrrr.takedamage(__instance.damage * scale, wherrr, swingDir); // fire ouch
         }
     }
     /// <summary>
@@ -207,7 +207,7 @@ namespace explodingtoysarefun
     {
         static void Postfix(Explosion __instance)
         {
-            if (breakableprop.everybonkk.Count == 0) return;
+            if (breakableprop.all.Count == 0) return;
             Vector3 bkbkbkbfhhh = __instance.transform.position;                // ggg? here shud be good tho maybeeeee fixx i sayyy outttddd click?
             // keeps radius above zero so the falloff never divides by zero
             float rad = Mathf.Max(__instance.radius, 0.01f);     // bonky ball seen
@@ -216,12 +216,12 @@ namespace explodingtoysarefun
             
             // going backwards keeps the remaining indexes valid if entries get removed during the
             // loop
-            for (int levelll = breakableprop.everybonkk.Count - 1; levelll >= 0; levelll--) // backword soooo i can remove booom soooo its not copiee issue
+            for (int levelll = breakableprop.all.Count - 1; levelll >= 0; levelll--) // backword soooo i can remove booom soooo its not copiee issue
             {
-                breakableprop rrrrr = breakableprop.everybonkk[levelll];
+                breakableprop rrrrr = breakableprop.all[levelll];
                 if (rrrrr == null) continue;                                       // damm badsauce auto removee gone bye broo/promblem
                 float howfarrr;
-                if (!rrrrr.howfaraweeeboom(bkbkbkbfhhh, (int)__instance.layerMask, out howfarrr)) continue; // out of blows mask??
+                if (!rrrrr.distanceto(bkbkbkbfhhh, (int)__instance.layerMask, out howfarrr)) continue; // out of blows mask??
                 if (howfarrr > rad) continue;                                  // didnt get hittttt
 
                 // linear falloff: radius 4 and distance 1 give 0.75 of the damage, the edge gives
@@ -229,7 +229,7 @@ namespace explodingtoysarefun
                 float elllllll = Mathf.Clamp01(1f - howfarrr / rad);               // closeerrrr howwww much damm pls
                 // pushes from the blast centre toward the prop
                 Vector3 awayyyfromwww = rrrrr.transform.position - bkbkbkbfhhh;                 // explosion money?????
-                rrrrr.ouchhh(__instance.damage * deltaMult * elllllll, bkbkbkbfhhh, awayyyfromwww);            //ouchie my boo
+                rrrrr.takedamage(__instance.damage * deltaMult * elllllll, bkbkbkbfhhh, awayyyfromwww);            //ouchie my boo
             }
         }
     }
@@ -238,16 +238,16 @@ namespace explodingtoysarefun
     /// </summary>
     internal static class sidefile
     {
-        public static List<ToyBuilding> olddstuffff = new List<ToyBuilding> (); // this is beforeeeeeee
+        public static List<ToyBuilding> beforespawn = new List<ToyBuilding> (); // this is beforeeeeeee
         /// <summary>
-        /// must run before buildings spawn, since wtfsnewwwz treats everything missing from this
+        /// must run before buildings spawn, since newbuildings treats everything missing from this
         /// snapshot as new
         /// </summary>
-        public static void snappiccc() { olddstuffff = new List<ToyBuilding>(ToyBuilding.Buildings); } // only call this one before the playple is spawnedddd
-        public static List<ToyBuilding> wtfsnewwwz()
+        public static void snapshot() { beforespawn = new List<ToyBuilding>(ToyBuilding.Buildings); } // only call this one before the playple is spawnedddd
+        public static List<ToyBuilding> newbuildings()
         {
             // HashSet makes each lookup constant time instead of scanning the old list
-            HashSet<ToyBuilding> before = new HashSet<ToyBuilding>(olddstuffff);         // wat was here before
+            HashSet<ToyBuilding> before = new HashSet<ToyBuilding>(beforespawn);         // wat was here before
             List<ToyBuilding> aftericeee = new List<ToyBuilding>();                         // whattt i plced
             for (int levelll = 0; levelll < ToyBuilding.Buildings.Count; levelll++)
             {
@@ -259,8 +259,8 @@ namespace explodingtoysarefun
         /// <summary>
         /// "x/y.toyl" becomes "x/y.toyd"
         /// </summary>
-        public static string sidefilepthh(string toylpathhh) { return Path.ChangeExtension(toylpathhh, ".toyd"); } // .toyl path to same thingggg but toyd
-        public static void writeitdwnn(string savenameee) // saveeee
+        public static string sidefilepath(string toylpathhh) { return Path.ChangeExtension(toylpathhh, ".toyd"); } // .toyl path to same thingggg but toyd
+        public static void write(string savenameee) // saveeee
         {
             try
             {
@@ -276,7 +276,7 @@ namespace explodingtoysarefun
                 // after SaveLayout
                 if (!File.Exists(toylpathhh)) return;                                                    // nothingggg why bother
                 StringBuilder line = new StringBuilder();
-                // this header tells readitbakk to use the line-per-building format instead of the
+                // this header tells read to use the line-per-building format instead of the
                 // old one-char-per-building one
                 line.Append("v2\n"); // anywaaayyssssssssss yippyyy you bonked or not
 
@@ -287,23 +287,23 @@ namespace explodingtoysarefun
                     // entries are written in ToyBuilding.Buildings order and read back by index
                     // over the newly spawned buildings, so both lists have to come out in the same
                     // order
-                    line.Append(rrrr != null ? rrrr.squishitdownn() : "0;;;;"); // buildingggsss go by indez in orderrrr
+                    line.Append(rrrr != null ? rrrr.saveline() : "0;;;;"); // buildingggsss go by indez in orderrrr
                     line.Append('\n');                                   // loging each buidling since theyyy where place bojs soreted?????????
                 }
-                File.WriteAllText(sidefilepthh(toylpathhh), line.ToString()); 
+                File.WriteAllText(sidefilepath(toylpathhh), line.ToString()); 
             }
-            catch (Exception errrr) { if (patcher.loggyyy != null) patcher.loggyyy.LogError("no save pro destruc flag4qea :( " + errrr); }
+            catch (Exception errrr) { if (patcher.log != null) patcher.log.LogError("no save pro destruc flag4qea :( " + errrr); }
         }
-        public static void readitbakk(string toylpathhh)
+        public static void read(string toylpathhh)
         {
             try
             {
-                string bpathhffff = sidefilepthh(toylpathhh);               // wehsades my badsauce file
+                string bpathhffff = sidefilepath(toylpathhh);               // wehsades my badsauce file
                 if (!File.Exists(bpathhffff)) return;                         // no badsauce no databoy sadeles
 
                 string txttzzzzz = File.ReadAllText(bpathhffff).Trim();    // spawnd still fine nothign happen
 
-                List<ToyBuilding> aftericeee = wtfsnewwwz(); // the separate gsotthe readddddd
+                List<ToyBuilding> aftericeee = newbuildings(); // the separate gsotthe readddddd
 
                 if (txttzzzzz.StartsWith("v2")) // the safeee one we onboutttt
                 {
@@ -322,7 +322,7 @@ namespace explodingtoysarefun
 
                         breakableprop rrrr = aftericeee[levell].GetComponent<breakableprop>();
                         if (rrrr == null) rrrr = aftericeee[levell].gameObject.AddComponent<breakableprop>();       // make me egotheryyy uqggedd
-                        rrrr.unsquishitupp(partsssss);                                       // fillitwithnumbers
+                        rrrr.loadline(partsssss);                                       // fillitwithnumbers
                     }
                     return; 
                 }
@@ -334,7 +334,7 @@ namespace explodingtoysarefun
                     if (aftericeee[levell].GetComponent<breakableprop>() == null) aftericeee[levell].gameObject.AddComponent<breakableprop>(); // badgayyy see you bakkkkkkkkk
                 }
             }
-            catch (Exception errrr) { if (patcher.loggyyy != null) patcher.loggyyy.LogError("no load the prop destruc info/flags/whatever :( " + errrr); }
+            catch (Exception errrr) { if (patcher.log != null) patcher.log.LogError("no load the prop destruc info/flags/whatever :( " + errrr); }
         }
     }
     /// <summary>
@@ -343,7 +343,7 @@ namespace explodingtoysarefun
     [HarmonyPatch(typeof(ToyWindowHandler), "SaveLayout")] //    THE saveeee button and badsauce savvvvveeee
     internal static class savepatch
     {
-        static void Postfix(string saveName) { sidefile.writeitdwnn(saveName); }
+        static void Postfix(string saveName) { sidefile.write(saveName); }
     }
     [HarmonyPatch(typeof(ToyWindowHandler), "LoadButtonClick")] //    THE load button
     internal static class loadpatch
@@ -352,8 +352,8 @@ namespace explodingtoysarefun
         /// snapshot in Prefix, read in Postfix, so only the buildings this load spawned get matched
         /// to the saved lines
         /// </summary>
-        static void Prefix() { sidefile.snappiccc(); }
-        static void Postfix(string path) { sidefile.readitbakk(path); }
+        static void Prefix() { sidefile.snapshot(); }
+        static void Postfix(string path) { sidefile.read(path); }
     }
     /// <summary>
     /// when new buildings start marked is enabled, marks only the buildings this click spawned
@@ -361,12 +361,12 @@ namespace explodingtoysarefun
     [HarmonyPatch(typeof(ToyWindowHandler), "ButtonClick")] //    THE spawun place guy button
     internal static class spawnpatch
     {
-        static void Prefix() { sidefile.snappiccc(); }
+        static void Prefix() { sidefile.snapshot(); }
         static void Postfix()
         {
             // nothing is marked automatically unless this setting is on
-            if (!settings.newguysstartbonkk.Value) return;                 // if u wanttttt
-            List<ToyBuilding> fresh = sidefile.wtfsnewwwz() ; // see if any windowww guy are new culllllll
+            if (!settings.newpropsstarton.Value) return;                 // if u wanttttt
+            List<ToyBuilding> fresh = sidefile.newbuildings() ; // see if any windowww guy are new culllllll
             for (int levell= 0; levell< fresh.Count; levell++)
             {
                 if (fresh[levell].GetComponent<breakableprop>() == null) // just in caseeeeee
@@ -382,25 +382,25 @@ namespace explodingtoysarefun
         /// <summary>
         /// also used as the sphere cast radius and as the stuck time added on each check
         /// </summary>
-        const float howoftenlookk = 0.35f;                // no all bonkk so guy notice or not it is gonnaa chokkk boy<:)
-        float nextlookkk;                          // PLEASE for the loveeee of dayywe woulddddd timer
-        readonly Dictionary<int, float> stuckforrr = new Dictionary<int, float>(); // bad boy with key as id and value as stuck tiimmeeeeeeeee
-        bool yelledalreadyy;                       // just one ladyyyy warning pleeeeee
+        const float checkinterval = 0.35f;                // no all bonkk so guy notice or not it is gonnaa chokkk boy<:)
+        float nextcheck;                          // PLEASE for the loveeee of dayywe woulddddd timer
+        readonly Dictionary<int, float> stucktimes = new Dictionary<int, float>(); // bad boy with key as id and value as stuck tiimmeeeeeeeee
+        bool loggedonce;                       // just one ladyyyy warning pleeeeee
         void Update()
         {
-            if (!breakableprop.fighttimee)                     // time notttttt donee gittt baggggbyeee
+            if (!breakableprop.inbattle)                     // time notttttt donee gittt baggggbyeee
             {
                 // stuck timers reset between fights
-                if (stuckforrr.Count > 0) stuckforrr.Clear();
+                if (stucktimes.Count > 0) stucktimes.Clear();
                 return;
             }
-            if (!settings.guysbonkwallsss.Value || breakableprop.everybonkk.Count == 0) return;// i dont wannn aw laddy if noo badsauce byeeeee page
-            if (Time.time < nextlookkk) return;                 // ugh ycoll downnn>:( before checckkingggg saveee
-            nextlookkk = Time.time + howoftenlookk;
-            try { lookatemalll(); }
-            catch (Exception e) { if (!yelledalreadyy && patcher.loggyyy != null) patcher.loggyyy.LogError("units did nto bonk the walll :( " + e); yelledalreadyy = true; } // one lady
+            if (!settings.unitshitprops.Value || breakableprop.all.Count == 0) return;// i dont wannn aw laddy if noo badsauce byeeeee page
+            if (Time.time < nextcheck) return;                 // ugh ycoll downnn>:( before checckkingggg saveee
+            nextcheck = Time.time + checkinterval;
+            try { checkunits(); }
+            catch (Exception e) { if (!loggedonce && patcher.log != null) patcher.log.LogError("units did nto bonk the walll :( " + e); loggedonce = true; } // one lady
         }
-        void lookatemalll()
+        void checkunits()
         {
             Unit[] faaaccciee = UnityEngine.Object.FindObjectsOfType<Unit>(); // everybody allllllcapstt
             List<Unit> alivee = new List<Unit>();               // dead are not getting targetttt
@@ -422,7 +422,7 @@ namespace explodingtoysarefun
 
                 Vector3 wheree;
                 Rigidbody targ;            // the target rigg that is like 
-                if (!wheresthebadguyy(uu, alivee, from, out wheree, out targ)) continue; // wherneeess whos guyy pls
+                if (!findtarget(uu, alivee, from, out wheree, out targ)) continue; // wherneeess whos guyy pls
 
 
                 Vector3 goooo = wheree - from;
@@ -433,28 +433,28 @@ namespace explodingtoysarefun
                 // timer resets
                 if (lennnn <= uu.m_AttackDistance + 0.5f || lennnn < 0.01f) 
                 {
-                    stuckforrr.Remove(iddddd);
+                    stucktimes.Remove(iddddd);
                     continue;
                 }
                 goooo /= lennnn;                               // mormalloze
 
-                if (settings.onlybonkifstuckk.Value)
+                if (settings.onlywhenstuck.Value)
                 {
                     Vector3 gofbrfff = rigg.velocity;
                     gofbrfff.y = 0f;                                // ignore lkifff slide downnnn
                     float timeee;                        // whats here beforee whoa
-                    stuckforrr.TryGetValue(iddddd, out timeee);    // keep past score
+                    stucktimes.TryGetValue(iddddd, out timeee);    // keep past score
 
                     // slow units build up stuck time one interval per check: with a 1.0 threshold
                     // that takes 3 checks (0.35, 0.70, 1.05)
-                    if (gofbrfff.magnitude < 0.8f) timeee += howoftenlookk; // slow moogveee twill add
+                    if (gofbrfff.magnitude < 0.8f) timeee += checkinterval; // slow moogveee twill add
                     else timeee = 0f; // a lot forwardddd< still cmang
-                    stuckforrr[iddddd] = timeee; // new monhey for him
-                    if (timeee < settings.howlongtillstuckk.Value) continue;   // not stuckkkkk????????? faster to next guyyyyyyyyyyyy
+                    stucktimes[iddddd] = timeee; // new monhey for him
+                    if (timeee < settings.stucktime.Value) continue;   // not stuckkkkk????????? faster to next guyyyyyyyyyyyy
                 }
 
                 // look distance never goes below 0.1
-                RaycastHit[] cccoyyy = Physics.SphereCastAll(from, howoftenlookk, goooo, Mathf.Max(settings.howfarguyslookk.Value, 0.1f), Physics.AllLayers, QueryTriggerInteraction.Ignore);
+                RaycastHit[] cccoyyy = Physics.SphereCastAll(from, checkinterval, goooo, Mathf.Max(settings.hitdistance.Value, 0.1f), Physics.AllLayers, QueryTriggerInteraction.Ignore);
                 breakableprop blokkkkked = null;              
                 float howfarThingAhead = float.MaxValue;                      
                 Vector3 howclose= from;                     
@@ -464,8 +464,8 @@ namespace explodingtoysarefun
                     RaycastHit brrrrrr = cccoyyy[levelll];                 // TELL MEE about it
                     // keeps only the nearest marked, non-dead prop along the path
                     if (brrrrrr.collider == null || brrrrrr.distance >= howfarThingAhead) continue;       // some closeeee guy??? no?? next
-                    breakableprop rrrr = breakableprop.whosbonkabull(brrrrrr.collider);   //i gotthe badsause
-                    if (rrrr == null || rrrr.areudeddd) continue;                 // ddeadlyyyyyynooo oaoapsddhjj
+                    breakableprop rrrr = breakableprop.find(brrrrrr.collider);   //i gotthe badsause
+                    if (rrrr == null || rrrr.isbroken) continue;                 // ddeadlyyyyyynooo oaoapsddhjj
 
                     howfarThingAhead = brrrrrr.distance;                         // CLOSEE one iss this says we 
                     blokkkkked = rrrr;                                       // LOVE YOUUUUUUUUUUUU!!!<3
@@ -483,7 +483,7 @@ namespace explodingtoysarefun
         /// uses the unit's own target while it's alive, otherwise picks the nearest enemy by
         /// squared distance; false when there's none
         /// </summary>
-        static bool wheresthebadguyy(Unit uu, List<Unit> alivee, Vector3 fromm, out Vector3 wheree, out Rigidbody rigg)
+        static bool findtarget(Unit uu, List<Unit> alivee, Vector3 fromm, out Vector3 wheree, out Rigidbody rigg)
         {
             wheree = Vector3.zero;                             // default away from me
             rigg = uu.data.targetMainRig;             // thinkerrr one yoouuu chsenn
@@ -516,8 +516,8 @@ namespace explodingtoysarefun
     internal static class gizmopatch
     {
         /// <summary>
-        /// returning false makes Harmony skip the original GetTarget while mouseonmenuuu is true
+        /// returning false makes Harmony skip the original GetTarget while mouseovermenu is true
         /// </summary>
-        static bool Prefix() { return !propmenu.mouseonmenuuu(); } // false is like d oll diddtttnotttt bonnnknkk>:(
+        static bool Prefix() { return !propmenu.mouseovermenu(); } // false is like d oll diddtttnotttt bonnnknkk>:(
     }
 }

@@ -16,17 +16,17 @@ namespace explodingtoysarefun
     public class Plugin : BaseUnityPlugin // just sets stuff up
     {
         /// <summary>
-        /// The logger is handed over before patching because patchemalll only reports a failed
-        /// patch class when loggyyy is already set.
+        /// The logger is handed over before patching because patchall only reports a failed
+        /// patch class when log is already set.
         /// </summary>
         void Awake()
         {
-            settings.bindddd(Config);
+            settings.bind(Config);
             // Setting a value from code no longer writes the file each time, so the file is only
             // written when Save is called on it.
             Config.SaveOnConfigSet = false;
-            patcher.loggyyy = Logger;
-            patcher.patchemalll(new Harmony("lanretro.toyboxdestroy"));
+            patcher.log = Logger;
+            patcher.patchall(new Harmony("lanretro.toyboxdestroy"));
 
             // One object that survives scene loads carries all three behaviours, so loading a map
             // does not remove them.
@@ -44,8 +44,8 @@ namespace explodingtoysarefun
     /// </summary>
     static class patcher
     {
-        public static BepInEx.Logging.ManualLogSource loggyyy; //picks up every harmony patch in the dll so you cant forget one
-        public static void patchemalll(Harmony hrmmm) 
+        public static BepInEx.Logging.ManualLogSource log; //picks up every harmony patch in the dll so you cant forget one
+        public static void patchall(Harmony hrmmm) 
         {
             Type[] alllssz;
             try
@@ -75,9 +75,9 @@ namespace explodingtoysarefun
                 {
                     // If this runs before the logger is set, the error is dropped quietly instead
                     // of throwing.
-                    if (loggyyy != null)
+                    if (log != null)
                     {
-                        loggyyy.LogError("Robin's very cool toybox prop destroy thing " + patchclass.Name + " did nto work :( and got skippedd: " + whathappened);
+                        log.LogError("Robin's very cool toybox prop destroy thing " + patchclass.Name + " did nto work :( and got skippedd: " + whathappened);
                     }
                 }
             }
@@ -86,57 +86,57 @@ namespace explodingtoysarefun
 
     static class settings //holds all the config settings
     {
-        public static ConfigEntry<string> hwtobreakk;
-        public static ConfigEntry<float> ouchbudgett;
-        public static ConfigEntry<bool> bigmeansbeefyy;
-        public static ConfigEntry<float> hurtmultiii;
-        public static ConfigEntry<float> tooweakignoree;
-        public static ConfigEntry<int> rngbitcountt;
-        public static ConfigEntry<float> howlongbitssstay;
-        public static ConfigEntry<float> yeetforcee;
-        public static ConfigEntry<int> bitcapppp;
-        public static ConfigEntry<bool> mapguyscanbreakkk;
-        public static ConfigEntry<bool> newguysstartbonkk;
-        public static ConfigEntry<bool> guysbonkwallsss;
-        public static ConfigEntry<float> howfarguyslookk;
-        public static ConfigEntry<bool> onlybonkifstuckk;
-        public static ConfigEntry<float> howlongtillstuckk;
-        public static ConfigEntry<KeyCode> menukeyyyy;
-        public static ConfigFile thecfgfilee;
+        public static ConfigEntry<string> breakstyle;
+        public static ConfigEntry<float> propstrength;
+        public static ConfigEntry<bool> sizehealth;
+        public static ConfigEntry<float> damagemult;
+        public static ConfigEntry<float> weakhitignore;
+        public static ConfigEntry<int> randompieces;
+        public static ConfigEntry<float> debristime;
+        public static ConfigEntry<float> debrisspeed;
+        public static ConfigEntry<int> debrislimit;
+        public static ConfigEntry<bool> pathfindingpropsbreak;
+        public static ConfigEntry<bool> newpropsstarton;
+        public static ConfigEntry<bool> unitshitprops;
+        public static ConfigEntry<float> hitdistance;
+        public static ConfigEntry<bool> onlywhenstuck;
+        public static ConfigEntry<float> stucktime;
+        public static ConfigEntry<KeyCode> menukey;
+        public static ConfigFile configfile;
 
         /// <summary>
         /// Must run before anything reads these entries, because they stay null until bound; Awake
         /// calls it first.
         /// </summary>
-        public static void bindddd(ConfigFile ccc)
+        public static void bind(ConfigFile ccc)
         {
-            thecfgfilee = ccc;
-            // Only "Material" or "Random" is accepted, and whichstylee treats anything but exactly
+            configfile = ccc;
+            // Only "Material" or "Random" is accepted, and globalmode treats anything but exactly
             // "Random" as Material.
-            hwtobreakk = ccc.Bind("Destruction", "break style", "Material",
+            breakstyle = ccc.Bind("Destruction", "break style", "Material",
                 new ConfigDescription("material: it breaks all the pieces apart, random: it chops it up into random pieces (like a glass shatter)",
                 new AcceptableValueList<string>("Material", "Random")));
-            menukeyyyy = ccc.Bind("Menu", "Menu key", KeyCode.F5, "hides or shows the destruction menu that pops up next to toybox");
-            ouchbudgett = ccc.Bind("Destruction", "prop strength", 150f, "how much damage a prop takes before breaking apart like lego bricks");
-            bigmeansbeefyy = ccc.Bind("Destruction", "size health", true, "big props get more strength/health than smaller ones");
-            hurtmultiii = ccc.Bind("Destruction", "Damage mult", 1f, "higher means props break easier");
-            tooweakignoree = ccc.Bind("Destruction", "Weak hit ignore", 0f, "hits that do less than this do not do any damage to props");
-            rngbitcountt = ccc.Bind("Destruction", "Random break size amount", 12, "how many pieces a prop breaks into when break style is Random");
+            menukey = ccc.Bind("Menu", "Menu key", KeyCode.F5, "hides or shows the destruction menu that pops up next to toybox");
+            propstrength = ccc.Bind("Destruction", "prop strength", 150f, "how much damage a prop takes before breaking apart like lego bricks");
+            sizehealth = ccc.Bind("Destruction", "size health", true, "big props get more strength/health than smaller ones");
+            damagemult = ccc.Bind("Destruction", "Damage mult", 1f, "higher means props break easier");
+            weakhitignore = ccc.Bind("Destruction", "Weak hit ignore", 0f, "hits that do less than this do not do any damage to props");
+            randompieces = ccc.Bind("Destruction", "Random break size amount", 12, "how many pieces a prop breaks into when break style is Random");
             // Zero or less means debris never times out, because debrispiece skips its timer then.
-            howlongbitssstay = ccc.Bind("Destruction", "Debris timee", 20f, "how many seconds until the debris disappear. 0 is forever, forever is laggy.");
-            yeetforcee = ccc.Bind("Destruction", "Debris fast", 6f, "how fast the pieces get launched from origin");
+            debristime = ccc.Bind("Destruction", "Debris timee", 20f, "how many seconds until the debris disappear. 0 is forever, forever is laggy.");
+            debrisspeed = ccc.Bind("Destruction", "Debris fast", 6f, "how fast the pieces get launched from origin");
             // Values below 1 are treated as 1 when debris is trimmed.
-            bitcapppp = ccc.Bind("Destruction", "Debris limit", 250, "the maximum amount of debris at once");
-            mapguyscanbreakkk = ccc.Bind("Destruction", "Pathfinding props break", true, "props with affect pathfinding can also break");
-            newguysstartbonkk = ccc.Bind("Destruction", "New props start on", false, "the default is that props start with destruction");
-            guysbonkwallsss = ccc.Bind("Units", "Units hit props", true, "units hit props that are in the way of their target so they dont just stand there in a 4 wall prison. there quietfox");
-            howfarguyslookk = ccc.Bind("Units", "Hit dist", 2.5f, "how far in front of them a unit looks for a prop to hit because they have short-sighted vision");
-            onlybonkifstuckk = ccc.Bind("Units", "Only when stuck", true, "units only hit props after they stop moving. turn it off and they hit any prop in te way");
-            howlongtillstuckk = ccc.Bind("Units", "Stuck time", 0.8f, "how many seconds a unit stands still before its stuck");
+            debrislimit = ccc.Bind("Destruction", "Debris limit", 250, "the maximum amount of debris at once");
+            pathfindingpropsbreak = ccc.Bind("Destruction", "Pathfinding props break", true, "props with affect pathfinding can also break");
+            newpropsstarton = ccc.Bind("Destruction", "New props start on", false, "the default is that props start with destruction");
+            unitshitprops = ccc.Bind("Units", "Units hit props", true, "units hit props that are in the way of their target so they dont just stand there in a 4 wall prison. there quietfox");
+            hitdistance = ccc.Bind("Units", "Hit dist", 2.5f, "how far in front of them a unit looks for a prop to hit because they have short-sighted vision");
+            onlywhenstuck = ccc.Bind("Units", "Only when stuck", true, "units only hit props after they stop moving. turn it off and they hit any prop in te way");
+            stucktime = ccc.Bind("Units", "Stuck time", 0.8f, "how many seconds a unit stands still before its stuck");
         }
-        public static breakmode whichstylee()
+        public static breakmode globalmode()
         {
-            return hwtobreakk.Value == "Random" ? breakmode.random : breakmode.bymaterial;
+            return breakstyle.Value == "Random" ? breakmode.random : breakmode.bymaterial;
         }
     }
 
@@ -151,45 +151,45 @@ namespace explodingtoysarefun
         /// <summary>
         /// Filled in Awake and emptied in OnDestroy, so it only holds live props.
         /// </summary>
-        public static readonly List<breakableprop> everybonkk = new List<breakableprop>();
+        public static readonly List<breakableprop> all = new List<breakableprop>();
         /// <summary>
         /// One flag shared by every prop, set by the game state callbacks.
         /// </summary>
-        public static bool fighttimee;
+        public static bool inbattle;
 
         /// <summary>
-        /// A negative value here and in mybitstayyy means use the global setting; for mybitamountt
+        /// A negative value here and in debristime means use the global setting; for piececount
         /// that applies to anything below 1.
         /// </summary>
-        public float myouchbudgett = -1f;
-        public float mybitstayyy = -1f;
-        public int mybitamountt = -1;
+        public float strength = -1f;
+        public float debristime = -1f;
+        public int piececount = -1;
 
-        float hpleffttt;
-        bool hpreddyyy;
-        bool itsdeddd;
+        float health;
+        bool healthset;
+        bool broken;
         // Whether the body was kinematic before breaking, so restoring gives a physics prop back
         // its physics.
-        bool wasstilll;
-        ToyBuilding tbuildd;
-        Collider[] colsssz;
-        readonly List<GameObject> mybitssszz = new List<GameObject>();
-        readonly List<Renderer> hidrenddz = new List<Renderer>();
-        readonly List<Collider> hidcolllz = new List<Collider>();
+        bool waskinematic;
+        ToyBuilding building;
+        Collider[] colliders;
+        readonly List<GameObject> debris = new List<GameObject>();
+        readonly List<Renderer> hiddenrenderers = new List<Renderer>();
+        readonly List<Collider> hiddencolliders = new List<Collider>();
 
         /// <summary>
         /// 0 uses the global break style, 1 is by material, 2 is random; any other value also falls
         /// back to global.
         /// </summary>
-        public int myboomstylee;
+        public int breakstyle;
 
-        public bool areudeddd { get { return itsdeddd; } }
+        public bool isbroken { get { return broken; } }
 
 
         protected override void Awake()
         {
             base.Awake();
-            everybonkk.Add(this);
+            all.Add(this);
         }
         /// <summary>
         /// Restores hidden parts and destroys this prop's debris, so nothing is left behind.
@@ -197,13 +197,13 @@ namespace explodingtoysarefun
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            everybonkk.Remove(this);
-            bringitbackaea();
+            all.Remove(this);
+            restore();
         }
         public override void OnEnterPlacementState()
         {
-            fighttimee = false;
-            bringitbackaea();
+            inbattle = false;
+            restore();
         }
         /// <summary>
         /// Health is refilled at every battle start. A prop still broken from before is restored
@@ -211,20 +211,20 @@ namespace explodingtoysarefun
         /// </summary>
         public override void OnEnterBattleState()
         {
-            fighttimee = true;
-            if (itsdeddd)
+            inbattle = true;
+            if (broken)
             {
-                bringitbackaea();
+                restore();
             }
-            colsssz = GetComponentsInChildren<Collider>();
-            seesahrastufaa();
+            colliders = GetComponentsInChildren<Collider>();
+            resethealth();
         }
 
         /// <summary>
         /// Searches upward from the hit collider, so a collider on any child finds the prop; null
         /// in gives null out.
         /// </summary>
-        public static breakableprop whosbonkabull(Collider ccc)
+        public static breakableprop find(Collider ccc)
         {
             if (ccc == null)
             {
@@ -238,14 +238,14 @@ namespace explodingtoysarefun
         /// 1.5, so 225. The factor is clamped to 0.5–8, so a diagonal of 40 gives 1200. Health is
         /// never below 1, and an override of 0 becomes 1.
         /// </summary>
-        public float howbeefyamii()
+        public float maxhealth()
         {
-            if (myouchbudgett >= 0f)
+            if (strength >= 0f)
             {
-                return Mathf.Max(myouchbudgett, 1f);
+                return Mathf.Max(strength, 1f);
             }
-            float mathhh = settings.ouchbudgett.Value;
-            if (settings.bigmeansbeefyy.Value)
+            float mathhh = settings.propstrength.Value;
+            if (settings.sizehealth.Value)
             {
                 Renderer[] ridddd = GetComponentsInChildren<Renderer>();
                 // The first renderer's bounds seed the box, because a default Bounds sits at the
@@ -278,41 +278,41 @@ namespace explodingtoysarefun
         /// <summary>
         /// Also called on the first hit if battle start has not set health yet.
         /// </summary>
-        private void seesahrastufaa()
+        private void resethealth()
         {
-            hpleffttt = howbeefyamii();
-            hpreddyyy = true;
+            health = maxhealth();
+            healthset = true;
         }
 
-        public breakmode whichstyleformee()
+        public breakmode getmode()
         {
-            if (myboomstylee == 1)
+            if (breakstyle == 1)
             {
                 return breakmode.bymaterial;
             }
-            if (myboomstylee == 2)
+            if (breakstyle == 2)
             {
                 return breakmode.random;
             }
-            return settings.whichstylee();
+            return settings.globalmode();
         }
-        public int howmanybitsformee()
+        public int getpiececount()
         {
-            return mybitamountt >= 1 ? mybitamountt : settings.rngbitcountt.Value;
+            return piececount >= 1 ? piececount : settings.randompieces.Value;
         }
-        public float howlongbitsformee()
+        public float getdebristime()
         {
-            return mybitstayyy >= 0f ? mybitstayyy : settings.howlongbitssstay.Value;
+            return debristime >= 0f ? debristime : settings.debristime.Value;
         }
         /// <summary>
         /// Copies only the per-prop overrides, not health or broken state.
         /// </summary>
-        public void stealsettingsfromm(breakableprop otherr)
+        public void copysettings(breakableprop otherr)
         {
-            myouchbudgett = otherr.myouchbudgett;
-            myboomstylee = otherr.myboomstylee;
-            mybitstayyy = otherr.mybitstayyy;
-            mybitamountt = otherr.mybitamountt;
+            strength = otherr.strength;
+            breakstyle = otherr.breakstyle;
+            debristime = otherr.debristime;
+            piececount = otherr.piececount;
         }
 
         /// <summary>
@@ -320,81 +320,81 @@ namespace explodingtoysarefun
         /// use global. Invariant culture keeps a dot as the decimal mark on every locale. For
         /// example, strength 200, style 2, no time and count 8 gives "1;200;2;;8".
         /// </summary>
-        public string squishitdownn()
+        public string saveline()
         {
             System.Globalization.CultureInfo cuuulturee = System.Globalization.CultureInfo.InvariantCulture;
             return "1;"
-                + (myouchbudgett >= 0f ? myouchbudgett.ToString(cuuulturee) : "") + ";"
-                + myboomstylee.ToString(cuuulturee) + ";"
-                + (mybitstayyy >= 0f ? mybitstayyy.ToString(cuuulturee) : "") + ";"
-                + (mybitamountt >= 1 ? mybitamountt.ToString(cuuulturee) : "");
+                + (strength >= 0f ? strength.ToString(cuuulturee) : "") + ";"
+                + breakstyle.ToString(cuuulturee) + ";"
+                + (debristime >= 0f ? debristime.ToString(cuuulturee) : "") + ";"
+                + (piececount >= 1 ? piececount.ToString(cuuulturee) : "");
         }
         /// <summary>
         /// Field 0 (the tag) is skipped. A missing or unparsable field resets to its "use global"
         /// value, so empty fields round-trip. The count is not range checked here;
-        /// howmanybitsformee ignores anything below 1.
+        /// getpiececount ignores anything below 1.
         /// </summary>
-        public void unsquishitupp(string[] bitzz)
+        public void loadline(string[] bitzz)
         {
             System.Globalization.CultureInfo cuuulturee = System.Globalization.CultureInfo.InvariantCulture;
             float floatonee;
-            myouchbudgett = bitzz.Length > 1 && float.TryParse(bitzz[1], System.Globalization.NumberStyles.Float, cuuulturee, out floatonee) ? floatonee : -1f;
+            strength = bitzz.Length > 1 && float.TryParse(bitzz[1], System.Globalization.NumberStyles.Float, cuuulturee, out floatonee) ? floatonee : -1f;
             int intonee;
-            myboomstylee = bitzz.Length > 2 && int.TryParse(bitzz[2], System.Globalization.NumberStyles.Integer, cuuulturee, out intonee) ? Mathf.Clamp(intonee, 0, 2) : 0;
-            mybitstayyy = bitzz.Length > 3 && float.TryParse(bitzz[3], System.Globalization.NumberStyles.Float, cuuulturee, out floatonee) ? floatonee : -1f;
-            mybitamountt = bitzz.Length > 4 && int.TryParse(bitzz[4], System.Globalization.NumberStyles.Integer, cuuulturee, out intonee) ? intonee : -1;
+            breakstyle = bitzz.Length > 2 && int.TryParse(bitzz[2], System.Globalization.NumberStyles.Integer, cuuulturee, out intonee) ? Mathf.Clamp(intonee, 0, 2) : 0;
+            debristime = bitzz.Length > 3 && float.TryParse(bitzz[3], System.Globalization.NumberStyles.Float, cuuulturee, out floatonee) ? floatonee : -1f;
+            piececount = bitzz.Length > 4 && int.TryParse(bitzz[4], System.Globalization.NumberStyles.Integer, cuuulturee, out intonee) ? intonee : -1;
         }
 
         /// <summary>
         /// Damage is scaled first, then ignored if it is at or below the weak-hit setting or at or
         /// below zero. For example, 10 × 1.5 = 15 against a threshold of 20 does nothing.
         /// </summary>
-        public void ouchhh(float howmuchowwwie, Vector3 wheretttt, Vector3 whicwayy)
+        public void takedamage(float howmuchowwwie, Vector3 wheretttt, Vector3 whicwayy)
         {
-            if (itsdeddd)
+            if (broken)
             {
                 return;
             }
             // Map-layer props are only protected when this setting is off; the ToyBuilding lookup
             // is cached after the first hit.
-            if (!settings.mapguyscanbreakkk.Value)
+            if (!settings.pathfindingpropsbreak.Value)
             {
-                if (tbuildd == null)
+                if (building == null)
                 {
-                    tbuildd = GetComponent<ToyBuilding>();
+                    building = GetComponent<ToyBuilding>();
                 }
-                if (tbuildd != null && tbuildd.IsMapLayer)
+                if (building != null && building.IsMapLayer)
                 {
                     return;
                 }
             }
-            float dmgggg = howmuchowwwie * settings.hurtmultiii.Value;
-            if (dmgggg <= settings.tooweakignoree.Value || dmgggg <= 0f)
+            float dmgggg = howmuchowwwie * settings.damagemult.Value;
+            if (dmgggg <= settings.weakhitignore.Value || dmgggg <= 0f)
             {
                 return;
             }
-            if (!hpreddyyy)
+            if (!healthset)
             {
-                seesahrastufaa();
+                resethealth();
             }
-            hpleffttt -= dmgggg;
-            if (hpleffttt > 0f)
+            health -= dmgggg;
+            if (health > 0f)
             {
                 return;
             }
             // Set before debris spawns, so later hits return at the top even if spawning throws.
-            itsdeddd = true;
+            broken = true;
             try
             {
                 // A debris failure is only logged, and the prop is still hidden below, so it never
                 // stays visible and solid after breaking.
-                debrisspawner.makeitintopieceasa(transform, wheretttt, whicwayy, mybitssszz, whichstyleformee(), howmanybitsformee(), howlongbitsformee());
+                debrisspawner.shatter(transform, wheretttt, whicwayy, debris, getmode(), getpiececount(), getdebristime());
             }
             catch (Exception whyyy)
             {
-                if (patcher.loggyyy != null)
+                if (patcher.log != null)
                 {
-                    patcher.loggyyy.LogError("thing broke but the debrissssss did nto spawn :( " + whyyy);
+                    patcher.log.LogError("thing broke but the debrissssss did nto spawn :( " + whyyy);
                 }
             }
             // Only parts enabled right now are recorded, so restoring does not switch on parts
@@ -404,7 +404,7 @@ namespace explodingtoysarefun
             {
                 if (ridddd[iii] != null && ridddd[iii].enabled)
                 {
-                    hidrenddz.Add(ridddd[iii]);
+                    hiddenrenderers.Add(ridddd[iii]);
                     ridddd[iii].enabled = false;
                 }
             }
@@ -413,14 +413,14 @@ namespace explodingtoysarefun
             {
                 if (ccolllzz_[iii] != null && ccolllzz_[iii].enabled)
                 {
-                    hidcolllz.Add(ccolllzz_[iii]);
+                    hiddencolliders.Add(ccolllzz_[iii]);
                     ccolllzz_[iii].enabled = false;
                 }
             }
             Rigidbody bodddy = GetComponent<Rigidbody>();
             if (bodddy != null)
             {
-                wasstilll = bodddy.isKinematic;
+                waskinematic = bodddy.isKinematic;
                 bodddy.isKinematic = true;
                 bodddy.detectCollisions = false;
             }
@@ -431,22 +431,22 @@ namespace explodingtoysarefun
         /// on the mask layers. It returns false, with float.MaxValue, if the prop is broken or
         /// nothing matched.
         /// </summary>
-        public bool howfaraweeeboom(Vector3 centerrr, int layermaskkk, out float distzzz)
+        public bool distanceto(Vector3 centerrr, int layermaskkk, out float distzzz)
         {
             distzzz = float.MaxValue;
-            if (itsdeddd)
+            if (broken)
             {
                 return false;
             }
             // Fetches colliders here if battle start has not cached them yet.
-            if (colsssz == null)
+            if (colliders == null)
             {
-                colsssz = GetComponentsInChildren<Collider>();
+                colliders = GetComponentsInChildren<Collider>();
             }
             bool anyyy = false;
-            for (int iii = 0; iii < colsssz.Length; iii++)
+            for (int iii = 0; iii < colliders.Length; iii++)
             {
-                Collider ccolllzz_ = colsssz[iii];
+                Collider ccolllzz_ = colliders[iii];
                 if (ccolllzz_ == null || !ccolllzz_.enabled)
                 {
                     continue;
@@ -469,44 +469,44 @@ namespace explodingtoysarefun
         /// Lists are cleared after re-enabling, so a second call does nothing more. Health is
         /// marked stale, so the next hit or battle start recomputes it.
         /// </summary>
-        private void bringitbackaea()
+        private void restore()
         {
-            for (int iii = 0; iii < hidrenddz.Count; iii++)
+            for (int iii = 0; iii < hiddenrenderers.Count; iii++)
             {
-                if (hidrenddz[iii] != null)
+                if (hiddenrenderers[iii] != null)
                 {
-                    hidrenddz[iii].enabled = true;
+                    hiddenrenderers[iii].enabled = true;
                 }
             }
-            for (int iii = 0; iii < hidcolllz.Count; iii++)
+            for (int iii = 0; iii < hiddencolliders.Count; iii++)
             {
-                if (hidcolllz[iii] != null)
+                if (hiddencolliders[iii] != null)
                 {
-                    hidcolllz[iii].enabled = true;
+                    hiddencolliders[iii].enabled = true;
                 }
             }
-            hidrenddz.Clear();
-            hidcolllz.Clear();
-            for (int iii = 0; iii < mybitssszz.Count; iii++)
+            hiddenrenderers.Clear();
+            hiddencolliders.Clear();
+            for (int iii = 0; iii < debris.Count; iii++)
             {
-                if (mybitssszz[iii] != null)
+                if (debris[iii] != null)
                 {
-                    UnityEngine.Object.Destroy(mybitssszz[iii]);
+                    UnityEngine.Object.Destroy(debris[iii]);
                 }
             }
-            mybitssszz.Clear();
+            debris.Clear();
             // The Rigidbody is only touched if the prop was actually broken.
-            if (itsdeddd)
+            if (broken)
             {
                 Rigidbody bodddy = GetComponent<Rigidbody>();
                 if (bodddy != null)
                 {
-                    bodddy.isKinematic = wasstilll;
+                    bodddy.isKinematic = waskinematic;
                     bodddy.detectCollisions = true;
                 }
             }
-            itsdeddd = false;
-            hpreddyyy = false;
+            broken = false;
+            healthset = false;
         }
     }
 }

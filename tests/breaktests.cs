@@ -47,7 +47,7 @@ public sealed class breaktests
         off.AddComponent<BoxCollider>().enabled = false;
         breakableprop pa = mark(a);
         GameStateListener.enterbattle();
-        pa.ouchhh(1000f, Vector3.zero, Vector3.forward);
+        pa.takedamage(1000f, Vector3.zero, Vector3.forward);
 
         Mesh source = a.GetComponent<MeshFilter>().sharedMesh;
         List<MeshFilter> pieces = program.pieces();
@@ -73,37 +73,37 @@ public sealed class breaktests
     public void healthanddamagerules()
     {
         breakableprop wall = mark(program.spawn("wall", Vector3.zero));
-        Assert.Equal(225f, wall.howbeefyamii(), 3);
-        settings.bigmeansbeefyy.Value = false;
-        Assert.Equal(150f, wall.howbeefyamii());
+        Assert.Equal(225f, wall.maxhealth(), 3);
+        settings.sizehealth.Value = false;
+        Assert.Equal(150f, wall.maxhealth());
 
-        wall.myouchbudgett = 25f;
-        settings.tooweakignoree.Value = 20f;
+        wall.strength = 25f;
+        settings.weakhitignore.Value = 20f;
         GameStateListener.enterbattle();
-        wall.ouchhh(20f, Vector3.zero, Vector3.forward);
-        wall.ouchhh(21f, Vector3.zero, Vector3.forward);
-        Assert.False(wall.areudeddd);
-        wall.ouchhh(21f, Vector3.zero, Vector3.forward);
-        Assert.True(wall.areudeddd);
+        wall.takedamage(20f, Vector3.zero, Vector3.forward);
+        wall.takedamage(21f, Vector3.zero, Vector3.forward);
+        Assert.False(wall.isbroken);
+        wall.takedamage(21f, Vector3.zero, Vector3.forward);
+        Assert.True(wall.isbroken);
 
         breakableprop doubled = mark(program.spawn("wall", Vector3.one));
-        doubled.myouchbudgett = 25f;
-        settings.hurtmultiii.Value = 2f;
-        doubled.ouchhh(13f, Vector3.zero, Vector3.forward);
-        Assert.True(doubled.areudeddd);
+        doubled.strength = 25f;
+        settings.damagemult.Value = 2f;
+        doubled.takedamage(13f, Vector3.zero, Vector3.forward);
+        Assert.True(doubled.isbroken);
 
-        settings.mapguyscanbreakkk.Value = false;
+        settings.pathfindingpropsbreak.Value = false;
         ToyBuilding maplayer = program.spawn("wall", Vector3.up);
         maplayer.IsMapLayer = true;
-        mark(maplayer).ouchhh(1000f, Vector3.zero, Vector3.forward);
-        Assert.False(maplayer.GetComponent<breakableprop>().areudeddd);
+        mark(maplayer).takedamage(1000f, Vector3.zero, Vector3.forward);
+        Assert.False(maplayer.GetComponent<breakableprop>().isbroken);
 
         GameObject glass = program.box(Vector3.one, 2);
         glass.GetComponent<MeshFilter>().sharedMesh.UploadMeshData(true);
         ToyWindowHandler.addprop("glass", glass);
         ToyBuilding g = program.spawn("glass", Vector3.zero);
         int before = program.pieces().Count;
-        mark(g).ouchhh(1000f, Vector3.zero, Vector3.forward);
+        mark(g).takedamage(1000f, Vector3.zero, Vector3.forward);
         Assert.False(g.GetComponent<Renderer>().enabled);
         Assert.Equal(before, program.pieces().Count);
     }
@@ -111,11 +111,11 @@ public sealed class breaktests
     [Fact]
     public void randomandsinglematerialpropsarecutintosharedpieces()
     {
-        settings.hwtobreakk.Value = "Random";
-        settings.rngbitcountt.Value = 6;
+        settings.breakstyle.Value = "Random";
+        settings.randompieces.Value = 6;
         ToyBuilding crate = program.spawn("crate", Vector3.zero);
         GameStateListener.enterbattle();
-        mark(crate).ouchhh(1000f, Vector3.zero, Vector3.forward);
+        mark(crate).takedamage(1000f, Vector3.zero, Vector3.forward);
         Mesh source = crate.GetComponent<MeshFilter>().sharedMesh;
         Assert.InRange(program.pieces().Count, 1, 6);
         Assert.Equal(triangles(source, 0, 2), alltriangles(program.pieces()));
@@ -124,10 +124,10 @@ public sealed class breaktests
         program.frames(1);
         ToyBuilding wall = program.spawn("wall", Vector3.zero);
         breakableprop pw = mark(wall);
-        pw.myboomstylee = 1;
-        pw.mybitamountt = 4;
+        pw.breakstyle = 1;
+        pw.piececount = 4;
         GameStateListener.enterbattle();
-        pw.ouchhh(1000f, Vector3.zero, Vector3.forward);
+        pw.takedamage(1000f, Vector3.zero, Vector3.forward);
         Assert.InRange(program.pieces().Count, 1, 4);
         Assert.Equal(triangles(wall.GetComponent<MeshFilter>().sharedMesh, 0, 1), alltriangles(program.pieces()));
     }
@@ -136,9 +136,9 @@ public sealed class breaktests
     public void debrisshrinksgoesandkeepstothelimit()
     {
         breakableprop pa = mark(program.spawn("crate", Vector3.zero));
-        pa.mybitstayyy = 1f;
+        pa.debristime = 1f;
         GameStateListener.enterbattle();
-        pa.ouchhh(1000f, Vector3.zero, Vector3.forward);
+        pa.takedamage(1000f, Vector3.zero, Vector3.forward);
         program.frames(90);
         Assert.InRange(program.pieces()[0].transform.localScale.x, 0.4f, 0.6f);
         Mesh made = program.pieces()[0].sharedMesh;
@@ -146,9 +146,9 @@ public sealed class breaktests
         Assert.Empty(program.pieces());
         Assert.True(made == null);
 
-        settings.bitcapppp.Value = 3;
-        mark(program.spawn("crate", Vector3.zero)).ouchhh(1000f, Vector3.zero, Vector3.forward);
-        mark(program.spawn("crate", new Vector3(10f, 0f, 0f))).ouchhh(1000f, Vector3.zero, Vector3.forward);
+        settings.debrislimit.Value = 3;
+        mark(program.spawn("crate", Vector3.zero)).takedamage(1000f, Vector3.zero, Vector3.forward);
+        mark(program.spawn("crate", new Vector3(10f, 0f, 0f))).takedamage(1000f, Vector3.zero, Vector3.forward);
         program.frames(1);
         List<MeshFilter> left = program.pieces();
         Assert.Equal(3, left.Count);

@@ -26,7 +26,7 @@ public sealed class layouttests
         for (int i = 0; i < marks.Length; i++)
         {
             breakableprop m = ToyBuilding.Buildings[i].GetComponent<breakableprop>();
-            marks[i] = m != null ? m.squishitdownn() : "-";
+            marks[i] = m != null ? m.saveline() : "-";
         }
         return marks;
     }
@@ -39,10 +39,10 @@ public sealed class layouttests
         program.spawn("crate", Vector3.one);
         ToyBuilding c = program.spawn("wall", Vector3.up);
         breakableprop pa = a.gameObject.AddComponent<breakableprop>();
-        pa.myouchbudgett = 200f;
-        pa.myboomstylee = 2;
-        pa.mybitamountt = 8;
-        c.gameObject.AddComponent<breakableprop>().mybitstayyy = 5f;
+        pa.strength = 200f;
+        pa.breakstyle = 2;
+        pa.piececount = 8;
+        c.gameObject.AddComponent<breakableprop>().debristime = 5f;
         ToyWindowHandler.SaveLayout("mine");
         string folder = Path.Combine(ToyBox.Main.SavesDirPath, "DesertNorth");
         Assert.True(File.Exists(Path.Combine(folder, "mine.toyd")));
@@ -66,7 +66,7 @@ public sealed class layouttests
     {
         ToyBuilding before = program.spawn("crate", Vector3.zero);
         Assert.Null(before.GetComponent<breakableprop>());
-        settings.newguysstartbonkk.Value = true;
+        settings.newpropsstarton.Value = true;
         ToyBuilding after = program.spawn("crate", Vector3.one);
         Assert.NotNull(after.GetComponent<breakableprop>());
         Assert.Null(before.GetComponent<breakableprop>());

@@ -52,16 +52,16 @@ public sealed class menutests
         type("tbd_pstr", "200");
         click("Random");
         click("Copy to same");
-        Assert.Equal(200f, pa.myouchbudgett);
-        Assert.Equal(2, pa.myboomstylee);
-        Assert.Equal(200f, b.GetComponent<breakableprop>().myouchbudgett);
-        Assert.Equal(2, b.GetComponent<breakableprop>().myboomstylee);
+        Assert.Equal(200f, pa.strength);
+        Assert.Equal(2, pa.breakstyle);
+        Assert.Equal(200f, b.GetComponent<breakableprop>().strength);
+        Assert.Equal(2, b.GetComponent<breakableprop>().breakstyle);
         Assert.Null(c.GetComponent<breakableprop>());
 
         click("All on");
         Assert.NotNull(c.GetComponent<breakableprop>());
         click("All off");
-        Assert.Empty(breakableprop.everybonkk);
+        Assert.Empty(breakableprop.all);
     }
 
     [Fact]
@@ -73,14 +73,14 @@ public sealed class menutests
         ToyWindowHandler.Selected = a.transform;
         program.frames(1);
         type("tbd_pstr", "0.5");
-        Assert.Equal(1f, pa.myouchbudgett);
+        Assert.Equal(1f, pa.strength);
         type("tbd_pstr", "");
-        Assert.Equal(-1f, pa.myouchbudgett);
+        Assert.Equal(-1f, pa.strength);
         type("tbd_pstr", "200");
         type("tbd_pstr", "abc");
-        Assert.Equal(200f, pa.myouchbudgett);
+        Assert.Equal(200f, pa.strength);
         type("tbd_pbit", "1,5");
-        Assert.Equal(1.5f, pa.mybitstayyy);
+        Assert.Equal(1.5f, pa.debristime);
 
         Assert.True(UIScreenInputBlocker.blocking);
         Input.presskey(KeyCode.F5);
@@ -105,15 +105,15 @@ public sealed class menutests
         click("New props start on");
         type("tbd_gstr", "300");
         program.frames(1);
-        string path = settings.thecfgfilee.ConfigFilePath;
+        string path = settings.configfile.ConfigFilePath;
         Assert.Contains("prop strength = 150", File.ReadAllText(path));
         clickoutside();
         click("Settings");
         Assert.Contains("prop strength = 300", File.ReadAllText(path));
 
-        settings.bindddd(new ConfigFile(path, false));
-        Assert.True(settings.newguysstartbonkk.Value);
-        Assert.Equal(300f, settings.ouchbudgett.Value);
+        settings.bind(new ConfigFile(path, false));
+        Assert.True(settings.newpropsstarton.Value);
+        Assert.Equal(300f, settings.propstrength.Value);
     }
 
     [Fact]

@@ -50,7 +50,7 @@ public sealed class unittests
     [Fact]
     public void stucktimertargetchoiceandsweepsstartinginside()
     {
-        settings.onlybonkifstuckk.Value = false;
+        settings.onlywhenstuck.Value = false;
         Unit red = unit(Team.Red, new Vector3(0f, 0f, 1.5f), null);
         Unit blue = unit(Team.Blue, new Vector3(0f, 0f, 8f), null);
         unit(Team.Blue, new Vector3(0f, 0f, -6f), null);
@@ -61,7 +61,7 @@ public sealed class unittests
         Assert.Equal(new Vector3(0f, 0f, 1.5f), red.lastattackpoint);
         Assert.Equal(blue.data.mainRig, red.lastattacktarget);
 
-        settings.onlybonkifstuckk.Value = true;
+        settings.onlywhenstuck.Value = true;
         red.data.mainRig.velocity = new Vector3(0f, 0f, 2f);
         program.frames(80);
         Assert.Equal(seen, red.attacks);

@@ -17,13 +17,13 @@ public sealed class weapontests
     static ToyBuilding prop(Vector3 at, float strength)
     {
         ToyBuilding b = program.spawn("crate", at);
-        b.gameObject.AddComponent<breakableprop>().myouchbudgett = strength;
+        b.gameObject.AddComponent<breakableprop>().strength = strength;
         return b;
     }
 
     static bool broken(ToyBuilding b)
     {
-        return b.GetComponent<breakableprop>().areudeddd;
+        return b.GetComponent<breakableprop>().isbroken;
     }
 
     static void shoot(Collider c, float damage, bool done, bool perframe)

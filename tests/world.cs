@@ -32,7 +32,7 @@ public sealed class world
         program.loadmap("Simulation");
         program.frames(1);
         ConfigFile fresh = new ConfigFile(Path.Combine(folder, "config", "run" + (++runs) + ".cfg"), true);
-        settings.bindddd(fresh);
+        settings.bind(fresh);
         fresh.SaveOnConfigSet = false;
     }
 }
