@@ -26,16 +26,16 @@ namespace explodingtoysarefun
             {
                 return false;
             }
-            Vector3 idkk = Input.mousePosition;
+            Vector3 mouse = Input.mousePosition;
             // Input.mousePosition has its origin at the bottom left, while GUI rects use the top
             // left, so y is flipped.
-            return menurect.Contains(new Vector2(idkk.x, Screen.height - idkk.y));
+            return menurect.Contains(new Vector2(mouse.x, Screen.height - mouse.y));
         }
 
         void Update()
         {
-            GameObject wiii = ToyWindowHandler.Window;
-            menushown = !menuhidden && wiii != null && wiii.activeSelf;
+            GameObject window = ToyWindowHandler.Window;
+            menushown = !menuhidden && window != null && window.activeSelf;
             if (!typing && Input.GetKeyDown(settings.menukey.Value))
             {
                 menuhidden = !menuhidden;
@@ -45,12 +45,12 @@ namespace explodingtoysarefun
             // not retried.
             if (pendingaction != null)
             {
-                Action dooo = pendingaction;
+                Action action = pendingaction;
                 pendingaction = null;
-                try { dooo(); }
-                catch (Exception ohno)
+                try { action(); }
+                catch (Exception error)
                 {
-                    if (patcher.log != null) patcher.log.LogError("menu button did nto do the thing :( " + ohno);
+                    if (patcher.log != null) patcher.log.LogError("menu button did nto do the thing :( " + error);
                 }
             }
             // OnGUI stops running once the menu closes, so a focused box could never release the
@@ -80,9 +80,9 @@ namespace explodingtoysarefun
             {
                 return;
             }
-            Event fggh = Event.current;
+            Event current = Event.current;
             // A click outside the window clears focus, which ends typing and unblocks game input.
-            if (fggh.type == EventType.MouseDown && !menurect.Contains(fggh.mousePosition))
+            if (current.type == EventType.MouseDown && !menurect.Contains(current.mousePosition))
             {
                 GUI.FocusControl("");
             }
@@ -91,104 +91,104 @@ namespace explodingtoysarefun
             // dragged back.
             menurect.x = Mathf.Clamp(menurect.x, 0f, Screen.width - 60f);
             menurect.y = Mathf.Clamp(menurect.y, 0f, Screen.height - 30f);
-            string qwer = GUI.GetNameOfFocusedControl();
-            bool atyou = !string.IsNullOrEmpty(qwer) && qwer.StartsWith("tbd_");
-            if (atyou != typing)
+            string focused = GUI.GetNameOfFocusedControl();
+            bool boxfocused = !string.IsNullOrEmpty(focused) && focused.StartsWith("tbd_");
+            if (boxfocused != typing)
             {
-                typing = atyou;
-                UIScreenInputBlocker.DoBlockInput(atyou);
+                typing = boxfocused;
+                UIScreenInputBlocker.DoBlockInput(boxfocused);
             }
         }
 
-        static string textbox(string idd, string currr)
+        static string textbox(string id, string current)
         {
             // The "tbd_" prefix is how OnGUI detects that a text box has focus, which blocks game
             // input and the menu hotkey.
-            string cname = "tbd_" + idd;
-            GUI.SetNextControlName(cname);
+            string controlname = "tbd_" + id;
+            GUI.SetNextControlName(controlname);
             string txt;
             // While this box has focus, the user's own text is kept, so partial input such as "1."
             // is not replaced by the reformatted value on every repaint. Once focus leaves, the
             // box shows the current value again.
-            if (!typedtext.TryGetValue(idd, out txt) || GUI.GetNameOfFocusedControl() != cname)
+            if (!typedtext.TryGetValue(id, out txt) || GUI.GetNameOfFocusedControl() != controlname)
             {
-                txt = currr;
+                txt = current;
             }
             txt = GUILayout.TextField(txt, GUILayout.Width(70f));
-            typedtext[idd] = txt;
+            typedtext[id] = txt;
             return txt;
         }
 
-        static bool tryparsefloat(string txtt, out float vvv)
+        static bool tryparsefloat(string text, out float value)
         {
             // The comma becomes a period, so "1,5" parses as 1.5 under the invariant culture.
-            return float.TryParse(txtt.Replace(',', '.'), NumberStyles.Float, culture, out vvv);
+            return float.TryParse(text.Replace(',', '.'), NumberStyles.Float, culture, out value);
         }
 
-        static void floatrow(string labelll, string idd, ref float valll, float minnn)
+        static void floatrow(string label, string id, ref float value, float min)
         {
             GUILayout.BeginHorizontal();
-            GUILayout.Label(labelll, GUILayout.Width(110f));
+            GUILayout.Label(label, GUILayout.Width(110f));
             // A negative value shows as an empty box. Clearing the box stores -1, and unparsable
             // text leaves the value unchanged. Input below the minimum is raised to it: typing 0.5
             // for Strength gives 1.
-            string shown = valll >= 0f ? valll.ToString("0.##", culture) : "";
-            string newtxt = textbox(idd, shown);
+            string shown = value >= 0f ? value.ToString("0.##", culture) : "";
+            string newtxt = textbox(id, shown);
             if (newtxt != shown)
             {
                 if (newtxt.Trim().Length == 0)
                 {
-                    valll = -1f;
+                    value = -1f;
                 }
                 else
                 {
-                    float gotit;
-                    if (tryparsefloat(newtxt, out gotit))
+                    float parsed;
+                    if (tryparsefloat(newtxt, out parsed))
                     {
-                        valll = Mathf.Max(gotit, minnn);
+                        value = Mathf.Max(parsed, min);
                     }
                 }
             }
             GUILayout.EndHorizontal();
         }
 
-        static void introw(string labelll, string idd, ref int valll, int minnn)
+        static void introw(string label, string id, ref int value, int min)
         {
             GUILayout.BeginHorizontal();
-            GUILayout.Label(labelll, GUILayout.Width(110f));
+            GUILayout.Label(label, GUILayout.Width(110f));
             // Values below the minimum, including the -1 stored by clearing, show as an empty box.
-            string shown = valll >= minnn ? valll.ToString(culture) : "";
-            string newtxt = textbox(idd, shown);
+            string shown = value >= min ? value.ToString(culture) : "";
+            string newtxt = textbox(id, shown);
             if (newtxt != shown)
             {
                 if (newtxt.Trim().Length == 0)
                 {
-                    valll = -1;
+                    value = -1;
                 }
                 else
                 {
-                    int gotit;
-                    if (int.TryParse(newtxt, NumberStyles.Integer, culture, out gotit))
+                    int parsed;
+                    if (int.TryParse(newtxt, NumberStyles.Integer, culture, out parsed))
                     {
-                        valll = Mathf.Max(gotit, minnn);
+                        value = Mathf.Max(parsed, min);
                     }
                 }
             }
             GUILayout.EndHorizontal();
         }
 
-        static void globalfloatrow(string labelll, string idd, BepInEx.Configuration.ConfigEntry<float> eee, float minnn)
+        static void globalfloatrow(string label, string id, BepInEx.Configuration.ConfigEntry<float> entry, float min)
         {
             GUILayout.BeginHorizontal();
-            GUILayout.Label(labelll, GUILayout.Width(150f));
-            string shown = eee.Value.ToString("0.##", culture);
-            string newtxt = textbox(idd, shown);
-            float gotit;
+            GUILayout.Label(label, GUILayout.Width(150f));
+            string shown = entry.Value.ToString("0.##", culture);
+            string newtxt = textbox(id, shown);
+            float parsed;
             // Global values have no empty state. Empty or unparsable text fails to parse and keeps
             // the current value.
-            if (newtxt != shown && tryparsefloat(newtxt, out gotit))
+            if (newtxt != shown && tryparsefloat(newtxt, out parsed))
             {
-                eee.Value = Mathf.Max(gotit, minnn);
+                entry.Value = Mathf.Max(parsed, min);
                 // The save is only flagged here. Update writes the file once typing ends, not on
                 // every keystroke.
                 needsave = true;
@@ -196,94 +196,94 @@ namespace explodingtoysarefun
             GUILayout.EndHorizontal();
         }
 
-        static void globalintrow(string labelll, string idd, BepInEx.Configuration.ConfigEntry<int> eee, int minnn)
+        static void globalintrow(string label, string id, BepInEx.Configuration.ConfigEntry<int> entry, int min)
         {
             GUILayout.BeginHorizontal();
-            GUILayout.Label(labelll, GUILayout.Width(150f));
-            string shown = eee.Value.ToString(culture);
-            string newtxt = textbox(idd, shown);
-            int gotit;
-            if (newtxt != shown && int.TryParse(newtxt, NumberStyles.Integer, culture, out gotit))
+            GUILayout.Label(label, GUILayout.Width(150f));
+            string shown = entry.Value.ToString(culture);
+            string newtxt = textbox(id, shown);
+            int parsed;
+            if (newtxt != shown && int.TryParse(newtxt, NumberStyles.Integer, culture, out parsed))
             {
-                eee.Value = Mathf.Max(gotit, minnn);
+                entry.Value = Mathf.Max(parsed, min);
                 needsave = true;
             }
             GUILayout.EndHorizontal();
         }
 
-        static void globalboolrow(string labelll, BepInEx.Configuration.ConfigEntry<bool> eee)
+        static void globalboolrow(string label, BepInEx.Configuration.ConfigEntry<bool> entry)
         {
-            bool neww = GUILayout.Toggle(eee.Value, labelll);
-            if (neww != eee.Value)
+            bool on = GUILayout.Toggle(entry.Value, label);
+            if (on != entry.Value)
             {
-                eee.Value = neww;
+                entry.Value = on;
                 needsave = true;
             }
         }
 
-        void drawmenu(int winidd)
+        void drawmenu(int windowid)
         {
-            Transform who = ToyWindowHandler.Selected;
-            ToyBuilding spott = who != null ? who.GetComponent<ToyBuilding>() : null;
-            breakableprop kapow = who != null ? who.GetComponent<breakableprop>() : null;
-            if (spott == null)
+            Transform selected = ToyWindowHandler.Selected;
+            ToyBuilding building = selected != null ? selected.GetComponent<ToyBuilding>() : null;
+            breakableprop prop = selected != null ? selected.GetComponent<breakableprop>() : null;
+            if (building == null)
             {
                 GUILayout.Label("Select a prop... foollll");
             }
             else
             {
-                bool was = kapow != null;
-                bool gonn = GUILayout.Toggle(was, "Enable prop destruct");
-                if (gonn != was)
+                bool marked = prop != null;
+                bool mark = GUILayout.Toggle(marked, "Enable prop destruct");
+                if (mark != marked)
                 {
                     // The GameObject is captured rather than the selection because the selection
                     // can change before the deferred action runs. The null check also covers an
                     // object destroyed in the meantime.
-                    GameObject gobb = who.gameObject;
-                    if (gonn)
+                    GameObject obj = selected.gameObject;
+                    if (mark)
                     {
                         // Adding or removing components is deferred to Update because OnGUI runs
                         // more than once per frame (layout, then repaint), and both passes must
                         // see the same set of controls.
                         pendingaction = delegate
                         {
-                            if (gobb != null && gobb.GetComponent<breakableprop>() == null) gobb.AddComponent<breakableprop>();
+                            if (obj != null && obj.GetComponent<breakableprop>() == null) obj.AddComponent<breakableprop>();
                         };
                     }
                     else
                     {
                         pendingaction = delegate
                         {
-                            if (gobb != null)
+                            if (obj != null)
                             {
-                                breakableprop comm = gobb.GetComponent<breakableprop>();
+                                breakableprop component = obj.GetComponent<breakableprop>();
                                 // DestroyImmediate makes the removal visible to GetComponent in
                                 // the same frame, so a repeated toggle or "All on" does not still
                                 // see the old component.
-                                if (comm != null) UnityEngine.Object.DestroyImmediate(comm);
+                                if (component != null) UnityEngine.Object.DestroyImmediate(component);
                             }
                         };
                     }
                 }
-                if (kapow != null)
+                if (prop != null)
                 {
-                    floatrow("Strength", "pstr", ref kapow.strength, 1f);
+                    floatrow("Strength", "pstr", ref prop.strength, 1f);
                     GUILayout.BeginHorizontal();
                     GUILayout.Label("Break style", GUILayout.Width(110f));
                     // The stored index maps 0 to Global, 1 to Material and 2 to Random.
-                    int when = GUILayout.SelectionGrid(kapow.breakstyle, new[] { "Global", "Material", "Random" }, 3);
-                    if (when != kapow.breakstyle)
+                    int picked = GUILayout.SelectionGrid(prop.breakstyle, new[] { "Global", "Material", "Random" }, 3);
+                    if (picked != prop.breakstyle)
                     {
-                        kapow.breakstyle = when;
+                        prop.breakstyle = picked;
                     }
                     GUILayout.EndHorizontal();
-                    floatrow("Debris time", "pbit", ref kapow.debristime, 0f);
-                    introw("Pieces", "pcnt", ref kapow.piececount, 1);
+                    floatrow("Debris time", "pbit", ref prop.debristime, 0f);
+                    introw("Pieces", "pcnt", ref prop.piececount, 1);
                     if (GUILayout.Button("Copy to same"))
                     {
-                        breakableprop srcc = kapow;
-                        string pathh = spott.path;
-                        pendingaction = delegate { copytosame(srcc, pathh); };
+                        breakableprop source = prop;
+                        string path = building.path;
+                        pendingaction = delegate { copytosame(source, path); };
                     }
                 }
             }
@@ -302,11 +302,11 @@ namespace explodingtoysarefun
                 GUILayout.Label("Break style", GUILayout.Width(150f));
                 // Any stored value other than "Random" is shown as Material. Picking Material then
                 // writes "Material" over it.
-                int qq = GUILayout.SelectionGrid(settings.breakstyle.Value == "Random" ? 1 : 0, new[] { "Material", "Random" }, 2);
-                string newq = (qq == 1) ? "Random" : "Material";
-                if (newq != settings.breakstyle.Value)
+                int picked = GUILayout.SelectionGrid(settings.breakstyle.Value == "Random" ? 1 : 0, new[] { "Material", "Random" }, 2);
+                string newstyle = (picked == 1) ? "Random" : "Material";
+                if (newstyle != settings.breakstyle.Value)
                 {
-                    settings.breakstyle.Value = newq;
+                    settings.breakstyle.Value = newstyle;
                     needsave = true;
                 }
                 GUILayout.EndHorizontal();
@@ -331,46 +331,46 @@ namespace explodingtoysarefun
 
         static void allon()
         {
-            for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
+            for (int i = 0; i < ToyBuilding.Buildings.Count; i++)
             {
-                ToyBuilding bb = ToyBuilding.Buildings[iii];
-                if (bb != null && bb.GetComponent<breakableprop>() == null)
+                ToyBuilding building = ToyBuilding.Buildings[i];
+                if (building != null && building.GetComponent<breakableprop>() == null)
                 {
-                    bb.gameObject.AddComponent<breakableprop>();
+                    building.gameObject.AddComponent<breakableprop>();
                 }
             }
         }
 
         static void alloff()
         {
-            for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
+            for (int i = 0; i < ToyBuilding.Buildings.Count; i++)
             {
-                ToyBuilding bb = ToyBuilding.Buildings[iii];
-                breakableprop comm = bb != null ? bb.GetComponent<breakableprop>() : null;
-                if (comm != null)
+                ToyBuilding building = ToyBuilding.Buildings[i];
+                breakableprop component = building != null ? building.GetComponent<breakableprop>() : null;
+                if (component != null)
                 {
-                    UnityEngine.Object.DestroyImmediate(comm);
+                    UnityEngine.Object.DestroyImmediate(component);
                 }
             }
         }
 
-        static void copytosame(breakableprop srcc, string pathh)
+        static void copytosame(breakableprop source, string path)
         {
-            if (srcc == null)
+            if (source == null)
             {
                 return;
             }
-            for (int iii = 0; iii < ToyBuilding.Buildings.Count; iii++)
+            for (int i = 0; i < ToyBuilding.Buildings.Count; i++)
             {
-                ToyBuilding bb = ToyBuilding.Buildings[iii];
+                ToyBuilding building = ToyBuilding.Buildings[i];
                 // Props are matched by path. A matching prop without the component gets one, and
                 // the source itself is skipped.
-                if (bb == null || bb.path != pathh) continue;
-                breakableprop comm = bb.GetComponent<breakableprop>();
-                if (comm == null) comm = bb.gameObject.AddComponent<breakableprop>();
-                if (comm != srcc)
+                if (building == null || building.path != path) continue;
+                breakableprop component = building.GetComponent<breakableprop>();
+                if (component == null) component = building.gameObject.AddComponent<breakableprop>();
+                if (component != source)
                 {
-                    comm.copysettings(srcc);
+                    component.copysettings(source);
                 }
             }
         }
