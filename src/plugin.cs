@@ -30,11 +30,11 @@ namespace explodingtoysarefun
 
             // One object that survives scene loads carries all three behaviours, so loading a map
             // does not remove them.
-            GameObject whohasdamnee = new GameObject("aeauiiiiiiiiii");
-            UnityEngine.Object.DontDestroyOnLoad(whohasdamnee);
-            whohasdamnee.AddComponent<windowrow>();
-            whohasdamnee.AddComponent<blockedunits>();
-            whohasdamnee.AddComponent<propmenu>();
+            GameObject holder = new GameObject("aeauiiiiiiiiii");
+            UnityEngine.Object.DontDestroyOnLoad(holder);
+            holder.AddComponent<windowrow>();
+            holder.AddComponent<blockedunits>();
+            holder.AddComponent<propmenu>();
         }
     }
 
@@ -45,22 +45,22 @@ namespace explodingtoysarefun
     static class patcher
     {
         public static BepInEx.Logging.ManualLogSource log; //picks up every harmony patch in the dll so you cant forget one
-        public static void patchall(Harmony hrmmm) 
+        public static void patchall(Harmony harmony) 
         {
-            Type[] alllssz;
+            Type[] types;
             try
             {
-                alllssz = typeof(patcher).Assembly.GetTypes();
+                types = typeof(patcher).Assembly.GetTypes();
             }
-            catch (ReflectionTypeLoadException ohhhwhy)
+            catch (ReflectionTypeLoadException error)
             {
                 // When some types fail to load, this array still holds the ones that loaded and
                 // has null in the failed slots, which are skipped below.
-                alllssz = ohhhwhy.Types;
+                types = error.Types;
             }
-            for (int tooonerr = 0; tooonerr < alllssz.Length; tooonerr++)
+            for (int i = 0; i < types.Length; i++)
             {
-                Type patchclass = alllssz[tooonerr];
+                Type patchclass = types[i];
                 // Only classes that carry HarmonyPatch, inherited ones included, are patched;
                 // every other type in the assembly is left alone.
                 if (patchclass == null || !patchclass.IsDefined(typeof(HarmonyPatch), true))
@@ -69,15 +69,15 @@ namespace explodingtoysarefun
                 }
                 try
                 {
-                    hrmmm.PatchAll(patchclass);
+                    harmony.PatchAll(patchclass);
                 }
-                catch (Exception whathappened)
+                catch (Exception error)
                 {
                     // If this runs before the logger is set, the error is dropped quietly instead
                     // of throwing.
                     if (log != null)
                     {
-                        log.LogError("Robin's very cool toybox prop destroy thing " + patchclass.Name + " did nto work :( and got skippedd: " + whathappened);
+                        log.LogError("Robin's very cool toybox prop destroy thing " + patchclass.Name + " did nto work :( and got skippedd: " + error);
                     }
                 }
             }
@@ -108,31 +108,31 @@ namespace explodingtoysarefun
         /// Must run before anything reads these entries, because they stay null until bound; Awake
         /// calls it first.
         /// </summary>
-        public static void bind(ConfigFile ccc)
+        public static void bind(ConfigFile config)
         {
-            configfile = ccc;
+            configfile = config;
             // Only "Material" or "Random" is accepted, and globalmode treats anything but exactly
             // "Random" as Material.
-            breakstyle = ccc.Bind("Destruction", "break style", "Material",
+            breakstyle = config.Bind("Destruction", "break style", "Material",
                 new ConfigDescription("material: it breaks all the pieces apart, random: it chops it up into random pieces (like a glass shatter)",
                 new AcceptableValueList<string>("Material", "Random")));
-            menukey = ccc.Bind("Menu", "Menu key", KeyCode.F5, "hides or shows the destruction menu that pops up next to toybox");
-            propstrength = ccc.Bind("Destruction", "prop strength", 150f, "how much damage a prop takes before breaking apart like lego bricks");
-            sizehealth = ccc.Bind("Destruction", "size health", true, "big props get more strength/health than smaller ones");
-            damagemult = ccc.Bind("Destruction", "Damage mult", 1f, "higher means props break easier");
-            weakhitignore = ccc.Bind("Destruction", "Weak hit ignore", 0f, "hits that do less than this do not do any damage to props");
-            randompieces = ccc.Bind("Destruction", "Random break size amount", 12, "how many pieces a prop breaks into when break style is Random");
+            menukey = config.Bind("Menu", "Menu key", KeyCode.F5, "hides or shows the destruction menu that pops up next to toybox");
+            propstrength = config.Bind("Destruction", "prop strength", 150f, "how much damage a prop takes before breaking apart like lego bricks");
+            sizehealth = config.Bind("Destruction", "size health", true, "big props get more strength/health than smaller ones");
+            damagemult = config.Bind("Destruction", "Damage mult", 1f, "higher means props break easier");
+            weakhitignore = config.Bind("Destruction", "Weak hit ignore", 0f, "hits that do less than this do not do any damage to props");
+            randompieces = config.Bind("Destruction", "Random break size amount", 12, "how many pieces a prop breaks into when break style is Random");
             // Zero or less means debris never times out, because debrispiece skips its timer then.
-            debristime = ccc.Bind("Destruction", "Debris timee", 20f, "how many seconds until the debris disappear. 0 is forever, forever is laggy.");
-            debrisspeed = ccc.Bind("Destruction", "Debris fast", 6f, "how fast the pieces get launched from origin");
+            debristime = config.Bind("Destruction", "Debris timee", 20f, "how many seconds until the debris disappear. 0 is forever, forever is laggy.");
+            debrisspeed = config.Bind("Destruction", "Debris fast", 6f, "how fast the pieces get launched from origin");
             // Values below 1 are treated as 1 when debris is trimmed.
-            debrislimit = ccc.Bind("Destruction", "Debris limit", 250, "the maximum amount of debris at once");
-            pathfindingpropsbreak = ccc.Bind("Destruction", "Pathfinding props break", true, "props with affect pathfinding can also break");
-            newpropsstarton = ccc.Bind("Destruction", "New props start on", false, "the default is that props start with destruction");
-            unitshitprops = ccc.Bind("Units", "Units hit props", true, "units hit props that are in the way of their target so they dont just stand there in a 4 wall prison. there quietfox");
-            hitdistance = ccc.Bind("Units", "Hit dist", 2.5f, "how far in front of them a unit looks for a prop to hit because they have short-sighted vision");
-            onlywhenstuck = ccc.Bind("Units", "Only when stuck", true, "units only hit props after they stop moving. turn it off and they hit any prop in te way");
-            stucktime = ccc.Bind("Units", "Stuck time", 0.8f, "how many seconds a unit stands still before its stuck");
+            debrislimit = config.Bind("Destruction", "Debris limit", 250, "the maximum amount of debris at once");
+            pathfindingpropsbreak = config.Bind("Destruction", "Pathfinding props break", true, "props with affect pathfinding can also break");
+            newpropsstarton = config.Bind("Destruction", "New props start on", false, "the default is that props start with destruction");
+            unitshitprops = config.Bind("Units", "Units hit props", true, "units hit props that are in the way of their target so they dont just stand there in a 4 wall prison. there quietfox");
+            hitdistance = config.Bind("Units", "Hit dist", 2.5f, "how far in front of them a unit looks for a prop to hit because they have short-sighted vision");
+            onlywhenstuck = config.Bind("Units", "Only when stuck", true, "units only hit props after they stop moving. turn it off and they hit any prop in te way");
+            stucktime = config.Bind("Units", "Stuck time", 0.8f, "how many seconds a unit stands still before its stuck");
         }
         public static breakmode globalmode()
         {
@@ -224,13 +224,13 @@ namespace explodingtoysarefun
         /// Searches upward from the hit collider, so a collider on any child finds the prop; null
         /// in gives null out.
         /// </summary>
-        public static breakableprop find(Collider ccc)
+        public static breakableprop find(Collider collider)
         {
-            if (ccc == null)
+            if (collider == null)
             {
                 return null;
             }
-            return ccc.GetComponentInParent<breakableprop>();
+            return collider.GetComponentInParent<breakableprop>();
         }
 
         /// <summary>
@@ -244,36 +244,36 @@ namespace explodingtoysarefun
             {
                 return Mathf.Max(strength, 1f);
             }
-            float mathhh = settings.propstrength.Value;
+            float result = settings.propstrength.Value;
             if (settings.sizehealth.Value)
             {
-                Renderer[] ridddd = GetComponentsInChildren<Renderer>();
+                Renderer[] renderers = GetComponentsInChildren<Renderer>();
                 // The first renderer's bounds seed the box, because a default Bounds sits at the
                 // origin and would stretch the box out to it.
-                Bounds bigbbb = new Bounds();
-                bool foundsss = false;
-                for (int iii = 0; iii < ridddd.Length; iii++)
+                Bounds bounds = new Bounds();
+                bool found = false;
+                for (int i = 0; i < renderers.Length; i++)
                 {
-                    if (ridddd[iii] == null)
+                    if (renderers[i] == null)
                     {
                         continue;
                     }
-                    if (!foundsss)
+                    if (!found)
                     {
-                        bigbbb = ridddd[iii].bounds;
-                        foundsss = true;
+                        bounds = renderers[i].bounds;
+                        found = true;
                     }
                     else
                     {
-                        bigbbb.Encapsulate(ridddd[iii].bounds);
+                        bounds.Encapsulate(renderers[i].bounds);
                     }
                 }
-                if (foundsss)
+                if (found)
                 {
-                    mathhh *= Mathf.Clamp(bigbbb.size.magnitude / 4f, 0.5f, 8f);
+                    result *= Mathf.Clamp(bounds.size.magnitude / 4f, 0.5f, 8f);
                 }
             }
-            return Mathf.Max(mathhh, 1f);
+            return Mathf.Max(result, 1f);
         }
         /// <summary>
         /// Also called on the first hit if battle start has not set health yet.
@@ -307,12 +307,12 @@ namespace explodingtoysarefun
         /// <summary>
         /// Copies only the per-prop overrides, not health or broken state.
         /// </summary>
-        public void copysettings(breakableprop otherr)
+        public void copysettings(breakableprop other)
         {
-            strength = otherr.strength;
-            breakstyle = otherr.breakstyle;
-            debristime = otherr.debristime;
-            piececount = otherr.piececount;
+            strength = other.strength;
+            breakstyle = other.breakstyle;
+            debristime = other.debristime;
+            piececount = other.piececount;
         }
 
         /// <summary>
@@ -322,34 +322,34 @@ namespace explodingtoysarefun
         /// </summary>
         public string saveline()
         {
-            System.Globalization.CultureInfo cuuulturee = System.Globalization.CultureInfo.InvariantCulture;
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.InvariantCulture;
             return "1;"
-                + (strength >= 0f ? strength.ToString(cuuulturee) : "") + ";"
-                + breakstyle.ToString(cuuulturee) + ";"
-                + (debristime >= 0f ? debristime.ToString(cuuulturee) : "") + ";"
-                + (piececount >= 1 ? piececount.ToString(cuuulturee) : "");
+                + (strength >= 0f ? strength.ToString(culture) : "") + ";"
+                + breakstyle.ToString(culture) + ";"
+                + (debristime >= 0f ? debristime.ToString(culture) : "") + ";"
+                + (piececount >= 1 ? piececount.ToString(culture) : "");
         }
         /// <summary>
         /// Field 0 (the tag) is skipped. A missing or unparsable field resets to its "use global"
         /// value, so empty fields round-trip. The count is not range checked here;
         /// getpiececount ignores anything below 1.
         /// </summary>
-        public void loadline(string[] bitzz)
+        public void loadline(string[] fields)
         {
-            System.Globalization.CultureInfo cuuulturee = System.Globalization.CultureInfo.InvariantCulture;
-            float floatonee;
-            strength = bitzz.Length > 1 && float.TryParse(bitzz[1], System.Globalization.NumberStyles.Float, cuuulturee, out floatonee) ? floatonee : -1f;
-            int intonee;
-            breakstyle = bitzz.Length > 2 && int.TryParse(bitzz[2], System.Globalization.NumberStyles.Integer, cuuulturee, out intonee) ? Mathf.Clamp(intonee, 0, 2) : 0;
-            debristime = bitzz.Length > 3 && float.TryParse(bitzz[3], System.Globalization.NumberStyles.Float, cuuulturee, out floatonee) ? floatonee : -1f;
-            piececount = bitzz.Length > 4 && int.TryParse(bitzz[4], System.Globalization.NumberStyles.Integer, cuuulturee, out intonee) ? intonee : -1;
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.InvariantCulture;
+            float floatvalue;
+            strength = fields.Length > 1 && float.TryParse(fields[1], System.Globalization.NumberStyles.Float, culture, out floatvalue) ? floatvalue : -1f;
+            int intvalue;
+            breakstyle = fields.Length > 2 && int.TryParse(fields[2], System.Globalization.NumberStyles.Integer, culture, out intvalue) ? Mathf.Clamp(intvalue, 0, 2) : 0;
+            debristime = fields.Length > 3 && float.TryParse(fields[3], System.Globalization.NumberStyles.Float, culture, out floatvalue) ? floatvalue : -1f;
+            piececount = fields.Length > 4 && int.TryParse(fields[4], System.Globalization.NumberStyles.Integer, culture, out intvalue) ? intvalue : -1;
         }
 
         /// <summary>
         /// Damage is scaled first, then ignored if it is at or below the weak-hit setting or at or
         /// below zero. For example, 10 × 1.5 = 15 against a threshold of 20 does nothing.
         /// </summary>
-        public void takedamage(float howmuchowwwie, Vector3 wheretttt, Vector3 whicwayy)
+        public void takedamage(float amount, Vector3 point, Vector3 direction)
         {
             if (broken)
             {
@@ -368,8 +368,8 @@ namespace explodingtoysarefun
                     return;
                 }
             }
-            float dmgggg = howmuchowwwie * settings.damagemult.Value;
-            if (dmgggg <= settings.weakhitignore.Value || dmgggg <= 0f)
+            float scaled = amount * settings.damagemult.Value;
+            if (scaled <= settings.weakhitignore.Value || scaled <= 0f)
             {
                 return;
             }
@@ -377,7 +377,7 @@ namespace explodingtoysarefun
             {
                 resethealth();
             }
-            health -= dmgggg;
+            health -= scaled;
             if (health > 0f)
             {
                 return;
@@ -388,41 +388,41 @@ namespace explodingtoysarefun
             {
                 // A debris failure is only logged, and the prop is still hidden below, so it never
                 // stays visible and solid after breaking.
-                debrisspawner.shatter(transform, wheretttt, whicwayy, debris, getmode(), getpiececount(), getdebristime());
+                debrisspawner.shatter(transform, point, direction, debris, getmode(), getpiececount(), getdebristime());
             }
-            catch (Exception whyyy)
+            catch (Exception error)
             {
                 if (patcher.log != null)
                 {
-                    patcher.log.LogError("thing broke but the debrissssss did nto spawn :( " + whyyy);
+                    patcher.log.LogError("thing broke but the debrissssss did nto spawn :( " + error);
                 }
             }
             // Only parts enabled right now are recorded, so restoring does not switch on parts
             // that were already off.
-            Renderer[] ridddd = GetComponentsInChildren<Renderer>();
-            for (int iii = 0; iii < ridddd.Length; iii++)
+            Renderer[] renderers = GetComponentsInChildren<Renderer>();
+            for (int i = 0; i < renderers.Length; i++)
             {
-                if (ridddd[iii] != null && ridddd[iii].enabled)
+                if (renderers[i] != null && renderers[i].enabled)
                 {
-                    hiddenrenderers.Add(ridddd[iii]);
-                    ridddd[iii].enabled = false;
+                    hiddenrenderers.Add(renderers[i]);
+                    renderers[i].enabled = false;
                 }
             }
-            Collider[] ccolllzz_ = GetComponentsInChildren<Collider>();
-            for (int iii = 0; iii < ccolllzz_.Length; iii++)
+            Collider[] childcolliders = GetComponentsInChildren<Collider>();
+            for (int i = 0; i < childcolliders.Length; i++)
             {
-                if (ccolllzz_[iii] != null && ccolllzz_[iii].enabled)
+                if (childcolliders[i] != null && childcolliders[i].enabled)
                 {
-                    hiddencolliders.Add(ccolllzz_[iii]);
-                    ccolllzz_[iii].enabled = false;
+                    hiddencolliders.Add(childcolliders[i]);
+                    childcolliders[i].enabled = false;
                 }
             }
-            Rigidbody bodddy = GetComponent<Rigidbody>();
-            if (bodddy != null)
+            Rigidbody body = GetComponent<Rigidbody>();
+            if (body != null)
             {
-                waskinematic = bodddy.isKinematic;
-                bodddy.isKinematic = true;
-                bodddy.detectCollisions = false;
+                waskinematic = body.isKinematic;
+                body.isKinematic = true;
+                body.detectCollisions = false;
             }
         }
 
@@ -431,9 +431,9 @@ namespace explodingtoysarefun
         /// on the mask layers. It returns false, with float.MaxValue, if the prop is broken or
         /// nothing matched.
         /// </summary>
-        public bool distanceto(Vector3 centerrr, int layermaskkk, out float distzzz)
+        public bool distanceto(Vector3 center, int layermask, out float distance)
         {
-            distzzz = float.MaxValue;
+            distance = float.MaxValue;
             if (broken)
             {
                 return false;
@@ -443,26 +443,26 @@ namespace explodingtoysarefun
             {
                 colliders = GetComponentsInChildren<Collider>();
             }
-            bool anyyy = false;
-            for (int iii = 0; iii < colliders.Length; iii++)
+            bool any = false;
+            for (int i = 0; i < colliders.Length; i++)
             {
-                Collider ccolllzz_ = colliders[iii];
-                if (ccolllzz_ == null || !ccolllzz_.enabled)
+                Collider collider = colliders[i];
+                if (collider == null || !collider.enabled)
                 {
                     continue;
                 }
-                if ((layermaskkk & (1 << ccolllzz_.gameObject.layer)) == 0)
+                if ((layermask & (1 << collider.gameObject.layer)) == 0)
                 {
                     continue;
                 }
-                float foundsss = Vector3.Distance(ccolllzz_.bounds.ClosestPoint(centerrr), centerrr);
-                if (foundsss < distzzz)
+                float candidate = Vector3.Distance(collider.bounds.ClosestPoint(center), center);
+                if (candidate < distance)
                 {
-                    distzzz = foundsss;
+                    distance = candidate;
                 }
-                anyyy = true;
+                any = true;
             }
-            return anyyy;
+            return any;
         }
 
         /// <summary>
@@ -471,38 +471,38 @@ namespace explodingtoysarefun
         /// </summary>
         private void restore()
         {
-            for (int iii = 0; iii < hiddenrenderers.Count; iii++)
+            for (int i = 0; i < hiddenrenderers.Count; i++)
             {
-                if (hiddenrenderers[iii] != null)
+                if (hiddenrenderers[i] != null)
                 {
-                    hiddenrenderers[iii].enabled = true;
+                    hiddenrenderers[i].enabled = true;
                 }
             }
-            for (int iii = 0; iii < hiddencolliders.Count; iii++)
+            for (int i = 0; i < hiddencolliders.Count; i++)
             {
-                if (hiddencolliders[iii] != null)
+                if (hiddencolliders[i] != null)
                 {
-                    hiddencolliders[iii].enabled = true;
+                    hiddencolliders[i].enabled = true;
                 }
             }
             hiddenrenderers.Clear();
             hiddencolliders.Clear();
-            for (int iii = 0; iii < debris.Count; iii++)
+            for (int i = 0; i < debris.Count; i++)
             {
-                if (debris[iii] != null)
+                if (debris[i] != null)
                 {
-                    UnityEngine.Object.Destroy(debris[iii]);
+                    UnityEngine.Object.Destroy(debris[i]);
                 }
             }
             debris.Clear();
             // The Rigidbody is only touched if the prop was actually broken.
             if (broken)
             {
-                Rigidbody bodddy = GetComponent<Rigidbody>();
-                if (bodddy != null)
+                Rigidbody body = GetComponent<Rigidbody>();
+                if (body != null)
                 {
-                    bodddy.isKinematic = waskinematic;
-                    bodddy.detectCollisions = true;
+                    body.isKinematic = waskinematic;
+                    body.detectCollisions = true;
                 }
             }
             broken = false;
