@@ -27,94 +27,94 @@ namespace explodingtoysarefun
         {
             // only checks every 20th frame
             if (Time.frameCount % 20 != 0) return;                   // aint shove checkkkk every singleee frame :(
-            ToyWindow f = ToyWindow.Instance;                        // toybox winnn is finallyyy herre
+            ToyWindow window = ToyWindow.Instance;                        // toybox winnn is finallyyy herre
 
-            if (f == null || f.EnablePhysics == null) return;              // wait forrrr shoveee checkk to showwww up in windowww
+            if (window == null || window.EnablePhysics == null) return;              // wait forrrr shoveee checkk to showwww up in windowww
             // the same window is never given a second row, but a new window instance gets its own
-            if (f.GetInstanceID() == rowwindowid) return;          // dont repaintt foreverrrrrrr :(
+            if (window.GetInstanceID() == rowwindowid) return;          // dont repaintt foreverrrrrrr :(
 
-            rowwindowid = f.GetInstanceID();                       // remembering thisss one
+            rowwindowid = window.GetInstanceID();                       // remembering thisss one
 
-            try { addrow(f); }        // slapppp the die if you bonkkk option
-            catch (Exception errrr) { if (patcher.log != null) patcher.log.LogError("could nto put the toggle thing in toyboxxxx window :( " + errrr); }
+            try { addrow(window); }        // slapppp the die if you bonkkk option
+            catch (Exception error) { if (patcher.log != null) patcher.log.LogError("could nto put the toggle thing in toyboxxxx window :( " + error); }
         }
-        static Transform findrow(Toggle tgg)
+        static Transform findrow(Toggle toggle)
         {
-            Transform whatrowww = tgg.transform;                   // so i have the shoveeee toggle checkkkk box thing
+            Transform row = toggle.transform;                   // so i have the shoveeee toggle checkkkk box thing
 
             // climbs at most 3 parents looking for the row that holds the label, and stops at a
             // parent with more than 3 children so it never grabs the whole table
-            for (int levelllll = 0; levelllll < 3; levelllll++)               // i want the whole checkkk row wiht the textttt nexttt to the boxxx
+            for (int level = 0; level < 3; level++)               // i want the whole checkkk row wiht the textttt nexttt to the boxxx
             {
-                if (whatrowww.GetComponentsInChildren<TMP_Text>(true).Length != 0) break; // i foundddd table rowww with textttt in it yupppp
-                if (whatrowww.GetComponentsInChildren<Text>(true).Length != 0) break; // oldddd uiuiuuiuii textttt thing
+                if (row.GetComponentsInChildren<TMP_Text>(true).Length != 0) break; // i foundddd table rowww with textttt in it yupppp
+                if (row.GetComponentsInChildren<Text>(true).Length != 0) break; // oldddd uiuiuuiuii textttt thing
 
-                if (whatrowww.parent == null || whatrowww.parent.childCount > 3) break; // dont goooo too farrr je(plus 3 kids anywayyyy)
+                if (row.parent == null || row.parent.childCount > 3) break; // dont goooo too farrr je(plus 3 kids anywayyyy)
 
-                whatrowww = whatrowww.parent;  // oneee leveellll uppppwarddd
+                row = row.parent;  // oneee leveellll uppppwarddd
             }
-            return whatrowww;                               // here you goooo
+            return row;                               // here you goooo
         }
-        static void addrow(ToyWindow wnn)
+        static void addrow(ToyWindow window)
         {
-            Transform shovvv = findrow(wnn.EnablePhysics);          // shove row
-            Transform aff = findrow(wnn.AffectPathfindingToggle); // affect penfindingg row
+            Transform shoverow = findrow(window.EnablePhysics);          // shove row
+            Transform pathfindingrow = findrow(window.AffectPathfindingToggle); // affect penfindingg row
 
-            Transform ntttntn = shovvv.parent;                    // graggbing table with ALL roowss in itttt not new one
+            Transform table = shoverow.parent;                    // graggbing table with ALL roowss in itttt not new one
 
-            GameObject newwboxxhhh = UnityEngine.Object.Instantiate(shovvv.gameObject, ntttntn); // copuy shoove row & go in table
-            newwboxxhhh.name = "EnablePropDestruction";                    // renaming the rooowww i sgottt
+            GameObject newrow = UnityEngine.Object.Instantiate(shoverow.gameObject, table); // copuy shoove row & go in table
+            newrow.name = "EnablePropDestruction";                    // renaming the rooowww i sgottt
             // the new row goes right after the shove row
-            newwboxxhhh.transform.SetSiblingIndex(shovvv.GetSiblingIndex( )+ 1);
+            newrow.transform.SetSiblingIndex(shoverow.GetSiblingIndex() + 1);
 
-            Toggle neecheckks = newwboxxhhh.GetComponentInChildren<Toggle>(true); // toggle inside copy i made
-            neecheckks.onValueChanged.RemoveAllListeners();                // shovveee intoo my button?????
+            Toggle newtoggle = newrow.GetComponentInChildren<Toggle>(true); // toggle inside copy i made
+            newtoggle.onValueChanged.RemoveAllListeners();                // shovveee intoo my button?????
             // starts unchecked without firing any listener
-            neecheckks.SetIsOnWithoutNotify(false);                        // off staaaaarrrttt oasaept
+            newtoggle.SetIsOnWithoutNotify(false);                        // off staaaaarrrttt oasaept
 
-            foreach (TMP_Text textt in newwboxxhhh.GetComponentsInChildren<TMP_Text>(true)) textt.text = "Enable prop destruct";
-            foreach (Text textt in newwboxxhhh.GetComponentsInChildren<Text>(true))         textt.text = "Enable prop destruct";
+            foreach (TMP_Text label in newrow.GetComponentsInChildren<TMP_Text>(true)) label.text = "Enable prop destruct";
+            foreach (Text label in newrow.GetComponentsInChildren<Text>(true))         label.text = "Enable prop destruct";
 
             // this swap witggg other toggles ONLY works if it has no layoutgroup
-            if (ntttntn.GetComponent<LayoutGroup>() == null)
+            if (table.GetComponent<LayoutGroup>() == null)
             {
-                RectTransform rt = shovvv as RectTransform;         // its reallllyyyy typeeee of whatever it isssss?? to move it abouvttt anywayyy
-                RectTransform rtaff = aff as RectTransform;       // same not sure
-                RectTransform newrt = newwboxxhhh.transform as RectTransform;
+                RectTransform shovert = shoverow as RectTransform;         // its reallllyyyy typeeee of whatever it isssss?? to move it abouvttt anywayyy
+                RectTransform pathfindingrt = pathfindingrow as RectTransform;       // same not sure
+                RectTransform newrt = newrow.transform as RectTransform;
 
-                if (rt != null && rtaff != null && newrt != null)
+                if (shovert != null && pathfindingrt != null && newrt != null)
                 {
                     // example: shove row at (0,-40) and pathfinding row at (0,-70) give an offset
                     // of (0,-30), so the new row lands at (0,-70) and the rows under it move down
-                    Vector2 faffff = rtaff.anchoredPosition - rt.anchoredPosition; // no need to hardcode the move thing?
-                    newrt.anchoredPosition = rt.anchoredPosition + faffff;         // row thingy
+                    Vector2 offset = pathfindingrt.anchoredPosition - shovert.anchoredPosition; // no need to hardcode the move thing?
+                    newrt.anchoredPosition = shovert.anchoredPosition + offset;         // row thingy
                                                                                    // shift the one undddeerrr it as well should be ok :D
 
-                    foreach (Transform other in new[] { aff, wnn.NodesVisibilityButton.transform, wnn.BakePathfindingButton.transform })
+                    foreach (Transform other in new[] { pathfindingrow, window.NodesVisibilityButton.transform, window.BakePathfindingButton.transform })
                     {
-                        RectTransform otherr = other as RectTransform;
-                        if (otherr != null) otherr.anchoredPosition += new Vector2(0f, faffff.y);
+                        RectTransform otherrt = other as RectTransform;
+                        if (otherrt != null) otherrt.anchoredPosition += new Vector2(0f, offset.y);
                     }
                 }
             }
 
-            neecheckks.onValueChanged.AddListener(ontoggle); // fliperoooo the thingg
+            newtoggle.onValueChanged.AddListener(ontoggle); // fliperoooo the thingg
 
             // keeps the checkbox matching whatever is selected, every frame
-            newwboxxhhh.AddComponent<togglesync>().toggle = neecheckks; // synccccc the checkkkkk win in toyboxx window 
+            newrow.AddComponent<togglesync>().toggle = newtoggle; // synccccc the checkkkkk win in toyboxx window 
         }
-        static void ontoggle(bool onnn)
+        static void ontoggle(bool on)
         {
-            Transform seltd = ToyWindowHandler.Selected;           // the thinggggg thatttt i gotttt selectedddddd
-            if (seltd == null) return;
-            breakableprop rnnngbrooo = seltd.GetComponent<breakableprop >();  // so do i already have my badsauce
+            Transform selected = ToyWindowHandler.Selected;           // the thinggggg thatttt i gotttt selectedddddd
+            if (selected == null) return;
+            breakableprop prop = selected.GetComponent<breakableprop>();  // so do i already have my badsauce
 
             // add or remove only when the state differs, so toggling never stacks a second
             // component
-            if (onnn && rnnngbrooo == null) { seltd.gameObject.AddComponent<breakableprop>(); return; } // i wanna bonk but zero thingggg
+            if (on && prop == null) { selected.gameObject.AddComponent<breakableprop>(); return; } // i wanna bonk but zero thingggg
             // DestroyImmediate makes the component gone right away, so a GetComponent later in
             // this frame already returns null
-            if (!onnn && rnnngbrooo != null) UnityEngine.Object.DestroyImmediate(rnnngbrooo); // but youu got soameeee we removeeee
+            if (!on && prop != null) UnityEngine.Object.DestroyImmediate(prop); // but youu got soameeee we removeeee
         }
     }
     /// <summary>
@@ -127,13 +127,13 @@ namespace explodingtoysarefun
         {
             if (toggle == null) return;
 
-            Transform seltd = ToyWindowHandler.Selected;
-            bool shoulddcheckkk = seltd != null && seltd.GetComponent<breakableprop>() != null;  // thingggg i have soaaceee or not
+            Transform selected = ToyWindowHandler.Selected;
+            bool shouldcheck = selected != null && selected.GetComponent<breakableprop>() != null;  // thingggg i have soaaceee or not
 
             // SetIsOnWithoutNotify keeps this sync from calling ontoggle and adding or removing
             // the component itself
-            if (toggle.isOn != shoulddcheckkk) toggle.SetIsOnWithoutNotify(shoulddcheckkk); // sync makeupp just in case
-            toggle.interactable = seltd != null;  // button greyyyy out when nothannn iss seelectedd
+            if (toggle.isOn != shouldcheck) toggle.SetIsOnWithoutNotify(shouldcheck); // sync makeupp just in case
+            toggle.interactable = selected != null;  // button greyyyy out when nothannn iss seelectedd
         }
     }
     /// <summary>
@@ -148,13 +148,13 @@ namespace explodingtoysarefun
             // runs
             if (breakableprop.all.Count == 0 || __instance.done) return;
 
-            breakableprop rrrr = breakableprop.find(sentHit.collider);   // seeeeedd on a thinggg?
-            if (rrrr == null) return;
+            breakableprop prop = breakableprop.find(sentHit.collider);   // seeeeedd on a thinggg?
+            if (prop == null) return;
 
             // per-frame damage weapons get scaled by frame time: at 60 fps Time.deltaTime is about
             // 0.0167, so damage is multiplied by about 1.67
             float deltaMult = __instance.deltaTime ? Time.deltaTime * 100f : 1f; // still care to scale maybee?
-            rrrr.takedamage(__instance.damage * multiplier * deltaMult, sentHit.point, __instance.transform.forward); // here is ouch
+            prop.takedamage(__instance.damage * multiplier * deltaMult, sentHit.point, __instance.transform.forward); // here is ouch
         }
     }
     /// <summary>
@@ -168,20 +168,20 @@ namespace explodingtoysarefun
             if (breakableprop.all.Count == 0) return;  // quick skip
             // weapons that only collide with rigs ignore hits on things without a rigidbody
             if (__instance.onlyCollideWithRigs && collision.rigidbody == null) return;  // wall whack
-            breakableprop rrrr = breakableprop.find(collision.collider); // someonee bonk
-            if (rrrr == null) return;
+            breakableprop prop = breakableprop.find(collision.collider); // someonee bonk
+            if (prop == null) return;
 
-            MeleeWeapon maybeeeeee = __instance.GetComponent<MeleeWeapon>();        // couldnt find anyyy class for swingg :(
-            if (maybeeeeee != null && !maybeeeeee.canDealDamage) return;  // only ege guy onnn swing true boo
+            MeleeWeapon melee = __instance.GetComponent<MeleeWeapon>();        // couldnt find anyyy class for swingg :(
+            if (melee != null && !melee.canDealDamage) return;  // only ege guy onnn swing true boo
 
-            Rigidbody rrrrr = __instance.GetComponent<Rigidbody>();       // my toyboz iss this for sureeee
-            if (rrrrr == null) return;
+            Rigidbody body = __instance.GetComponent<Rigidbody>();       // my toyboz iss this for sureeee
+            if (body == null) return;
 
             float scale;
             // against a rigidbody the mass gets 10 added, which softens the hit: impulse 30 with
             // mass 5 gives 30/15*0.3 = 0.6, while a static hit gives 30/5*0.3 = 1.8
-            if (collision.rigidbody != null) scale = collision.impulse.magnitude / (rrrrr.mass + 10f) * 0.3f;  // guy hit
-            else scale = collision.impulse.magnitude / rrrrr.mass * 0.3f;           // wall :( hit
+            if (collision.rigidbody != null) scale = collision.impulse.magnitude / (body.mass + 10f) * 0.3f;  // guy hit
+            else scale = collision.impulse.magnitude / body.mass * 0.3f;           // wall :( hit
 
             scale = Mathf.Clamp(scale * __instance.impactMultiplier / FixedTimeStepService.SmallForceCoefficient, 0f, 2f); // game conssstanting logicccc :(
             // with the clamp to 0..2, anything under 1 deals nothing, so a counted hit does
@@ -190,13 +190,13 @@ namespace explodingtoysarefun
 
             if (__instance.minVelocity != 0f)                                       // velociii
             {
-                if (rrrrr.velocity.magnitude < __instance.minVelocity) return;     // too slowwww donaynt countt
+                if (body.velocity.magnitude < __instance.minVelocity) return;     // too slowwww donaynt countt
             }
             // falls back to the other object's position when there are no contact points
-            Vector3 wherrr = collision.contactCount > 0 ? collision.GetContact(0).point : collision.transform.position; // where boom spark
+            Vector3 point = collision.contactCount > 0 ? collision.GetContact(0).point : collision.transform.position; // where boom spark
 
-            Vector3 swingDir = maybeeeeee != null ? maybeeeeee.swingDirection : __instance.transform.forward;
-            rrrr.takedamage(__instance.damage * scale, wherrr, swingDir); // fire ouch
+            Vector3 swingDir = melee != null ? melee.swingDirection : __instance.transform.forward;
+            prop.takedamage(__instance.damage * scale, point, swingDir); // fire ouch
         }
     }
     /// <summary>
@@ -208,7 +208,7 @@ namespace explodingtoysarefun
         static void Postfix(Explosion __instance)
         {
             if (breakableprop.all.Count == 0) return;
-            Vector3 bkbkbkbfhhh = __instance.transform.position;                // ggg? here shud be good tho maybeeeee fixx i sayyy outttddd click?
+            Vector3 center = __instance.transform.position;                // ggg? here shud be good tho maybeeeee fixx i sayyy outttddd click?
             // keeps radius above zero so the falloff never divides by zero
             float rad = Mathf.Max(__instance.radius, 0.01f);     // bonky ball seen
             float deltaMult = __instance.deltaTime ? Time.deltaTime * 100f : 1f; // still care to scale maybee?
@@ -216,20 +216,20 @@ namespace explodingtoysarefun
             
             // going backwards keeps the remaining indexes valid if entries get removed during the
             // loop
-            for (int levelll = breakableprop.all.Count - 1; levelll >= 0; levelll--) // backword soooo i can remove booom soooo its not copiee issue
+            for (int i = breakableprop.all.Count - 1; i >= 0; i--) // backword soooo i can remove booom soooo its not copiee issue
             {
-                breakableprop rrrrr = breakableprop.all[levelll];
-                if (rrrrr == null) continue;                                       // damm badsauce auto removee gone bye broo/promblem
-                float howfarrr;
-                if (!rrrrr.distanceto(bkbkbkbfhhh, (int)__instance.layerMask, out howfarrr)) continue; // out of blows mask??
-                if (howfarrr > rad) continue;                                  // didnt get hittttt
+                breakableprop prop = breakableprop.all[i];
+                if (prop == null) continue;                                       // damm badsauce auto removee gone bye broo/promblem
+                float distance;
+                if (!prop.distanceto(center, (int)__instance.layerMask, out distance)) continue; // out of blows mask??
+                if (distance > rad) continue;                                  // didnt get hittttt
 
                 // linear falloff: radius 4 and distance 1 give 0.75 of the damage, the edge gives
                 // 0
-                float elllllll = Mathf.Clamp01(1f - howfarrr / rad);               // closeerrrr howwww much damm pls
+                float falloff = Mathf.Clamp01(1f - distance / rad);               // closeerrrr howwww much damm pls
                 // pushes from the blast centre toward the prop
-                Vector3 awayyyfromwww = rrrrr.transform.position - bkbkbkbfhhh;                 // explosion money?????
-                rrrrr.takedamage(__instance.damage * deltaMult * elllllll, bkbkbkbfhhh, awayyyfromwww);            //ouchie my boo
+                Vector3 away = prop.transform.position - center;                 // explosion money?????
+                prop.takedamage(__instance.damage * deltaMult * falloff, center, away);            //ouchie my boo
             }
         }
     }
@@ -238,7 +238,7 @@ namespace explodingtoysarefun
     /// </summary>
     internal static class sidefile
     {
-        public static List<ToyBuilding> beforespawn = new List<ToyBuilding> (); // this is beforeeeeeee
+        public static List<ToyBuilding> beforespawn = new List<ToyBuilding>(); // this is beforeeeeeee
         /// <summary>
         /// must run before buildings spawn, since newbuildings treats everything missing from this
         /// snapshot as new
@@ -248,93 +248,93 @@ namespace explodingtoysarefun
         {
             // HashSet makes each lookup constant time instead of scanning the old list
             HashSet<ToyBuilding> before = new HashSet<ToyBuilding>(beforespawn);         // wat was here before
-            List<ToyBuilding> aftericeee = new List<ToyBuilding>();                         // whattt i plced
-            for (int levelll = 0; levelll < ToyBuilding.Buildings.Count; levelll++)
+            List<ToyBuilding> spawned = new List<ToyBuilding>();                         // whattt i plced
+            for (int i = 0; i < ToyBuilding.Buildings.Count; i++)
             {
-                ToyBuilding x = ToyBuilding.Buildings[levelll];
-                if (x != null && !before.Contains(x)) aftericeee.Add(x);               // not here before but itss here nowww?????? one i madde gottit
+                ToyBuilding x = ToyBuilding.Buildings[i];
+                if (x != null && !before.Contains(x)) spawned.Add(x);               // not here before but itss here nowww?????? one i madde gottit
             }
-            return aftericeee;
+            return spawned;
         }
         /// <summary>
         /// "x/y.toyl" becomes "x/y.toyd"
         /// </summary>
-        public static string sidefilepath(string toylpathhh) { return Path.ChangeExtension(toylpathhh, ".toyd"); } // .toyl path to same thingggg but toyd
-        public static void write(string savenameee) // saveeee
+        public static string sidefilepath(string layoutpath) { return Path.ChangeExtension(layoutpath, ".toyd"); } // .toyl path to same thingggg but toyd
+        public static void write(string savename) // saveeee
         {
             try
             {
                 MapAsset map = TABSSceneManager.CurrentLoadedMap; // same pathh saves useee
                 if (map == null) return;
-                string mapnnnnn = map.MapName;         
+                string mapname = map.MapName;         
 
                 // strips characters not allowed in a file name before using the map name as a
                 // folder
-                foreach (char x in Path.GetInvalidFileNameChars()) mapnnnnn = mapnnnnn.Replace(x.ToString(), ""); // sameeeeee cleaned here pls
-                string toylpathhh = Path.Combine(Main.SavesDirPath, mapnnnnn, savenameee + ".toyl"); // the realll save yayyyyyyyy
+                foreach (char x in Path.GetInvalidFileNameChars()) mapname = mapname.Replace(x.ToString(), ""); // sameeeeee cleaned here pls
+                string layoutpath = Path.Combine(Main.SavesDirPath, mapname, savename + ".toyl"); // the realll save yayyyyyyyy
                 // the side file is only written next to a .toyl that exists, so this has to run
                 // after SaveLayout
-                if (!File.Exists(toylpathhh)) return;                                                    // nothingggg why bother
-                StringBuilder line = new StringBuilder();
+                if (!File.Exists(layoutpath)) return;                                                    // nothingggg why bother
+                StringBuilder text = new StringBuilder();
                 // this header tells read to use the line-per-building format instead of the
                 // old one-char-per-building one
-                line.Append("v2\n"); // anywaaayyssssssssss yippyyy you bonked or not
+                text.Append("v2\n"); // anywaaayyssssssssss yippyyy you bonked or not
 
-                for (int levellllllll = 0; levellllllll < ToyBuilding.Buildings.Count; levellllllll++)
+                for (int i = 0; i < ToyBuilding.Buildings.Count; i++)
                 {
-                    ToyBuilding x = ToyBuilding.Buildings[levellllllll] ;
-                    breakableprop rrrr = x != null ? x.GetComponent<breakableprop>() : null; // is thiss anotherrr anyy bonkkkkk badsauceeee
+                    ToyBuilding x = ToyBuilding.Buildings[i];
+                    breakableprop prop = x != null ? x.GetComponent<breakableprop>() : null; // is thiss anotherrr anyy bonkkkkk badsauceeee
                     // entries are written in ToyBuilding.Buildings order and read back by index
                     // over the newly spawned buildings, so both lists have to come out in the same
                     // order
-                    line.Append(rrrr != null ? rrrr.saveline() : "0;;;;"); // buildingggsss go by indez in orderrrr
-                    line.Append('\n');                                   // loging each buidling since theyyy where place bojs soreted?????????
+                    text.Append(prop != null ? prop.saveline() : "0;;;;"); // buildingggsss go by indez in orderrrr
+                    text.Append('\n');                                   // loging each buidling since theyyy where place bojs soreted?????????
                 }
-                File.WriteAllText(sidefilepath(toylpathhh), line.ToString()); 
+                File.WriteAllText(sidefilepath(layoutpath), text.ToString()); 
             }
-            catch (Exception errrr) { if (patcher.log != null) patcher.log.LogError("no save pro destruc flag4qea :( " + errrr); }
+            catch (Exception error) { if (patcher.log != null) patcher.log.LogError("no save pro destruc flag4qea :( " + error); }
         }
-        public static void read(string toylpathhh)
+        public static void read(string layoutpath)
         {
             try
             {
-                string bpathhffff = sidefilepath(toylpathhh);               // wehsades my badsauce file
-                if (!File.Exists(bpathhffff)) return;                         // no badsauce no databoy sadeles
+                string sidepath = sidefilepath(layoutpath);               // wehsades my badsauce file
+                if (!File.Exists(sidepath)) return;                         // no badsauce no databoy sadeles
 
-                string txttzzzzz = File.ReadAllText(bpathhffff).Trim();    // spawnd still fine nothign happen
+                string text = File.ReadAllText(sidepath).Trim();    // spawnd still fine nothign happen
 
-                List<ToyBuilding> aftericeee = newbuildings(); // the separate gsotthe readddddd
+                List<ToyBuilding> spawned = newbuildings(); // the separate gsotthe readddddd
 
-                if (txttzzzzz.StartsWith("v2")) // the safeee one we onboutttt
+                if (text.StartsWith("v2")) // the safeee one we onboutttt
                 {
-                    string[] alllllinesss = txttzzzzz.Split('\n');     // lineeeee index lud1 count sameee snce first line was loged
+                    string[] lines = text.Split('\n');     // lineeeee index lud1 count sameee snce first line was loged
                     // the trimmed v2 text splits into the header plus one line per building, so 3
                     // new buildings need exactly 4 lines; any other count means the layout changed
                     // and every entry is skipped
-                    if (aftericeee.Count != alllllinesss.Length - 1) return;       // windoooo thing saaaammwww????????????????????????????????????????????? lengthhh
+                    if (spawned.Count != lines.Length - 1) return;       // windoooo thing saaaammwww????????????????????????????????????????????? lengthhh
 
-                    for (int levell= 0; levell< aftericeee.Count; levell++)            // lineeeee 0 is v2 beforeeee
+                    for (int i = 0; i < spawned.Count; i++)            // lineeeee 0 is v2 beforeeee
                     {
-                        string[] partsssss = alllllinesss[levell+1].Trim().Split(';');  // one saavveeddd lineeeee count jsut by index/ idkkkkk
+                        string[] fields = lines[i+1].Trim().Split(';');  // one saavveeddd lineeeee count jsut by index/ idkkkkk
                         // only entries starting with "1" get marked; a building that already has
                         // the component keeps it even if its entry is "0"
-                        if (partsssss[0] != "1") continue; // this one got no badsauce col button hotey por ukkkk
+                        if (fields[0] != "1") continue; // this one got no badsauce col button hotey por ukkkk
 
-                        breakableprop rrrr = aftericeee[levell].GetComponent<breakableprop>();
-                        if (rrrr == null) rrrr = aftericeee[levell].gameObject.AddComponent<breakableprop>();       // make me egotheryyy uqggedd
-                        rrrr.loadline(partsssss);                                       // fillitwithnumbers
+                        breakableprop prop = spawned[i].GetComponent<breakableprop>();
+                        if (prop == null) prop = spawned[i].gameObject.AddComponent<breakableprop>();       // make me egotheryyy uqggedd
+                        prop.loadline(fields);                                       // fillitwithnumbers
                     }
                     return; 
                 }
                 // old meathod
-                if (aftericeee.Count != txttzzzzz.Length) return;  // map chanage????
-                for (int levell= 0; levell< aftericeee.Count; levell++)
+                if (spawned.Count != text.Length) return;  // map chanage????
+                for (int i = 0; i < spawned.Count; i++)
                 {
-                    if (txttzzzzz[levell] != '1') continue;
-                    if (aftericeee[levell].GetComponent<breakableprop>() == null) aftericeee[levell].gameObject.AddComponent<breakableprop>(); // badgayyy see you bakkkkkkkkk
+                    if (text[i] != '1') continue;
+                    if (spawned[i].GetComponent<breakableprop>() == null) spawned[i].gameObject.AddComponent<breakableprop>(); // badgayyy see you bakkkkkkkkk
                 }
             }
-            catch (Exception errrr) { if (patcher.log != null) patcher.log.LogError("no load the prop destruc info/flags/whatever :( " + errrr); }
+            catch (Exception error) { if (patcher.log != null) patcher.log.LogError("no load the prop destruc info/flags/whatever :( " + error); }
         }
     }
     /// <summary>
@@ -366,11 +366,11 @@ namespace explodingtoysarefun
         {
             // nothing is marked automatically unless this setting is on
             if (!settings.newpropsstarton.Value) return;                 // if u wanttttt
-            List<ToyBuilding> fresh = sidefile.newbuildings() ; // see if any windowww guy are new culllllll
-            for (int levell= 0; levell< fresh.Count; levell++)
+            List<ToyBuilding> fresh = sidefile.newbuildings(); // see if any windowww guy are new culllllll
+            for (int i = 0; i < fresh.Count; i++)
             {
-                if (fresh[levell].GetComponent<breakableprop>() == null) // just in caseeeeee
-                    fresh[levell].gameObject.AddComponent<breakableprop>();
+                if (fresh[i].GetComponent<breakableprop>() == null) // just in caseeeeee
+                    fresh[i].gameObject.AddComponent<breakableprop>();
             }
         }
     }
@@ -402,113 +402,113 @@ namespace explodingtoysarefun
         }
         void checkunits()
         {
-            Unit[] faaaccciee = UnityEngine.Object.FindObjectsOfType<Unit>(); // everybody allllllcapstt
-            List<Unit> alivee = new List<Unit>();               // dead are not getting targetttt
-            for (int levell= 0; levell< faaaccciee.Length; levell++) // just makingg newwww cleannn lisst yeahhh
+            Unit[] units = UnityEngine.Object.FindObjectsOfType<Unit>(); // everybody allllllcapstt
+            List<Unit> alive = new List<Unit>();               // dead are not getting targetttt
+            for (int i = 0; i < units.Length; i++) // just makingg newwww cleannn lisst yeahhh
             {
-                Unit x = faaaccciee[levell];
-                if (x != null && !x.dead && !x.isUnitCopy && x.data != null && !x.data.Dead) alivee.Add(x);
+                Unit x = units[i];
+                if (x != null && !x.dead && !x.isUnitCopy && x.data != null && !x.data.Dead) alive.Add(x);
             }
 
-            for (int levell= 0; levell< alivee.Count; levell++)
+            for (int i = 0; i < alive.Count; i++)
             {
-                Unit uu = alivee[levell];                       // please mrAI dudea
-                if (uu.api != null && !uu.api.Active) continue;
+                Unit unit = alive[i];                       // please mrAI dudea
+                if (unit.api != null && !unit.api.Active) continue;
 
-                Rigidbody rigg = uu.data.mainRig;                     // motor position and poselevel
-                if (rigg == null) continue;   // can be removedddd by somrringg so nullllll forggggg
+                Rigidbody rig = unit.data.mainRig;                     // motor position and poselevel
+                if (rig == null) continue;   // can be removedddd by somrringg so nullllll forggggg
 
-                Vector3 from = uu.data.hip != null ? uu.data.hip.position : rigg.position;
+                Vector3 from = unit.data.hip != null ? unit.data.hip.position : rig.position;
 
-                Vector3 wheree;
-                Rigidbody targ;            // the target rigg that is like 
-                if (!findtarget(uu, alivee, from, out wheree, out targ)) continue; // wherneeess whos guyy pls
+                Vector3 targetpos;
+                Rigidbody targetrig;            // the target rig that is like 
+                if (!findtarget(unit, alive, from, out targetpos, out targetrig)) continue; // wherneeess whos guyy pls
 
 
-                Vector3 goooo = wheree - from;
-                goooo.y = 0f;
-                float lennnn = goooo.magnitude;
-                int iddddd = uu.GetInstanceID();            // i gotta rememeber
+                Vector3 direction = targetpos - from;
+                direction.y = 0f;
+                float length = direction.magnitude;
+                int id = unit.GetInstanceID();            // i gotta rememeber
                 // already close enough to attack, or with no horizontal direction, so the stuck
                 // timer resets
-                if (lennnn <= uu.m_AttackDistance + 0.5f || lennnn < 0.01f) 
+                if (length <= unit.m_AttackDistance + 0.5f || length < 0.01f) 
                 {
-                    stucktimes.Remove(iddddd);
+                    stucktimes.Remove(id);
                     continue;
                 }
-                goooo /= lennnn;                               // mormalloze
+                direction /= length;                               // mormalloze
 
                 if (settings.onlywhenstuck.Value)
                 {
-                    Vector3 gofbrfff = rigg.velocity;
-                    gofbrfff.y = 0f;                                // ignore lkifff slide downnnn
-                    float timeee;                        // whats here beforee whoa
-                    stucktimes.TryGetValue(iddddd, out timeee);    // keep past score
+                    Vector3 velocity = rig.velocity;
+                    velocity.y = 0f;                                // ignore lkifff slide downnnn
+                    float stuck;                        // whats here beforee whoa
+                    stucktimes.TryGetValue(id, out stuck);    // keep past score
 
                     // slow units build up stuck time one interval per check: with a 1.0 threshold
                     // that takes 3 checks (0.35, 0.70, 1.05)
-                    if (gofbrfff.magnitude < 0.8f) timeee += checkinterval; // slow moogveee twill add
-                    else timeee = 0f; // a lot forwardddd< still cmang
-                    stucktimes[iddddd] = timeee; // new monhey for him
-                    if (timeee < settings.stucktime.Value) continue;   // not stuckkkkk????????? faster to next guyyyyyyyyyyyy
+                    if (velocity.magnitude < 0.8f) stuck += checkinterval; // slow moogveee twill add
+                    else stuck = 0f; // a lot forwardddd< still cmang
+                    stucktimes[id] = stuck; // new monhey for him
+                    if (stuck < settings.stucktime.Value) continue;   // not stuckkkkk????????? faster to next guyyyyyyyyyyyy
                 }
 
                 // look distance never goes below 0.1
-                RaycastHit[] cccoyyy = Physics.SphereCastAll(from, checkinterval, goooo, Mathf.Max(settings.hitdistance.Value, 0.1f), Physics.AllLayers, QueryTriggerInteraction.Ignore);
-                breakableprop blokkkkked = null;              
-                float howfarThingAhead = float.MaxValue;                      
-                Vector3 howclose= from;                     
+                RaycastHit[] hits = Physics.SphereCastAll(from, checkinterval, direction, Mathf.Max(settings.hitdistance.Value, 0.1f), Physics.AllLayers, QueryTriggerInteraction.Ignore);
+                breakableprop blocking = null;              
+                float nearest = float.MaxValue;                      
+                Vector3 hitpoint = from;                     
 
-                for (int levelll= 0; levelll< cccoyyy.Length; levelll++)        // i see a door
+                for (int j = 0; j < hits.Length; j++)        // i see a door
                 {
-                    RaycastHit brrrrrr = cccoyyy[levelll];                 // TELL MEE about it
+                    RaycastHit hit = hits[j];                 // TELL MEE about it
                     // keeps only the nearest marked, non-dead prop along the path
-                    if (brrrrrr.collider == null || brrrrrr.distance >= howfarThingAhead) continue;       // some closeeee guy??? no?? next
-                    breakableprop rrrr = breakableprop.find(brrrrrr.collider);   //i gotthe badsause
-                    if (rrrr == null || rrrr.isbroken) continue;                 // ddeadlyyyyyynooo oaoapsddhjj
+                    if (hit.collider == null || hit.distance >= nearest) continue;       // some closeeee guy??? no?? next
+                    breakableprop prop = breakableprop.find(hit.collider);   //i gotthe badsause
+                    if (prop == null || prop.isbroken) continue;                 // ddeadlyyyyyynooo oaoapsddhjj
 
-                    howfarThingAhead = brrrrrr.distance;                         // CLOSEE one iss this says we 
-                    blokkkkked = rrrr;                                       // LOVE YOUUUUUUUUUUUU!!!<3
+                    nearest = hit.distance;                         // CLOSEE one iss this says we 
+                    blocking = prop;                                       // LOVE YOUUUUUUUUUUUU!!!<3
                     // a distance of 0 means the cast started inside the collider, where hit point
                     // is zero, so the closest bounds point is used instead
-                    howclose= brrrrrr.distance > 0f ? brrrrrr.point : brrrrrr.collider.bounds.ClosestPoint(from); // point badsauce dont punchhh
+                    hitpoint = hit.distance > 0f ? hit.point : hit.collider.bounds.ClosestPoint(from); // point badsauce dont punchhh
                 }
-                if (blokkkkked == null) continue;
+                if (blocking == null) continue;
 
                 // swings at the blocking prop while keeping the real target rig
-                uu.Attack(howclose, targ, goooo); // shoveeeeeeeeeeeeee
+                unit.Attack(hitpoint, targetrig, direction); // shoveeeeeeeeeeeeee
             }
         }
         /// <summary>
         /// uses the unit's own target while it's alive, otherwise picks the nearest enemy by
         /// squared distance; false when there's none
         /// </summary>
-        static bool findtarget(Unit uu, List<Unit> alivee, Vector3 fromm, out Vector3 wheree, out Rigidbody rigg)
+        static bool findtarget(Unit unit, List<Unit> alive, Vector3 from, out Vector3 targetpos, out Rigidbody targetrig)
         {
-            wheree = Vector3.zero;                             // default away from me
-            rigg = uu.data.targetMainRig;             // thinkerrr one yoouuu chsenn
-            if (rigg != null)
+            targetpos = Vector3.zero;                             // default away from me
+            targetrig = unit.data.targetMainRig;             // thinkerrr one yoouuu chsenn
+            if (targetrig != null)
             {
-                DataHandler dhhhh = uu.data.targetData;
+                DataHandler targetdata = unit.data.targetData;
                 // a null targetData is treated as alive
-                if (dhhhh == null || !dhhhh.Dead)
+                if (targetdata == null || !targetdata.Dead)
                 {
-                    wheree = rigg.position;
+                    targetpos = targetrig.position;
 
                     return true;
                 }
             }
-            rigg = null;                                   // i cant BELIEVEE you diddddntdntdnt thinkerrr
-            float howclose= float.MaxValue;                                 // closssssee guy?
-            for (int levell= 0; levell< alivee.Count; levell++)                 // everybody dude
+            targetrig = null;                                   // i cant BELIEVEE you diddddntdntdnt thinkerrr
+            float nearest = float.MaxValue;                                 // closssssee guy?
+            for (int i = 0; i < alive.Count; i++)                 // everybody dude
             {
-                Unit x = alivee[levell];
-                if (x == uu || x.Team == uu.Team || x.data.mainRig == null) continue;// itss meee or fellasss>:( so stop sputooo
-                float howfarrrrr = (x.data.mainRig.position - fromm).sqrMagnitude;
-                if (howfarrrrr < howclose) { howclose = howfarrrrr; rigg = x.data.mainRig; }            // newrr clossee guyyy
+                Unit x = alive[i];
+                if (x == unit || x.Team == unit.Team || x.data.mainRig == null) continue;// itss meee or fellasss>:( so stop sputooo
+                float sqrdistance = (x.data.mainRig.position - from).sqrMagnitude;
+                if (sqrdistance < nearest) { nearest = sqrdistance; targetrig = x.data.mainRig; }            // newrr clossee guyyy
             }
-            if (rigg == null) return false;                              // no fightingggttttt TIMEEEEEMMHMMMMM!!!
-            wheree = rigg.position;                                        // goooo whaere it is 
+            if (targetrig == null) return false;                              // no fightingggttttt TIMEEEEEMMHMMMMM!!!
+            targetpos = targetrig.position;                                        // goooo whaere it is 
             return true;
         }
     }
