@@ -42,95 +42,95 @@ namespace explodingtoysarefun
         /// Only enabled MeshRenderers with a readable shared mesh are used, since vertex data
         /// cannot be read otherwise. If none qualify, nothing spawns.
         /// </summary>
-        public static void shatter(Transform whoo, Vector3 wheretttt, Vector3 whicwayy, List<GameObject> ouutbitzz, breakmode stylee, int bitcountt, float bittimeee)
+        public static void shatter(Transform prop, Vector3 point, Vector3 direction, List<GameObject> spawned, breakmode mode, int piececount, float lifetime)
         {
-            List<meshdata> shatteree = new List<meshdata>();
-            MeshRenderer[] ridddd = whoo.GetComponentsInChildren<MeshRenderer>();
-            for (int iii = 0; iii < ridddd.Length; iii++)
+            List<meshdata> meshes = new List<meshdata>();
+            MeshRenderer[] renderers = prop.GetComponentsInChildren<MeshRenderer>();
+            for (int i = 0; i < renderers.Length; i++)
             {
-                if (ridddd[iii] == null || !ridddd[iii].enabled)
+                if (renderers[i] == null || !renderers[i].enabled)
                 {
                     continue;
                 }
-                MeshFilter meshyyy = ridddd[iii].GetComponent<MeshFilter>();
-                if (meshyyy == null || meshyyy.sharedMesh == null || !meshyyy.sharedMesh.isReadable)
+                MeshFilter filter = renderers[i].GetComponent<MeshFilter>();
+                if (filter == null || filter.sharedMesh == null || !filter.sharedMesh.isReadable)
                 {
                     continue;
                 }
-                Mesh tooonee = meshyyy.sharedMesh;
-                meshdata thisoneee = new meshdata();
-                thisoneee.transform = ridddd[iii].transform;
-                thisoneee.mesh = tooonee;
-                thisoneee.materials = ridddd[iii].sharedMaterials;
-                thisoneee.vertices = tooonee.vertices;
-                thisoneee.normals = tooonee.normals;
-                thisoneee.uvs = tooonee.uv;
-                thisoneee.triangles = new int[tooonee.subMeshCount][];
-                for (int jjj = 0; jjj < tooonee.subMeshCount; jjj++)
+                Mesh mesh = filter.sharedMesh;
+                meshdata data = new meshdata();
+                data.transform = renderers[i].transform;
+                data.mesh = mesh;
+                data.materials = renderers[i].sharedMaterials;
+                data.vertices = mesh.vertices;
+                data.normals = mesh.normals;
+                data.uvs = mesh.uv;
+                data.triangles = new int[mesh.subMeshCount][];
+                for (int j = 0; j < mesh.subMeshCount; j++)
                 {
-                    thisoneee.triangles[jjj] = tooonee.GetTriangles(jjj);
+                    data.triangles[j] = mesh.GetTriangles(j);
                 }
-                shatteree.Add(thisoneee);
+                meshes.Add(data);
             }
-            if (shatteree.Count == 0)
+            if (meshes.Count == 0)
             {
                 return;
             }
-            List<piecejob> joobzzz = new List<piecejob>();
+            List<piecejob> jobs = new List<piecejob>();
             // By material, each submesh with at least one triangle becomes its own piece, across
             // all renderers.
-            if (stylee == breakmode.bymaterial)
+            if (mode == breakmode.bymaterial)
             {
-                for (int iii = 0; iii < shatteree.Count; iii++)
+                for (int i = 0; i < meshes.Count; i++)
                 {
-                    for (int jjj = 0; jjj < shatteree[iii].triangles.Length; jjj++)
+                    for (int j = 0; j < meshes[i].triangles.Length; j++)
                     {
-                        if (shatteree[iii].triangles[jjj].Length < 3)
+                        if (meshes[i].triangles[j].Length < 3)
                         {
                             continue;
                         }
-                        piecejob jobbb = new piecejob();
-                        jobbb.source = shatteree[iii];
-                        jobbb.triangles[jjj] = new List<int>(shatteree[iii].triangles[jjj]);
-                        joobzzz.Add(jobbb);
+                        piecejob job = new piecejob();
+                        job.source = meshes[i];
+                        job.triangles[j] = new List<int>(meshes[i].triangles[j]);
+                        jobs.Add(job);
                     }
                 }
             }
             // Fewer than two pieces, or the Random style, switches to random chopping. Triangles
             // are counted over all meshes so each mesh gets its share of the pieces.
-            if (joobzzz.Count < 2) //no seaparate material things doen split random
+            if (jobs.Count < 2) //no seaparate material things doen split random
             {
-                joobzzz.Clear();
-                int totalltri = 0;
-                for (int iii = 0; iii < shatteree.Count; iii++)
+                jobs.Clear();
+                int totaltriangles = 0;
+                for (int i = 0; i < meshes.Count; i++)
                 {
-                    for (int jjj = 0; jjj < shatteree[iii].triangles.Length; jjj++)
+                    for (int j = 0; j < meshes[i].triangles.Length; j++)
                     {
-                        totalltri += shatteree[iii].triangles[jjj].Length / 3;
+                        totaltriangles += meshes[i].triangles[j].Length / 3;
                     }
                 }
-                for (int iii = 0; iii < shatteree.Count; iii++)
+                for (int i = 0; i < meshes.Count; i++)
                 {
-                    cutrandomly(shatteree[iii], totalltri, joobzzz, bitcountt);
+                    cutrandomly(meshes[i], totaltriangles, jobs, piececount);
                 }
             }
-            for (int iii = 0; iii < joobzzz.Count; iii++)
+            for (int i = 0; i < jobs.Count; i++)
             {
-                GameObject toonerrr = buildpiece(joobzzz[iii], wheretttt, whicwayy, bittimeee);
-                if (toonerrr == null) 
+                GameObject piece = buildpiece(jobs[i], point, direction, lifetime);
+                if (piece == null) 
                 {
                     continue; 
                 }
-                ouutbitzz.Add(toonerrr);
-                alldebris.Enqueue(toonerrr);
+                spawned.Add(piece);
+                alldebris.Enqueue(piece);
             }
             // The oldest debris is destroyed first until the queue is within the limit.
             while (alldebris.Count > Mathf.Max(settings.debrislimit.Value, 1) )
             {
-                GameObject dumbbb = alldebris.Dequeue();
-                if (dumbbb != null)
+                GameObject oldest = alldebris.Dequeue();
+                if (oldest != null)
                 {
-                    UnityEngine.Object.Destroy(dumbbb);
+                    UnityEngine.Object.Destroy(oldest);
                 }
             }
         }
@@ -141,72 +141,72 @@ namespace explodingtoysarefun
         /// clamped to 1 up to this mesh's triangle count. Seeds can repeat; on a tie the lower
         /// index wins, so a duplicate stays empty and is dropped.
         /// </summary>
-        private static void cutrandomly(meshdata source, int totalltri, List<piecejob> joobzzz, int bitcountt)
+        private static void cutrandomly(meshdata source, int totaltriangles, List<piecejob> jobs, int piececount)
         {
-            List<int> matidzz = new List<int>();
-            List<int> asss = new List<int>();
-            List<int> bss = new List<int>();
-            List<int> css = new List<int>();
-            List<Vector3> centorrzz = new List<Vector3>();
-            for (int iii = 0; iii < source.triangles.Length; iii++)
+            List<int> submeshes = new List<int>();
+            List<int> cornera = new List<int>();
+            List<int> cornerb = new List<int>();
+            List<int> cornerc = new List<int>();
+            List<Vector3> centres = new List<Vector3>();
+            for (int i = 0; i < source.triangles.Length; i++)
             {
-                int[] tissz = source.triangles[iii];
+                int[] tris = source.triangles[i];
                 // The +2 check skips a trailing partial triangle.
-                for (int kkk = 0; kkk + 2 < tissz.Length; kkk += 3)
+                for (int k = 0; k + 2 < tris.Length; k += 3)
                 {
-                    matidzz.Add(iii);
-                    asss.Add(tissz[kkk]);
-                    bss.Add(tissz[kkk + 1]);
-                    css.Add(tissz[kkk + 2]);
-                    centorrzz.Add((source.vertices[tissz[kkk]] + source.vertices[tissz[kkk + 1]] + source.vertices[tissz[kkk + 2]]) / 3f);
+                    submeshes.Add(i);
+                    cornera.Add(tris[k]);
+                    cornerb.Add(tris[k + 1]);
+                    cornerc.Add(tris[k + 2]);
+                    centres.Add((source.vertices[tris[k]] + source.vertices[tris[k + 1]] + source.vertices[tris[k + 2]]) / 3f);
                 }
             }
-            int miappp = matidzz.Count;
-            if (miappp == 0)
+            int trianglecount = submeshes.Count;
+            if (trianglecount == 0)
             {
                 return;
             }
-            int bitamountt = Mathf.RoundToInt((float)bitcountt * miappp / Mathf.Max(totalltri, 1));
-            bitamountt = Mathf.Clamp(bitamountt, 1, miappp);
-            Vector3[] centrrz = new Vector3[bitamountt];
-            for (int jjj = 0; jjj < bitamountt; jjj++)
+            int meshpieces = Mathf.RoundToInt((float)piececount * trianglecount / Mathf.Max(totaltriangles, 1));
+            meshpieces = Mathf.Clamp(meshpieces, 1, trianglecount);
+            Vector3[] seeds = new Vector3[meshpieces];
+            for (int j = 0; j < meshpieces; j++)
             {
-                centrrz[jjj] = centorrzz[Random.Range(0, miappp)];
+                seeds[j] = centres[Random.Range(0, trianglecount)];
             }
-            piecejob[] bitsss = new piecejob[bitamountt];
-            for (int mmm = 0; mmm < miappp; mmm++)
+            piecejob[] meshjobs = new piecejob[meshpieces];
+            for (int t = 0; t < trianglecount; t++)
             {
-                int coolboy = 0;
-                float blehhh = float.MaxValue;
-                for (int jjj = 0; jjj < bitamountt; jjj++)
+                int nearest = 0;
+                float nearestsqr = float.MaxValue;
+                for (int j = 0; j < meshpieces; j++)
                 {
-                    float dooist = (centorrzz[mmm] - centrrz[jjj]).sqrMagnitude;
-                    if (dooist < blehhh)
+                    float sqr = (centres[t] - seeds[j]).sqrMagnitude;
+                    if (sqr < nearestsqr)
                     {
-                        blehhh = dooist;
-                        coolboy = jjj;
+                        nearestsqr = sqr;
+                        nearest = j;
                     }
                 }
-                if (bitsss[coolboy] == null)
+                if (meshjobs[nearest] == null)
                 {
-                    bitsss[coolboy] = new piecejob();
-                    bitsss[coolboy].source = source;
+                    meshjobs[nearest] = new piecejob();
+                    meshjobs[nearest].source = source;
                 }
-                List<int> trissziii;
-                if (!bitsss[coolboy].triangles.TryGetValue(matidzz[mmm], out trissziii))
+                List<int> indices;
+                if (!meshjobs[nearest].triangles.TryGetValue(submeshes[t], out indices))
                 {
-                    trissziii = new List<int>();
-                    bitsss[coolboy].triangles[matidzz[mmm]] = trissziii;
+                    indices = new List<int>();
+                    meshjobs[nearest].triangles[submeshes[t]] = indices;
                 }
-                trissziii.Add(asss[mmm]);
-                trissziii.Add(bss[mmm]);
-                trissziii.Add(css[mmm]);
+                indices.Add(cornera[t]);
+                indices.Add(cornerb[t]);
+                indices.Add(cornerc[t]);
             }
-            for (int jjj = 0; jjj < bitamountt; jjj++)
+            for (int j = 0; j < meshpieces; j++)
             {
-                if (bitsss[jjj] != null)
+                if (meshjobs[j] != null)
                 {
-                    joobzzz.Add(bitsss[jjj]);
+                    jobs.Add(meshjobs[j]);
                 }
             }
         }
@@ -215,121 +215,121 @@ namespace explodingtoysarefun
         /// Copies only the vertices this piece uses. The remap is shared across submeshes, so a
         /// vertex used by two materials is stored once.
         /// </summary>
-        private static GameObject buildpiece(piecejob jobbb, Vector3 wheretttt, Vector3 whicwayy, float bittimeee)
+        private static GameObject buildpiece(piecejob job, Vector3 point, Vector3 direction, float lifetime)
         {
-            meshdata source = jobbb.source;
+            meshdata source = job.source;
             if (source.transform == null)
             {
                 return null;
             }
-            Dictionary<int, int> vtooo = new Dictionary<int, int>();
-            List<Vector3> newvertttz = new List<Vector3>();
-            List<Vector3> newnormzz = new List<Vector3>();
-            List<Vector2> newUvsssz = new List<Vector2>();
+            Dictionary<int, int> remap = new Dictionary<int, int>();
+            List<Vector3> vertices = new List<Vector3>();
+            List<Vector3> normals = new List<Vector3>();
+            List<Vector2> uvs = new List<Vector2>();
             // Normals and UVs are copied only when their count matches the vertices; otherwise
             // normals are recalculated and UVs stay unset.
-            bool normsss = source.normals != null && source.normals.Length == source.vertices.Length;
-            bool uvvsss = source.uvs != null && source.uvs.Length == source.vertices.Length;
-            List<int> matidssz = new List<int>(jobbb.triangles.Keys);
-            List<List<int>> newssubtri = new List<List<int>>();
-            Material[] maaatzz = new Material[matidssz.Count];
-            for (int iii = 0; iii < matidssz.Count; iii++)
+            bool copynormals = source.normals != null && source.normals.Length == source.vertices.Length;
+            bool copyuvs = source.uvs != null && source.uvs.Length == source.vertices.Length;
+            List<int> submeshes = new List<int>(job.triangles.Keys);
+            List<List<int>> newtriangles = new List<List<int>>();
+            Material[] materials = new Material[submeshes.Count];
+            for (int i = 0; i < submeshes.Count; i++)
             {
-                List<int> srctriii = jobbb.triangles[matidssz[iii]];
-                List<int> dstriii = new List<int>(srctriii.Count);
-                for (int jjj = 0; jjj < srctriii.Count; jjj++)
+                List<int> srctris = job.triangles[submeshes[i]];
+                List<int> dsttris = new List<int>(srctris.Count);
+                for (int j = 0; j < srctris.Count; j++)
                 {
-                    int tissueee;
-                    if (!vtooo.TryGetValue(srctriii[jjj], out tissueee))
+                    int index;
+                    if (!remap.TryGetValue(srctris[j], out index))
                     {
-                        tissueee = newvertttz.Count;
-                        vtooo[srctriii[jjj]] = tissueee;
-                        newvertttz.Add(source.vertices[srctriii[jjj]]);
-                        if (normsss)
+                        index = vertices.Count;
+                        remap[srctris[j]] = index;
+                        vertices.Add(source.vertices[srctris[j]]);
+                        if (copynormals)
                         {
-                            newnormzz.Add(source.normals[srctriii[jjj]]);
+                            normals.Add(source.normals[srctris[j]]);
                         }
-                        if (uvvsss)
+                        if (copyuvs)
                         {
-                            newUvsssz.Add(source.uvs[srctriii[jjj]]);
+                            uvs.Add(source.uvs[srctris[j]]);
                         }
                     }
-                    dstriii.Add(tissueee);
+                    dsttris.Add(index);
                 }
-                newssubtri.Add(dstriii);
+                newtriangles.Add(dsttris);
                 // A submesh index past the renderer's material list gets a null material.
-                maaatzz[iii] = matidssz[iii] < source.materials.Length ? source.materials[matidssz[iii]] : null;
+                materials[i] = submeshes[i] < source.materials.Length ? source.materials[submeshes[i]] : null;
             }
             // Fewer than three vertices cannot form a triangle, so no piece is made.
-            if (newvertttz.Count < 3)
+            if (vertices.Count < 3)
             {
                 return null;
             }
-            Mesh tooonee = new Mesh();
-            tooonee.name = "bitttt";
+            Mesh mesh = new Mesh();
+            mesh.name = "bitttt";
             // A 16-bit index buffer tops out at 65535 vertices, so large pieces switch to 32-bit.
-            if (newvertttz.Count > 65000)
+            if (vertices.Count > 65000)
             {
-                tooonee.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
+                mesh.indexFormat = UnityEngine.Rendering.IndexFormat.UInt32;
             }
-            tooonee.SetVertices(newvertttz);
-            if (normsss)
+            mesh.SetVertices(vertices);
+            if (copynormals)
             {
-                tooonee.SetNormals(newnormzz);
+                mesh.SetNormals(normals);
             }
-            if (uvvsss)
+            if (copyuvs)
             {
-                tooonee.SetUVs(0, newUvsssz);
+                mesh.SetUVs(0, uvs);
             }
-            tooonee.subMeshCount = newssubtri.Count;
-            for (int iii = 0; iii < newssubtri.Count; iii++)
+            mesh.subMeshCount = newtriangles.Count;
+            for (int i = 0; i < newtriangles.Count; i++)
             {
-                tooonee.SetTriangles(newssubtri[iii], iii);
+                mesh.SetTriangles(newtriangles[i], i);
             }
-            if (!normsss)
+            if (!copynormals)
             {
-                tooonee.RecalculateNormals();
+                mesh.RecalculateNormals();
             }
-            tooonee.RecalculateBounds();
-            GameObject kidddd = new GameObject("bitttt");
+            mesh.RecalculateBounds();
+            GameObject piece = new GameObject("bitttt");
             // The piece is left unparented at the source's world pose and scale, so it looks the
             // same after the prop is hidden.
-            kidddd.transform.SetPositionAndRotation(source.transform.position, source.transform.rotation);
-            kidddd.transform.localScale = source.transform.lossyScale;
-            kidddd.AddComponent<MeshFilter>().sharedMesh = tooonee;
-            kidddd.AddComponent<MeshRenderer>().sharedMaterials = maaatzz;
-            BoxCollider bboooxx = kidddd.AddComponent<BoxCollider>();
-            Vector3 scaleee = source.transform.lossyScale;
-            bboooxx.center = tooonee.bounds.center;
+            piece.transform.SetPositionAndRotation(source.transform.position, source.transform.rotation);
+            piece.transform.localScale = source.transform.lossyScale;
+            piece.AddComponent<MeshFilter>().sharedMesh = mesh;
+            piece.AddComponent<MeshRenderer>().sharedMaterials = materials;
+            BoxCollider box = piece.AddComponent<BoxCollider>();
+            Vector3 scale = source.transform.lossyScale;
+            box.center = mesh.bounds.center;
             // Each axis is at least 0.05 world units. Dividing by scale converts that to local
             // size, and the scale floor avoids dividing by zero. For example, a flat piece at
             // scale 0.5 gets 0.1 local, which is 0.05 in the world.
-            bboooxx.size = new Vector3(
-                Mathf.Max(tooonee.bounds.size.x, 0.05f / Mathf.Max(Mathf.Abs(scaleee.x), 0.0001f)),
-                Mathf.Max(tooonee.bounds.size.y, 0.05f / Mathf.Max(Mathf.Abs(scaleee.y), 0.0001f)),
-                Mathf.Max(tooonee.bounds.size.z, 0.05f / Mathf.Max(Mathf.Abs(scaleee.z), 0.0001f)));
-            Rigidbody bodddy = kidddd.AddComponent<Rigidbody>();
+            box.size = new Vector3(
+                Mathf.Max(mesh.bounds.size.x, 0.05f / Mathf.Max(Mathf.Abs(scale.x), 0.0001f)),
+                Mathf.Max(mesh.bounds.size.y, 0.05f / Mathf.Max(Mathf.Abs(scale.y), 0.0001f)),
+                Mathf.Max(mesh.bounds.size.z, 0.05f / Mathf.Max(Mathf.Abs(scale.z), 0.0001f)));
+            Rigidbody body = piece.AddComponent<Rigidbody>();
             // Mass is 0.8 × world box volume, clamped to 0.2–30. For example, a 3 × 3 × 3 box
             // gives 21.6, and 1 × 0.5 × 0.5 gives 0.2.
-            float voooll = Mathf.Abs(bboooxx.size.x * scaleee.x * bboooxx.size.y * scaleee.y * bboooxx.size.z * scaleee.z);
-            bodddy.mass = Mathf.Clamp(voooll * 0.8f, 0.2f, 30f);
-            Vector3 outtwayyfrommee = source.transform.TransformPoint(tooonee.bounds.center) - wheretttt;
+            float volume = Mathf.Abs(box.size.x * scale.x * box.size.y * scale.y * box.size.z * scale.z);
+            body.mass = Mathf.Clamp(volume * 0.8f, 0.2f, 30f);
+            Vector3 away = source.transform.TransformPoint(mesh.bounds.center) - point;
             // If the piece centre sits on the hit point there is no direction to normalize, so a
             // random one is used.
-            if (outtwayyfrommee.sqrMagnitude < 0.0001f)
+            if (away.sqrMagnitude < 0.0001f)
             {
-                outtwayyfrommee = Random.onUnitSphere;
+                away = Random.onUnitSphere;
             }
-            outtwayyfrommee.Normalize();
+            away.Normalize();
             // Blends away-from-hit, the hit direction and a little upward. Speed is 0.4–1.2 times
             // Debris fast, so 2.4–7.2 at the default 6.
-            Vector3 funnnn = (outtwayyfrommee * 0.6f + whicwayy.normalized * 0.6f + Vector3.up * 0.3f).normalized;
-            bodddy.velocity = funnnn * settings.debrisspeed.Value * Random.Range(0.4f, 1.2f);
-            bodddy.angularVelocity = Random.insideUnitSphere * 4f;
-            debrispiece goneee = kidddd.AddComponent<debrispiece>();
-            goneee.lifetime = bittimeee;
-            goneee.mesh = tooonee;
-            return kidddd;
+            Vector3 launch = (away * 0.6f + direction.normalized * 0.6f + Vector3.up * 0.3f).normalized;
+            body.velocity = launch * settings.debrisspeed.Value * Random.Range(0.4f, 1.2f);
+            body.angularVelocity = Random.insideUnitSphere * 4f;
+            debrispiece timer = piece.AddComponent<debrispiece>();
+            timer.lifetime = lifetime;
+            timer.mesh = mesh;
+            return piece;
         }
     }
 
@@ -370,13 +370,13 @@ namespace explodingtoysarefun
                 return;
             }
             // For example, with lifetime 20, at 20.25 s this is 0.25, so the scale is 75%.
-            float shrnikeee = (age - lifetime) / shrinktime;
-            if (shrnikeee >= 1f)
+            float shrunk = (age - lifetime) / shrinktime;
+            if (shrunk >= 1f)
             {
                 Destroy(gameObject);
                 return;
             }
-            transform.localScale = startscale * (1f - shrnikeee);
+            transform.localScale = startscale * (1f - shrunk);
         }
 
         /// <summary>
