@@ -221,7 +221,7 @@ namespace explodingtoysarefun
                 breakableprop prop = breakableprop.all[i];
                 if (prop == null) continue;                                       // damm badsauce auto removee gone bye broo/promblem
                 float distance;
-                if (!prop.distanceto(center, (int)__instance.layerMask, out distance)) continue; // out of blows mask??
+                if (!prop.distanceto(center, __instance.layerMask, out distance)) continue; // out of blows mask??
                 if (distance > rad) continue;                                  // didnt get hittttt
 
                 // linear falloff: radius 4 and distance 1 give 0.75 of the damage, the edge gives
