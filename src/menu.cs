@@ -271,11 +271,7 @@ namespace explodingtoysarefun
                     GUILayout.BeginHorizontal();
                     GUILayout.Label("Break style", GUILayout.Width(110f));
                     // The stored index maps 0 to Global, 1 to Material and 2 to Random.
-                    int picked = GUILayout.SelectionGrid(prop.breakstyle, new[] { "Global", "Material", "Random" }, 3);
-                    if (picked != prop.breakstyle)
-                    {
-                        prop.breakstyle = picked;
-                    }
+                    prop.breakstyle = GUILayout.SelectionGrid(prop.breakstyle, new[] { "Global", "Material", "Random" }, 3);
                     GUILayout.EndHorizontal();
                     floatrow("Debris time", "pbit", ref prop.debristime, 0f);
                     introw("Pieces", "pcnt", ref prop.piececount, 1);
