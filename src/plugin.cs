@@ -44,8 +44,8 @@ namespace explodingtoysarefun
     /// </summary>
     static class patcher
     {
-        public static BepInEx.Logging.ManualLogSource log; //picks up every harmony patch in the dll so you cant forget one
-        public static void patchall(Harmony harmony) 
+        public static BepInEx.Logging.ManualLogSource log;
+        public static void patchall(Harmony harmony) //picks up every harmony patch in the dll so you cant forget one
         {
             Type[] types;
             try
